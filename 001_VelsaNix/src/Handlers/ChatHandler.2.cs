@@ -1,0 +1,601 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+
+using VelsaNix.Data;
+using VelsaNix.Networking;
+using VelsaNix.Utilities;
+
+namespace VelsaNix.Handlers
+{
+    /// <summary>
+    /// Singleton that subscribes to the Velsanix network instance and turns each server message into
+    /// a call on Listener. Message type codes come from the enum below or appear as literals in the
+    /// switch.
+    /// </summary>
+    public class ChatHandler
+    {
+        /// <summary>
+        /// Values are the server's message type codes, compared against Message.Type. Login and
+        /// registration results use negative codes.
+        /// </summary>
+        private enum ChatMsgTypes
+        {
+            // Message receive type
+            LOGIN_FAIL = -1,
+            REGISTER_OK = -2,
+            REGISTER_FAIL = -3,
+            LOGIN_OK = -5,
+            CHAT_MESSAGE = 3,
+            BUDDY_STATUS = 15,
+            BUDDY_STATUS_STRING = 8,
+            FRIEND_LIST_RESULT = 6,
+            TESTSERVER_MODEL_OFFLINEMESSAGE_TESTSERVER = 9,
+            NTSERVEREXTEND_BEAN_SEARCH_SEARCHTOTALPAGEBEAN_NTSERVEREXTEND = 25,
+            NTSERVEREXTEND_BEAN_SEARCH_SEARCHRESULTBEAN_NTSERVEREXTEND = 26,
+            CHANGE_AVATAR = 1023
+        }
+        /// <summary>
+        /// To chat handler to help server handle messages
+        /// </summary>
+        private static ChatHandler m_Instance = null;
+        /// <summary>
+        /// Must be set before any connection event or handled message arrives, since every handler
+        /// calls it without a null check.
+        /// </summary>
+        public VelsaNix.Services.IVelsanixInService Listener
+        {
+            set { m_listener = value; }
+            get { return m_listener; }
+        }
+        private VelsaNix.Services.IVelsanixInService m_listener;
+        /// <summary>Singleton pattern: constructor </summary>
+        protected ChatHandler()
+        {
+            // Subscribing here means the first GetInstance call is enough to start receiving
+            // network events.
+            SetMessageHandlers();
+        }
+        /// <summary>Singleton pattern: Provide global access</summary>
+        /// <returns>This class instance</returns>
+        public static ChatHandler GetInstance()
+        {
+            // Created lazily on first call; every later call returns that same instance.
+            if (m_Instance == null)
+                m_Instance = new ChatHandler();
+            return m_Instance;
+        }
+        /// <summary>
+        /// Stays null until a type 44 message arrives. It is only ever set from the server.
+        /// </summary>
+        static private string m_sSessionID;
+        public static string SessionID
+        {
+            get { return m_sSessionID; }
+        }
+        /// <summary>Remove handler messages from network events</summary>
+        public void RemoveMessageHandlers()
+        {
+            CNetwork net = CNetwork.GetInstance(NetworkInstance.Velsanix);
+            // A new delegate removes the earlier one because delegates compare equal by target and
+            // method.
+            net.OnNewMessage -= new CNetwork.OnNewMessageEvent(ProcessMessage);
+
+            net.OnConnectionFail -= new CNetwork.OnNetworkConnectionEvent(OnConnectionFail);
+            net.OnDisconnectError -= new CNetwork.OnNetworkConnectionEvent(OnDisconnectError);
+        }
+        /// <summary>Add handler messages to network events</summary>
+        public void SetMessageHandlers()
+        {
+            CNetwork net = CNetwork.GetInstance(NetworkInstance.Velsanix);
+            // Removing before adding keeps repeated calls from attaching the handlers twice.
+            // Removing a handler that is not attached does nothing.
+            net.OnNewMessage -= new CNetwork.OnNewMessageEvent(ProcessMessage);
+
+            net.OnConnectionFail -= new CNetwork.OnNetworkConnectionEvent(OnConnectionFail);
+            net.OnDisconnectError -= new CNetwork.OnNetworkConnectionEvent(OnDisconnectError);
+
+            net.OnNewMessage += new CNetwork.OnNewMessageEvent(ProcessMessage);
+
+            net.OnConnectionFail += new CNetwork.OnNetworkConnectionEvent(OnConnectionFail);
+            net.OnDisconnectError += new CNetwork.OnNetworkConnectionEvent(OnDisconnectError);
+        }
+        /// <summary>Notify connection lost to reconnect</summary>
+        protected void OnConnectionFail(Object sender, NetworkConnectionArgs e)
+        {
+            // IsSolved is shared by all subscribers on the event. The first one to handle it marks
+            // it, so the listener is notified only once per failure.
+            if (e.IsSolved)
+                return;
+            
+            Listener.OnConnectionFail();
+            e.IsSolved = true;
+            
+            Debug.WriteLine("ConnectionFail in ChatHandler.");
+        }
+
+        /// <summary>Notify network encountered dropped connection</summary>
+        protected void OnDisconnectError(Object sender, NetworkConnectionArgs e)
+        {
+            if (e.IsSolved)
+                return;
+
+            Listener.OnDisconnectError();
+            e.IsSolved = true;
+
+            Debug.WriteLine("Disconnect Error in ChatHandler.");
+        }
+        /// <summary>Process captureg chat messages</summary>
+        protected void ProcessMessage(Object sender, NetworkMessageArgs e)
+        {
+            // Skip events another subscriber has already claimed, and anything that is not a
+            // server command.
+            if (e.IsSolved)
+                return;
+
+            if (e.Message.CommandType != 1) // Command Type 1: Server
+                return;
+
+            // Claimed up front. The default case clears the flag so an unknown type stays open to
+            // other subscribers.
+            e.IsSolved = true;
+            Message a = e.Message;
+
+            Debug.WriteLine(a.Type);
+
+            // Each case reads a.Data field by field in wire order. The number, order and types of
+            // reads must match the server's layout, or every later field is misread.
+            switch (a.Type)
+            {
+                case (int)ChatMsgTypes.LOGIN_OK:
+                    Listener.OnLoginSuccess();
+                    break;
+
+                case (int)ChatMsgTypes.LOGIN_FAIL:
+                    Listener.OnLoginFail();
+                    break;
+
+                case (int)ChatMsgTypes.REGISTER_OK:
+                    Listener.OnRegisterSuccess();
+                    break;
+
+                case (int)ChatMsgTypes.REGISTER_FAIL:
+                    Listener.OnRegisterFail();
+                    break;
+
+                case (int)ChatMsgTypes.CHAT_MESSAGE:
+                    {
+                        string messageFrom = SerializerHelper.ReadString(a.Data);
+                        // This field is unused, but it must still be read to reach the message
+                        // text.
+                        SerializerHelper.ReadString(a.Data);
+                        string message = SerializerHelper.ReadString(a.Data);        // Parse chat data  
+                        Listener.OnMessageComing(messageFrom, message);
+                    }
+                    break;
+
+                case (int)ChatMsgTypes.BUDDY_STATUS:
+                    {
+                        string buddyName = SerializerHelper.ReadString(a.Data);
+                        int nStatus = SerializerHelper.ReadInt(a.Data);             // Parse status data  
+
+                        // Live updates from the server always carry the CONTINUED phase.
+                        Listener.OnUpdateBuddyStatus(buddyName, nStatus, (int) STATUS_PHASE.CONTINUED);
+                    }
+                    break;
+
+                case (int)ChatMsgTypes.BUDDY_STATUS_STRING:
+                    {
+                        string buddyName = SerializerHelper.ReadString(a.Data);
+                        string sMsg = SerializerHelper.ReadString(a.Data);        // Parse status data  
+
+                        Listener.OnUpdateBuddyStatusString(buddyName, sMsg, (int)STATUS_PHASE.CONTINUED);
+                    }
+                    break;
+
+                case (int)ChatMsgTypes.TESTSERVER_MODEL_OFFLINEMESSAGE_TESTSERVER:
+                    {
+                        // A count of zero makes no listener calls. Otherwise the listener gets one
+                        // call per stored message, in the order received.
+                        int count = SerializerHelper.ReadInt(a.Data);
+                        for (int i = 0; i < count; i++)
+                        {
+                            string strSender = SerializerHelper.ReadString(a.Data);
+                            string strMsg = SerializerHelper.ReadString(a.Data);
+                            string strTime = SerializerHelper.ReadString(a.Data);
+
+                            Listener.OnOfflineMessageComing(strSender, strMsg, strTime);
+                        }
+                    }
+                    break;
+
+                case (int)ChatMsgTypes.NTSERVEREXTEND_BEAN_SEARCH_SEARCHRESULTBEAN_NTSERVEREXTEND:
+                    {
+
+                        // The wire order of fields (postfix, status, comment, ID, name, URL)
+                        // differs from the Buddy constructor's argument order, so the reads and
+                        // the constructor call must be changed together.
+                        long totalPage = SerializerHelper.ReadLong(a.Data);
+                        int nNum = SerializerHelper.ReadInt(a.Data);
+                        List<Buddy> newBuddies = new List<Buddy>();
+
+                        for (int i = 0; i < nNum; i++)
+                        {
+                            string aPhotoPostfix;
+                            string bName;
+                            int cStatus;
+                            string eComment;
+                            string fID;
+                            string nPhotoUrl;
+                            
+                            aPhotoPostfix = SerializerHelper.ReadString(a.Data);
+                            cStatus = SerializerHelper.ReadInt(a.Data);
+                            eComment = SerializerHelper.ReadString(a.Data);
+                            fID = SerializerHelper.ReadString(a.Data);
+                            bName = SerializerHelper.ReadString(a.Data);
+                            nPhotoUrl = SerializerHelper.ReadString(a.Data);
+
+                            newBuddies.Add(new Buddy(aPhotoPostfix, bName, fID, nPhotoUrl, (BuddyStatus)cStatus, eComment));
+                        }
+
+                        // The page count arrives as a long but is narrowed to int for the
+                        // listener.
+                        Listener.OnGetSearchResult((int)totalPage, newBuddies.ToArray());
+                        
+                    }
+                    break;
+
+                case 27: //Receive eager Message
+                    {
+                        string a1, b;
+
+                        a1 = SerializerHelper.ReadString(a.Data);
+                        b = SerializerHelper.ReadString(a.Data);
+                       
+                        Listener.OnViskyBuzz(a1, b);
+                        break;
+                    }
+
+                case 37: //Receive pick Message
+                    {
+                        string a1, b;
+
+                        a1 = SerializerHelper.ReadString(a.Data);
+                        b = SerializerHelper.ReadString(a.Data);
+                       
+                        Listener.OnUpdateClient(a1,b);
+                        break;
+                    }
+                case 39: // SystemMsgParser.SELECTED
+                    {
+                        string a1;
+                        int b;
+
+                        a1 = SerializerHelper.ReadString(a.Data);
+                        b = SerializerHelper.ReadInt(a.Data);
+                        // Flag 0 shows the text as an ad of type 0 with no image and fixed values
+                        // of 20. Flag 1 shows it as a system notice. Any other flag is read and
+                        // dropped, yet the message still counts as handled.
+                        if (b == 0)
+                        {
+                            Listener.OnAdsComing(0, a1, null, 20, 20);
+                        }
+                        else if ( b == 1)
+                        {
+                            Listener.OnSystemMessageComing(a1);
+                        }
+                        break;
+                    }
+
+                case 44: // SELF SESSION
+                    {
+                        // Stored for the static SessionID property only; the listener is not
+                        // notified.
+                        m_sSessionID = SerializerHelper.ReadString(a.Data);
+                        
+                        break;
+                    }
+
+                case 45: //ACTIVE_INFORMATION
+                    {
+                        string aNick, bValue;
+
+                        aNick = SerializerHelper.ReadString(a.Data);
+                        bValue = SerializerHelper.ReadString(a.Data);
+
+                        Listener.OnActiveInformation(aNick, bValue);
+
+                        break;
+                    }
+
+                case 49: // INFO COMMING
+                    {
+                        string sNick;
+                        int nInfo;
+                        sNick = SerializerHelper.ReadString(a.Data);
+                        nInfo = SerializerHelper.ReadInt(a.Data);
+
+                        Listener.OnInfoComing(sNick, nInfo);
+
+                        break;
+                    }
+
+                case 55: // ONLINE BUDDY LIST
+                    {
+                        int nCount = SerializerHelper.ReadInt(a.Data);
+                        List<OnlineBuddy> onlineBuddies = new List<OnlineBuddy>();
+                        for (int i = 0; i < nCount; i++)
+                        {
+                            int nValue = SerializerHelper.ReadInt(a.Data);
+                            string sName = SerializerHelper.ReadString(a.Data);
+                            onlineBuddies.Add(new OnlineBuddy(nValue, sName));
+                        }
+
+                        Listener.OnOnlineBuddyListComing(onlineBuddies);
+
+                        break;
+                    }
+
+                case 56: // BUDDY LIST CHECKSUM
+                        {
+                            int checksum = SerializerHelper.ReadInt(a.Data);
+
+                            Listener.OnBuddyListChecksumComing(checksum);
+                            break;
+                        }
+
+                case 1: // SERVER IP
+                    {
+                        // Get server IP & port
+                        string sIP = SerializerHelper.ReadString(a.Data);
+                        // The address and port are passed on as received, with no validation.
+                        int nPort = SerializerHelper.ReadInt(a.Data);
+
+                        Debug.WriteLine("IP: " + sIP + ":" + nPort);
+
+                        Listener.OnServerIPComing(sIP, nPort);
+                    }
+                    break;
+
+                case 117: // ADS
+                    {
+                        int nCount = SerializerHelper.ReadInt(a.Data);
+                        for (int i = 0; i < nCount; i++)
+                        {
+                            int nAdType = SerializerHelper.ReadInt(a.Data);
+                            string sAdText = SerializerHelper.ReadString(a.Data);
+                            byte[] arrImage = SerializerHelper.ReadBytes(a.Data);
+                            // The two date fields are read only to skip past them.
+                            SerializerHelper.ReadDateTime(a.Data);
+                            SerializerHelper.ReadDateTime(a.Data);
+                            long nValueA = SerializerHelper.ReadLong(a.Data);
+                            long nValueB = SerializerHelper.ReadLong(a.Data);
+                            // The two long values are passed in reverse of their read order: the
+                            // second one read comes first.
+                            Listener.OnAdsComing(nAdType, sAdText, arrImage, nValueB, nValueA);
+                        }
+                        break;
+                    }
+
+                case 63: // BLACKLIST
+                    {
+                        int nCount = SerializerHelper.ReadInt(a.Data);
+                        List<string> blacklist = new List<string>();
+                        for (int i = 0; i < nCount; i++)
+                        {
+                            string sName = SerializerHelper.ReadString(a.Data);
+                            blacklist.Add(sName);
+                        }
+                        Listener.OnBlacklist(blacklist);
+                        break;
+                    }
+
+                case 64: // CHANGE INFO
+                    {
+                        bool bChanged = SerializerHelper.ReadBoolean(a.Data);
+                        Listener.OnChangeInfo(bChanged);
+                        break;
+                    }
+
+                case 68: // SERVICE LIST
+                    {
+                        int nCount = SerializerHelper.ReadInt(a.Data);
+                        Debug.WriteLine("Service Count: " + nCount);
+                        List<VService> services = new List<VService>();
+                        for (int i = 0; i < nCount; i++)
+                        {
+                            int nServiceID = SerializerHelper.ReadInt(a.Data);
+                            string sServiceName = SerializerHelper.ReadString(a.Data);
+                            Debug.WriteLine("ALL SERVICE: " + nServiceID + " " + sServiceName);
+                            services.Add(new VService(nServiceID, sServiceName));
+                        }
+                        Listener.OnVServiceList(services);
+                        break;
+                    }
+
+                case 69: // SERVICE MESSAGE
+                    {
+                        string sFirst = SerializerHelper.ReadString(a.Data);
+                        string sSecond = SerializerHelper.ReadString(a.Data);
+                        Debug.WriteLine("WELCOME: " + sFirst + " " + sSecond);
+                        // The two strings are passed in reverse of their read order.
+                        Listener.OnVServiceMessage(sSecond, sFirst);
+                        break;
+                    }
+
+                case 67: // SERVICE MESSAGES
+                    {
+                        string sService = SerializerHelper.ReadString(a.Data);
+                        List<string> messages = new List<string>();
+                        int nCount = SerializerHelper.ReadInt(a.Data);
+                        for (int i = 0; i < nCount; i++)
+                        {
+                            string sMsg = SerializerHelper.ReadString(a.Data);
+                            messages.Add(sMsg);
+                        }
+                        Listener.OnVServiceMessages(sService, messages);
+                        break;
+                    }
+
+                case 1093: // GAME CREATE SUCCESS
+                    {
+                        string sGame = SerializerHelper.ReadString(a.Data);
+                        Listener.OnGameCaroCreateSuccess(sGame);
+                        break;
+                    }
+
+                case 1091: // GAME INVITE
+                    {
+                        string sFirst = SerializerHelper.ReadString(a.Data);
+                        string sSecond = SerializerHelper.ReadString(a.Data);
+                        Listener.OnGameInviteMe(sFirst, sSecond);
+                        break;
+                    }
+
+                case 1094: // GAME JOIN ANSWER
+                    {
+                        string sFirst = SerializerHelper.ReadString(a.Data);
+                        string sSecond = SerializerHelper.ReadString(a.Data);
+                        bool bAccepted = SerializerHelper.ReadBoolean(a.Data);
+                        // The flag is read last but passed as the middle argument.
+                        Listener.OnGameJoinAnswer(sFirst, bAccepted, sSecond);
+                        break;
+                    }
+
+                case 1095: // GAME TURN
+                    {
+                        string sFirst = SerializerHelper.ReadString(a.Data);
+                        string sSecond = SerializerHelper.ReadString(a.Data);
+                        int nValue = SerializerHelper.ReadInt(a.Data);
+                        Listener.OnGameCaroTurn(sFirst, sSecond, nValue);
+                        break;
+                    }
+
+                case 1096: // GAME PLAYERS
+                    {
+                        string sGame = SerializerHelper.ReadString(a.Data);
+                        int nCount = SerializerHelper.ReadInt(a.Data);
+                        List<string> players = new List<string>();
+                        for (int i = 0; i < nCount; i++)
+                            players.Add(SerializerHelper.ReadString(a.Data));
+                        Listener.OnGameCaroPlayerInCurrentGame(sGame, players.ToArray());
+                        break;
+                    }
+
+                case 1097: // GAME MOVE
+                    {
+                        string sFirst = SerializerHelper.ReadString(a.Data);
+                        string sSecond = SerializerHelper.ReadString(a.Data);
+                        int nFirst = SerializerHelper.ReadInt(a.Data);
+                        int nSecond = SerializerHelper.ReadInt(a.Data);
+                        int nThird = SerializerHelper.ReadInt(a.Data);
+                        Listener.OnGameCaroMove(sFirst, sSecond, nFirst, nSecond, nThird);
+                        break;
+                    }
+
+                case 1104: // GAME REQUEST DRAW
+                    {
+                        string sFirst = SerializerHelper.ReadString(a.Data);
+                        string sSecond = SerializerHelper.ReadString(a.Data);
+                        Listener.OnGameCaroRequestDraw(sFirst, sSecond);
+                        break;
+                    }
+
+                case 1100: // GAME FINISH
+                    {
+                        string sFirst = SerializerHelper.ReadString(a.Data);
+                        string sSecond = SerializerHelper.ReadString(a.Data);
+                        Listener.OnGameCaroFinish(sFirst, sSecond);
+                        break;
+                    }
+
+                case 1107: // GAME PLAYING LIST
+                    {
+                        // The data is laid out column by column, not record by record. With nCount
+                        // = 2 the order is first1, first2, second1, second2, third1, third2,
+                        // value1, value2. The four arrays are index-aligned and each has nCount
+                        // entries.
+                        int nCount = SerializerHelper.ReadInt(a.Data);
+                        List<string> firstList = new List<string>();
+                        List<string> secondList = new List<string>();
+                        List<string> thirdList = new List<string>();
+                        List<int> valueList = new List<int>();
+                        for (int i = 0; i < nCount; i++)
+                            firstList.Add(SerializerHelper.ReadString(a.Data));
+                        for (int i = 0; i < nCount; i++)
+                            secondList.Add(SerializerHelper.ReadString(a.Data));
+                        for (int i = 0; i < nCount; i++)
+                            thirdList.Add(SerializerHelper.ReadString(a.Data));
+                        for (int i = 0; i < nCount; i++)
+                            valueList.Add(SerializerHelper.ReadInt(a.Data));
+                        Listener.OnGameCaroPlayingList(firstList.ToArray(), secondList.ToArray(), thirdList.ToArray(), valueList.ToArray());
+                        break;
+                    }
+
+                case 1109: // GAME JOIN VIEW SUCCESS
+                    {
+                        string sGame = SerializerHelper.ReadString(a.Data);
+                        Listener.OnGameCaroJoinViewSuccess(sGame);
+                        break;
+                    }
+
+                case 1110: // GAME JOIN VIEW FAIL
+                    Listener.OnGameCaroJoinViewFail();
+                    break;
+
+                case 1111: // GAME BOARD STATE
+                    {
+                        string sGame = SerializerHelper.ReadString(a.Data);
+                        byte[] board = SerializerHelper.ReadBytes(a.Data);
+                        Listener.OnGameCaroBoardState(sGame, board);
+                        break;
+                    }
+
+                case 1112: // GAME CHAT
+                    {
+                        string sFirst = SerializerHelper.ReadString(a.Data);
+                        string sSecond = SerializerHelper.ReadString(a.Data);
+                        string sThird = SerializerHelper.ReadString(a.Data);
+                        Listener.OnGameCaroChat(sFirst, sSecond, sThird);
+                        break;
+                    }
+
+                case 113: // BAD WORDS
+                    {
+                        int nCount = SerializerHelper.ReadInt(a.Data);
+                        List<string> badwords = new List<string>();
+                        for (int i = 0; i < nCount; i++)
+                            badwords.Add(SerializerHelper.ReadString(a.Data));
+                        // Replaces the whole shared list rather than adding to it. A count of zero
+                        // leaves an empty list, and no listener is called.
+                        StringValidation.strBadwords = badwords.ToArray();
+                        break;
+                    }
+
+                case 116:
+                    // Types 116 and 121 pass the raw, unread message on, so the listener does its
+                    // own parsing.
+                    Listener.OnCodeComming(a);
+                    break;
+
+                case 121:
+                    Listener.OnCodeComming(a);
+                    break;
+
+                case 120: // IMAGE RESOURCE
+                    {
+                        int nImageID = SerializerHelper.ReadInt(a.Data);
+                        byte[] image = SerializerHelper.ReadBytes(a.Data);
+                        Listener.onImageResource(nImageID, image);
+                        break;
+                    }
+
+                default:
+                    // Unknown types are released so another subscriber to OnNewMessage can handle
+                    // them.
+                    e.IsSolved = false;
+                    break;
+            }
+        }
+    }
+}
