@@ -44,6 +44,8 @@ namespace VelsaNix
             VelsanixUtil.CurrentScaleDimension = this.CurrentAutoScaleDimensions;
             VelsanixUtil.AddTabPage(tabMain, VelsanixLoginPage.GetInstance());
             tabMain.SelectedIndex = 0;
+            // Setting the index it already has raises no event here, so the first page's menu is applied directly.
+            tabMain_SelectedIndexChanged(tabMain, EventArgs.Empty);
            
             m_splash.Invoke(new EventHandler(m_splash.SetProgress), new object[] { 8, null });
             AddNotifyIcon();

@@ -59,6 +59,10 @@ namespace GDIPlusLib.ControlPlus
 		protected void Initialize()
 		{
 			m_textBox = new TextBox();
+			// Font and ForeColor pass through to the inner box, which would otherwise ask this
+			// control for them as its parent's ambient values, and so on without end.
+			m_textBox.Font = Control.DefaultFont;
+			m_textBox.ForeColor = SystemColors.WindowText;
 
 			mnuContext = new ContextMenu();
 			mnuContextUndo = new MenuItem();

@@ -86,7 +86,7 @@ namespace VelsaNix.Controls
 
 			if(this.paintBorder)
 			{
-				g.DrawRectangle(new Pen(Color.FromArgb(ColorTable.buttonBorder())), 
+				g.DrawRectangle(new Pen(Color.FromArgb(ColorTable.buttonBorder_method())), 
 					e.ClipRectangle.X, 
 					e.ClipRectangle.Y, 
 					e.ClipRectangle.Width - 1, 

@@ -318,6 +318,13 @@ namespace VelsaNix.Controls
 			return true;
 		}
 		
+		/// <summary>
+		/// Signs in to the page's network; the page of each network does it its own way.
+		/// </summary>
+		protected virtual void LogIn()
+		{
+		}
+
 		protected virtual void SwitchState(bool toWaitting)
 		{
 			if (toWaitting)

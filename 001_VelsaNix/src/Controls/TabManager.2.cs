@@ -72,13 +72,13 @@ namespace VelsaNix.Controls
             // closed and no login sent.
             CNetwork.GetInstance(NetworkInstance.Velsanix).InitConnection(IPAddress.Parse(sIP), iPort, false);
             CNetwork.GetInstance(NetworkInstance.Velsanix).Connect();
-            // Logging in invisible sends offline status; the checksum for list slot 0 lets the
+            // Logging in invisible sends the invisible status; the checksum for list slot 0 lets the
             // server decide whether the buddy list needs resending.
             VelsanixOutService.Login
                 (
                     VelsanixUtil.HostUser,
                     VelsanixUtil.HostPassword,
-                    VelsanixUtil.InvisibleChoice ? BuddyStatus.STATUS_OFFLINE : BuddyStatus.STATUS_ONLINE,
+                    VelsanixUtil.InvisibleChoice ? BuddyStatus.STATUS_INVISIBLE : BuddyStatus.STATUS_ONLINE,
                     (int)ConnectionType.CONNECTION_TYPE_VELSANIX,
                     VelsanixUtil.GetBuddyListCheckSum(0, VelsanixUtil.HostUser)
                 );
@@ -200,9 +200,8 @@ namespace VelsaNix.Controls
         private void ConnectionFail(object sender, EventArgs e)
         {
             CNetwork.GetInstance(NetworkInstance.Velsanix).CloseConnection(true);
-            // Parent is cast directly; if this control has no parent the page loop and re-adding
-            // the login page are skipped, but the login page is still put into waiting state.
-            var tabs = (TabControl)Parent;
+            // The pages are this control's own (its parent is the main form).
+            var tabs = this;
 
 
             if (tabs != null)
@@ -222,8 +221,6 @@ namespace VelsaNix.Controls
             }
 
             VelsanixLoginPage.GetInstance().Waitting2LogIn();
-            // Index 0 is selected on this control, not on the parent, after the login page was
-            // added to the parent.
             SelectedIndex = 0;
 
             var nt = new frmNotification("Velsanix for PPC", frmNotification.NotificationType.OfflineBuddy, VelsanixUtil.GetResString("General_sDisconnected", VelsanixUtil.CurrentCulture), "");
@@ -492,8 +489,8 @@ namespace VelsaNix.Controls
         /// </summary>
         private int[] HostAvarta;
         /// <summary>
-        /// Set by OnFullVelsanixListComing; message callbacks dereference it, so a message arriving
-        /// before the full list throws.
+        /// Set by OnFullVelsanixListComing, or from the cached list the buddy page reads when the
+        /// checksum matched and only the online list came.
         /// </summary>
         private BuddyList MyBuddyList;
         /// <summary>
@@ -630,13 +627,12 @@ namespace VelsaNix.Controls
         }
 
         /// <summary>
-        /// The time argument is not used, and OfflineMess is not set on the message here, so
-        /// offline messages are notified like live ones.
+        /// The time marks the message as offline (OfflineMess), so it raises no popup.
         /// </summary>
         public void OnOfflineMessageComing(string fromNick, string message, string time)
         {
             var fromWho = MyBuddyList.getBuddy(fromNick);
-            var buddyMess = new BuddyMessage(fromNick, message, fromWho);
+            var buddyMess = new BuddyMessage(fromNick, message, time, fromWho);
 
             EventHandler ev = MessComing;
 
@@ -868,7 +864,7 @@ namespace VelsaNix.Controls
 
         // Implement of IVelsanixInService interface
 
-        public void OnViskyBuzz(string fromUser, string toUser)
+        public void OnFenrozoBuzz(string fromUser, string toUser)
         {
             EventHandler ev = VelsanixBuzz;
 
@@ -927,6 +923,7 @@ namespace VelsaNix.Controls
         {
             var bdList = VelsanixBuddyPage.GetInstance();
             bdList.Invoke(new EventHandler(bdList.OnOnlineListComing), onlineBuddyList, null);
+            MyBuddyList = bdList.BuddyList;
         }
 
         public void OnBlacklist(List<string> blacklist)
@@ -1146,7 +1143,9 @@ namespace VelsaNix.Controls
 
         public void OnGameCaroPlayingList(string[] gameID, string[] player1, string[] player2, int[] view)
         {
-
+			CaroInfo caroInfo = new CaroInfo(gameID, player1, player2, view);
+			VelsanixCaroRoomPage caroRoomPage = VelsanixCaroRoomPage.GetInstance();
+			this.Invoke(new EventHandler(caroRoomPage.CreateCaroList), new object[] { caroInfo, null });
         }
 
         public void OnGameCaroJoinViewSuccess(string gameID9)

@@ -88,6 +88,14 @@ namespace VelsaNix.Controls
             return builder.ToString();
         }
 
+        /// <summary>
+        /// The smiley codes, in the order of the file.
+        /// </summary>
+        public ICollection<String> Codes
+        {
+            get { return m_arrDict.Keys; }
+        }
+
         public String GetSmileyPath(String sEmo)
         {
             if (m_arrDict.ContainsKey(sEmo))

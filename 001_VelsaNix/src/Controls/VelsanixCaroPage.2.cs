@@ -687,8 +687,8 @@ namespace VelsaNix.Controls {
             // Converts a tap to a board cell by subtracting the 2-cell offset. For example, with a
             // 12-pixel cell and a 0 start offset, x = 150 gives 150/12 = 12, minus 2 = 10. Taps
             // outside 0..19 are ignored.
-            int m_iXtemp = (e.X + m_iStartLocateX) / VelsanixUtil.GetScaledDistance(CARO_CELL_SIZE, false);
-            int m_iYtemp = (e.Y + m_iStartLocateY) / VelsanixUtil.GetScaledDistance(CARO_CELL_SIZE, true);
+            int m_iXtemp = m_ctCaroTable.CellAt(e.X, e.Y).X;
+            int m_iYtemp = m_ctCaroTable.CellAt(e.X, e.Y).Y;
             m_iXtemp -= 2;
             m_iYtemp -= 2;
             if (m_iXtemp > 19 || m_iYtemp > 19 || m_iXtemp < 0 || m_iYtemp < 0)

@@ -52,7 +52,7 @@ namespace VelsaNix.Controls
       this.mnMenu = new System.Windows.Forms.MenuItem();
       this.mnClose = new System.Windows.Forms.MenuItem();
       this.mnMoreMatches = new System.Windows.Forms.MenuItem();
-      this.lsCaroMatchs = new GDIPlusLib.ControlPlus.ListBoxPlus(true);
+      this.lsCaroMatchs = new ListBoxPlus(true);
       this.SuspendLayout();
       // 
       // mMainMenu

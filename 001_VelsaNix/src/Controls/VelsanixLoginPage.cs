@@ -477,6 +477,8 @@ namespace VelsaNix.Controls
 
             String owner = hostuser;
             VelsanixUtil.HostPassword = this.txtPassword.Text;
+            // Read by the Login that TabManager sends after the server IP comes back.
+            VelsanixUtil.InvisibleChoice = this.chkInvisible.Checked;
 
             // If no stored friend list exists for this owner, its checksum is set to -1, and that
             // value is what the Login call on an open connection passes to the server.
@@ -527,8 +529,7 @@ namespace VelsaNix.Controls
             }
             else
             {
-              // On an open connection, the invisible choice comes from the saved setting and not
-              // from the check box, which is only saved in OnLogInSuccess.
+              // On an open connection, the invisible choice comes from the setting saved above.
               VelsanixOutService.Login(VelsanixUtil.HostUser, VelsanixUtil.HostPassword,
                     VelsanixUtil.InvisibleChoice ? BuddyStatus.Invisible : BuddyStatus.Online,
                     1, VelsanixUtil.GetBuddyListCheckSum(0, VelsanixUtil.HostUser));
@@ -765,7 +766,9 @@ namespace VelsaNix.Controls
                 VelsanixUtil.AddTabPage(tab, VelsanixBuddyPage.GetInstance());
                 VelsanixUtil.AddTabPage(tab, YahooLoginPage.Instance);
                 // This page is removed only after the buddy and Yahoo pages are added, so the tab
-                // control is never left without pages.
+                // control is never left without pages. The buddy page is selected first: removing
+                // the selected page leaves the next one hidden under Mono.
+                tab.SelectedIndex = tab.TabPages.IndexOf(VelsanixBuddyPage.GetInstance());
                 tab.TabPages.RemoveAt(tab.TabPages.IndexOf(this));
                 tab.SelectedIndex = 0;
                 if (this.chkDating.Checked)

@@ -271,7 +271,7 @@ namespace VelsaNix.Controls
             {
                 Buddy bd = (Buddy)sender;
                 // An open chat with this buddy is told about the online or offline change.
-                if (VelsanixChatPage.IsChattedWith(bd.Nick)) VelsanixChatPage.GetPage(bd.Nick).NotifyStatus(bd.Status == VelsaNix.Data.BuddyStatus.STATUS_ONLINE);
+                if (YahooChatPage.IsChattedWith(bd.Nick)) YahooChatPage.GetPage(bd.Nick).NotifyStatus(bd.Status == VelsaNix.Data.BuddyStatus.STATUS_ONLINE);
                 frmNotification f;
                 if (bd.Status == VelsaNix.Data.BuddyStatus.STATUS_ONLINE)
                 {

@@ -18,7 +18,7 @@ namespace VelsaNix.Data
 		private string m_sStatusstring;
 	    private string m_sGroup;
 		public int subscription;
-		public int[] avatar;
+		public int[] avatar = new int[0];
 		private int level;
 		private int status;
 		public int index;

@@ -11,5 +11,9 @@ namespace VelsaNix.Data
         STATUS_ONLINE = 1,
         STATUS_INVISIBLE = 2,
 		STATUS_BOT = 3,
+        // Other names the login pages use for the same values.
+        Online = STATUS_ONLINE,
+        Available = STATUS_ONLINE,
+        Invisible = STATUS_INVISIBLE,
     }
 }

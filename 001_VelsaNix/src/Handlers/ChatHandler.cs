@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using VelsaNix.Networking;
 using VelsaNix.Services;
 using VelsaNix.Data;
+using VelsaNix.Utilities;
 
 namespace VelsaNix.Handlers
 {
@@ -512,6 +513,29 @@ namespace VelsaNix.Handlers
                     // No fields are read here. The listener receives the Message as it is and
                     // decodes Data itself.
                     Listener.OnCodeComming(message);
+                    break;
+                }
+            case 113: // BAD WORDS
+                {
+                    int nCount = SerializerHelper.ReadInt(message.Data);
+                    List<string> badwords = new List<string>();
+                    for (int i = 0; i < nCount; i++)
+                        badwords.Add(SerializerHelper.ReadString(message.Data));
+                    // Replaces the whole shared list rather than adding to it. A count of zero
+                    // leaves an empty list, and no listener is called.
+                    StringValidation.strBadwords = badwords.ToArray();
+                    break;
+                }
+
+            case 121:
+                Listener.OnCodeComming(message);
+                break;
+
+            case 120: // IMAGE RESOURCE
+                {
+                    int nImageID = SerializerHelper.ReadInt(message.Data);
+                    byte[] image = SerializerHelper.ReadBytes(message.Data);
+                    Listener.onImageResource(nImageID, image);
                     break;
                 }
             default:

@@ -521,7 +521,8 @@ namespace VelsaNix.Networking
 			{
 				Debug.WriteLine("OverflowException: " + e);
 			}
-			catch (Exception e)
+			// An abort from CloseConnection (ServerIPComing reconnecting, logout) is no lost connection.
+			catch (Exception e) when (!(e is ThreadAbortException))
 			{
 				if (m_ConnectionFailHandler != null)
 					m_ConnectionFailHandler(this, new NetworkConnectionArgs(e));

@@ -241,6 +241,9 @@ namespace VelsaNix.Utilities
         {
             get
             {
+                // The setting ServerIP of App.config, when present, takes the place of the fixed addresses.
+                string sIP = System.Configuration.ConfigurationManager.AppSettings["ServerIP"];
+                if (sIP != null) return System.Net.IPAddress.Parse(sIP);
                 System.Net.IPAddress[] ips = {
                     new System.Net.IPAddress(new byte[]{ 203, 0, 113, 41}),
                     new System.Net.IPAddress(new byte[]{ 203, 0, 113, 239}),
@@ -252,7 +255,7 @@ namespace VelsaNix.Utilities
         }
         public static int ServerPort
         {
-            get { return 11886; }
+            get { string sPort = System.Configuration.ConfigurationManager.AppSettings["ServerPort"]; return (sPort != null) ? int.Parse(sPort) : 11886; }
         }
         #endregion
         #region Common Function
@@ -492,6 +495,14 @@ namespace VelsaNix.Utilities
             // The page is scaled before it is added, so it takes on the current screen density.
             addPage.Scale(GetScaledFactor());
             tabCtrl.TabPages.Add(addPage);
+        }
+
+        /// <summary>
+        /// Scales a horizontal distance, e.g. an icon width.
+        /// </summary>
+        public static int GetScaledDistance(int dist)
+        {
+            return GetScaledDistance(dist, false);
         }
 
         public static int GetScaledDistance(int dist, bool isVert)
