@@ -98,6 +98,8 @@ namespace VelsaNix
         /// <param name="image"></param>
         public frmNotification(string text, string sContent, Bitmap image)
         {
+            InitializeComponent();
+
             this.Text = text;
             this.m_bVibrate = false;
             this.m_iType = NotificationType.Advertisement;
@@ -262,6 +264,7 @@ namespace VelsaNix
         {
             this.leftEdge = -this.Width;
             this.topEdge = 2;
+            this.Location = new System.Drawing.Point(leftEdge, topEdge);
 
             base.Show();
             System.Windows.Forms.Application.DoEvents();

@@ -188,7 +188,8 @@ namespace GDIPlusLib.ControlPlus
 			mnuContextCopy.Enabled = mnuContextCut.Enabled = (PasswordChar == 0) && (this.m_textBox.SelectionLength > 0);
 			mnuContextDelete.Enabled = this.m_textBox.SelectionLength > 0;
 			IDataObject iData = Clipboard.GetDataObject();
-			mnuContextPaste.Enabled = iData.GetDataPresent(typeof(string));
+			// Here an empty clipboard gives no data object at all.
+			mnuContextPaste.Enabled = iData != null && iData.GetDataPresent(typeof(string));
 			mnuContextUndo.Enabled = this.m_textBox.CanUndo;
 			mnuContextSelAll.Enabled = this.m_textBox.Text != string.Empty;
 		}
@@ -450,6 +451,8 @@ namespace GDIPlusLib.ControlPlus
 			set
 			{
 				this.m_textBox.Multiline = value;
+				// A single-line box kept its one-line height; a multiline one fills the control again.
+				this.m_textBox.Bounds = new Rectangle(3, 3, this.Width - 6, this.Height - 7);
 			}
 		}
 		public char PasswordChar

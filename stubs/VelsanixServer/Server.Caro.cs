@@ -23,11 +23,11 @@ namespace VelsanixServer
 		public const int CARO_MOVED = 1097;         // server: gameID, mover, x, y, 1 X / 2 O
 		public const int CARO_MOVE = 1098;          // client: gameID, x, y
 		public const int CARO_MOVE_AND_WIN = 1099;  // client: gameID, x, y, dx, dy
-		public const int CARO_FINISH = 1100;        // server: gameID, winner ("" = draw)
+		public const int CARO_FINISH = 1100;        // server: gameID, winner
 		public const int CARO_SKIP = 1101;          // client: gameID
 		public const int CARO_QUIT = 1102;          // client: gameID
 		public const int CARO_REQUEST_DRAW = 1103;  // client: gameID; server: gameID, requester
-		public const int CARO_DRAW_ASKED = 1104;
+		public const int CARO_DRAW_ASKED = 1104;    // server: gameID, requester (to the asked); gameID, asked (the draw, to the others)
 		public const int CARO_ACCEPT_DRAW = 1105;   // client: gameID
 		public const int CARO_LIST = 1106;          // client: (empty)
 		public const int CARO_PLAYING_LIST = 1107;  // server: n, ids, X, O, viewer counts
@@ -82,7 +82,8 @@ namespace VelsanixServer
 				g.O = ReadStr(m).ToLower();
 				m_games[g.ID] = g;
 				s.Send(Msg(CARO_CREATED, CMD_CHAT, g.ID));
-				if (!SendTo(g.O, Msg(CARO_INVITED, CMD_CHAT, g.ID, g.X)))
+				// Offline, or ignoring the inviter: the inviter sees a refusal.
+				if (IsBlocked(g.X, g.O) || !SendTo(g.O, Msg(CARO_INVITED, CMD_CHAT, g.ID, g.X)))
 				{
 					s.Send(Msg(CARO_JOIN_ANSWER, CMD_CHAT, g.ID, g.O, false));
 					m_games.Remove(g.ID);
@@ -172,7 +173,7 @@ namespace VelsanixServer
 					// The asked client sends this (and a quit) whatever its user answers, so the
 					// first word from it after the request ends the game as a draw.
 					if (game.Running && game.DrawAsker != null && s.User == game.Other(game.DrawAsker))
-						FinishGame(game, "");
+						DrawGame(game);
 					break;
 				case CARO_VIEW:
 					if (!game.Running)
@@ -227,6 +228,19 @@ namespace VelsanixServer
 		}
 
 		/// <summary>
+		/// Ends the game as a draw. The asked client shows the draw by itself; the asker and the
+		/// viewers get (1104,1) [gameID, asked player], since the client's only draw path is its
+		/// answer to a draw request (it shows the draw and closes the page whatever is answered).
+		/// </summary>
+		private void DrawGame(CaroGame game)
+		{
+			string asked = game.Other(game.DrawAsker);
+			game.Running = false;
+			game.Finished = true;
+			SendToGame(game, asked, Msg(CARO_DRAW_ASKED, CMD_CHAT, game.ID, asked));
+		}
+
+		/// <summary>
 		/// A player leaving a running game loses it; during a draw request the asked player's quit
 		/// is the draw. A viewer leaving is taken off the list.
 		/// </summary>
@@ -237,8 +251,10 @@ namespace VelsanixServer
 				if (game.Running)
 					SendPlayers(game);
 			}
+			else if (game.Running && game.DrawAsker != null && user == game.Other(game.DrawAsker))
+				DrawGame(game);
 			else if (game.Running && game.IsPlayer(user))
-				FinishGame(game, game.DrawAsker != null && user == game.Other(game.DrawAsker) ? "" : game.Other(user));
+				FinishGame(game, game.Other(user));
 		}
 
 		/// <summary>A user who logs out or loses the connection quits every game.</summary>

@@ -61,8 +61,8 @@ namespace VelsanixServer
 						for (int i = 0; i < n; i++)
 						{
 							string nick = ReadStr(m).ToLower();
-							// An offline user cannot answer: the inviter sees a refusal.
-							if (!SendTo(nick, Msg(CONF_INVITED, CMD_CONF, conf.ID, conf.Title, s.User)))
+							// An offline user cannot answer, nor gets an invite from someone he ignores: the inviter sees a refusal.
+							if (IsBlocked(s.User, nick) || !SendTo(nick, Msg(CONF_INVITED, CMD_CONF, conf.ID, conf.Title, s.User)))
 								s.Send(Msg(CONF_NOTIFY_STATUS, CMD_CONF, conf.ID, nick, CONF_DENY));
 						}
 						break;

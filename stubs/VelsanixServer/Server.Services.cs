@@ -9,7 +9,7 @@
 //                  written in a readable form that Assemble turns into the client's CodeExecute bytes
 // Numbers (the client's own): requests 59/60 on CommandType 14, 119 and 115 on CommandType 2;
 // answers on CommandType 1: 68 service list, 69 welcome [text, state], 67 answer [state, n, lines],
-// 113 bad words, 117 ads, 39 [text, kind] (kind 1 announcement, 0 popup), 45 activation
+// 113 bad words, 117 ads, 39 [text, kind] (kind 1 announcement, 0 popup), 37 update offer [version, url], 45 activation
 // [number, sms text], 120 picture [id, bytes], 116 page program (raw CodeExecute code).
 using System;
 using System.Collections.Generic;
@@ -30,6 +30,7 @@ namespace VelsanixServer
 		public const int BOT_SERVICE_LIST = 68;
 		public const int BOT_WELCOME = 69;
 		public const int BROADCAST = 39;
+		public const int UPDATE_CLIENT = 37;
 		public const int ACTIVATION = 45;
 		public const int BAD_WORDS = 113;
 		public const int UPLOAD_PAGE = 115;
@@ -123,6 +124,8 @@ namespace VelsanixServer
 			foreach (string[] f in DataLines("notices.txt", null, 2))
 				if (f[0] == "announce" || f[0] == "popup")
 					s.Send(Msg(BROADCAST, CMD_CHAT, f[1], f[0] == "announce" ? 1 : 0));
+			foreach (string[] f in DataLines("notices.txt", "update", 3))
+				s.Send(Msg(UPDATE_CLIENT, CMD_CHAT, f[1], f[2]));
 			Account account = Accounts.Find(s.User);
 			if (account != null && !account.Activated)
 				foreach (string[] f in DataLines("notices.txt", "activate", 3))

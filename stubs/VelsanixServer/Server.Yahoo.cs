@@ -86,7 +86,11 @@ namespace VelsanixServer
 			switch (m.Type)
 			{
 				case YAHOO_LOGIN:
-					YahooLogin(s, FromBase64(ReadStr(m)), FromBase64(ReadStr(m)), SerializerHelper.ReadInt(m.Data));
+					string id = FromBase64(ReadStr(m));
+					string password = FromBase64(ReadStr(m));
+					int status = SerializerHelper.ReadInt(m.Data);
+					ReadStr(m);
+					YahooLogin(s, id, password, status, SerializerHelper.ReadInt(m.Data));
 					break;
 				case YAHOO_MESSAGE:
 					ReadStr(m);
@@ -125,7 +129,7 @@ namespace VelsanixServer
 			}
 		}
 
-		private void YahooLogin(Session s, string id, string password, int status)
+		private void YahooLogin(Session s, string id, string password, int status, int checksum)
 		{
 			id = id.ToLower();
 			YahooAccount a = YahooAccountOf(id);
@@ -148,7 +152,8 @@ namespace VelsanixServer
 			m_yahooSessions[s] = ys;
 			s.Send(Msg(YAHOO_LOGIN_OK, CMD_YAHOO));
 
-			// Full list (6), checksum (56), then the online contacts (55) by flat list index.
+			// Full list (6) unless the client's cached list has the same checksum, the checksum (56),
+			// then the online contacts (55) by flat list index.
 			Message list = Msg(YAHOO_BUDDY_LIST, CMD_YAHOO, a.Groups.Count);
 			Message online = new Message(YAHOO_ONLINE_LIST, CMD_YAHOO);
 			List<object> onlineFields = new List<object>();
@@ -175,8 +180,10 @@ namespace VelsanixServer
 					index++;
 				}
 			}
-			s.Send(list);
-			s.Send(Msg(YAHOO_CHECKSUM, CMD_YAHOO, YahooChecksum(a)));
+			int sum = YahooChecksum(a);
+			if (checksum != sum)
+				s.Send(list);
+			s.Send(Msg(YAHOO_CHECKSUM, CMD_YAHOO, sum));
 			Write(online, onlineFields.Count / 2);
 			foreach (object f in onlineFields)
 				Write(online, f);
@@ -196,13 +203,13 @@ namespace VelsanixServer
 				YahooFanOut(id, 1, ys.StatusText);
 		}
 
-		/// <summary>Ends the Yahoo side of a session (log out, new sign-in, or Velsanix log out) and tells the contacts.</summary>
 		/// <summary>A user who logs out of Velsanix or loses the connection leaves Yahoo too.</summary>
 		partial void OnLoggedOutYahoo(Session s)
 		{
 			YahooSignOut(s);
 		}
 
+		/// <summary>Ends the Yahoo side of a session (log out, new sign-in, or Velsanix log out) and tells the contacts.</summary>
 		private void YahooSignOut(Session s)
 		{
 			YahooSession ys;
@@ -254,12 +261,6 @@ namespace VelsanixServer
 			else
 				other.Requests.Add(new string[] { me, group });
 			YahooSave();
-
-			// The new contact shows at once if it is visibly online.
-			YahooSession bs = YahooVisible(id);
-			Session self = YahooFind(me);
-			if (bs != null && self != null)
-				self.Send(Msg(YAHOO_STATUS, CMD_YAHOO, id, 1, bs.StatusText, "", "", ""));
 		}
 
 		/// <summary>Sends the invite text as a Yahoo message from the user to each contact (queued for those offline).</summary>

@@ -152,6 +152,29 @@ namespace VelsanixServer
 			t.Start();
 		}
 
+		/// <summary>
+		/// On exit ("quit" or Ctrl+C): every connection is reset (linger 0) as when the server goes down; the
+		/// client notices a reset, not an orderly close (notes/protocol.md 1.1).
+		/// </summary>
+		public void Stop()
+		{
+			m_listener.Stop();
+			lock (m_sessions)
+			{
+				foreach (Session s in m_sessions)
+				{
+					try
+					{
+						s.Socket.LingerState = new LingerOption(true, 0);
+						s.Socket.Close();
+					}
+					catch (Exception)
+					{
+					}
+				}
+			}
+		}
+
 		private void AcceptLoop()
 		{
 			while (true)
@@ -837,8 +860,8 @@ namespace VelsanixServer
 			}
 			int pages = (s.SearchResult.Count + SEARCH_PAGE_SIZE - 1) / SEARCH_PAGE_SIZE;
 			Log("  search '" + keyword + "': " + s.SearchResult.Count + " found, " + pages + " pages");
+			// The client asks for the first page itself (SearchNext) once it has the page count.
 			s.Send(Msg(25, CMD_CHAT, pages));
-			SendSearchPage(s, 0);
 		}
 
 		/// <summary>(26,1) one result page; a page before the first gives the first, one past the last gives the last.</summary>

@@ -86,7 +86,8 @@ namespace VelsaNix.Controls
 
 			if(this.paintBorder)
 			{
-				g.DrawRectangle(new Pen(Color.FromArgb(ColorTable.buttonBorder_method())), 
+				// The table holds RGB values; the device draws them opaque, so the alpha is set here.
+				g.DrawRectangle(new Pen(Color.FromArgb(255, Color.FromArgb(ColorTable.buttonBorder_method()))), 
 					e.ClipRectangle.X, 
 					e.ClipRectangle.Y, 
 					e.ClipRectangle.Width - 1, 

@@ -54,7 +54,7 @@ namespace VelsaNix.Controls
             {
                 res = new Bitmap("/i/" + id + ".png");
             }
-            catch (IOException e)
+            catch (Exception e)
             {
             }
 
@@ -140,7 +140,7 @@ namespace VelsaNix.Controls
 
             try
             {
-                using (System.IO.FileStream fs = new System.IO.FileStream(fullPath, FileMode.OpenOrCreate))
+                using (System.IO.FileStream fs = new System.IO.FileStream(fullPath, FileMode.Open))
                 {
                     data = new byte[fs.Length];
                     fs.Read(data, 0, data.Length);

@@ -360,7 +360,7 @@ namespace VelsaNix.Controls
 		{
 			this.txtID.Text = VelsanixUtil.YahooHostUser;
 			this.txtPassword.Text = VelsanixUtil.YahooHostPassword;
-			this.chkInvisible.Checked = VelsanixUtil.InvisibleChoice;
+			this.chkInvisible.Checked = VelsanixUtil.YahooInvisibleChoice;
 		}
 
 		#endregion
@@ -432,6 +432,8 @@ namespace VelsaNix.Controls
 			if (this.Parent is TabControl)
 			{
 				TabControl container = (TabControl)this.Parent;
+				// The first page is selected first: removing the selected last page fails under Mono.
+				container.SelectedIndex = 0;
 				container.TabPages.RemoveAt(container.TabPages.IndexOf(this));
 			} //if
 
@@ -463,6 +465,9 @@ namespace VelsaNix.Controls
 				// them. For example, a login page at 2 puts the buddy page at 3, then at 2 after
 				// removal.
 				mainTab.TabPages.Insert(mainTab.TabPages.IndexOf(this) + 1, buddyPage);
+				// Selected before this page goes: removing the selected page leaves the next one
+				// hidden (and without a window) under Mono.
+				mainTab.SelectedIndex = mainTab.TabPages.IndexOf(buddyPage);
 				mainTab.TabPages.RemoveAt(mainTab.TabPages.IndexOf(this));
 				mainTab.SelectedIndex = mainTab.TabPages.IndexOf(buddyPage);
 			} //if

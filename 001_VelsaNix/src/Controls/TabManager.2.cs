@@ -34,6 +34,16 @@ namespace VelsaNix.Controls
         public const int ADS_BACKGROUND = 1;
         public const int ADS_POPUP = 0;
 
+        /// <summary>
+        /// Mono's TabControl takes a page out before it moves its selected index; closing the last,
+        /// selected page while it holds the focus enters this control in between, on a stale index.
+        /// </summary>
+        protected override void OnEnter(EventArgs e)
+        {
+            if (SelectedIndex < TabCount)
+                base.OnEnter(e);
+        }
+
         private void ServerIPComing(object info, EventArgs e)
         {
             var sInfo = (string)info;
@@ -458,6 +468,17 @@ namespace VelsaNix.Controls
                 VelsanixOutService.GameAnswerJoin(gameID, false);
         }
 
+        /// <summary>
+        /// The room page is added as a tab when its first list comes, then shown.
+        /// </summary>
+        private void OnCaroPlayingList(object sender, EventArgs e)
+        {
+            VelsanixCaroRoomPage caroRoomPage = (VelsanixCaroRoomPage)sender;
+            if (!TabPages.Contains(caroRoomPage))
+                VelsanixUtil.AddTabPage(this, caroRoomPage);
+            SelectedIndex = TabPages.IndexOf(caroRoomPage);
+        }
+
         private void OnCaroPlayerInCurrentGame(object sender, EventArgs e)
         {
             CaroInfo a = (CaroInfo)sender;
@@ -671,6 +692,13 @@ namespace VelsaNix.Controls
         public void OnUpdateBuddyStatusString(string nick, string newStatusString, int type)
         {
             var bd = new Buddy(nick, string.Empty, string.Empty, string.Empty, BuddyStatus.STATUS_ONLINE, newStatusString);
+            // A Yahoo contact's text goes to the Yahoo list, as its status does.
+            if (type != (int)ConnectionType.CONNECTION_TYPE_VELSANIX)
+            {
+                var ybp = YahooBuddyPage.Instance;
+                ybp.Invoke(new EventHandler(ybp.OnUpdateBuddyStatusString), bd, null);
+                return;
+            }
             var bdList = VelsanixBuddyPage.GetInstance();
             bdList.Invoke(new EventHandler(bdList.OnUpdateBuddyStatusString), bd, null);
         }
@@ -782,13 +810,12 @@ namespace VelsaNix.Controls
         }
 
         /// <summary>
-        /// Unlike the other conference callbacks, this calls the page without Invoke, on the
-        /// calling thread.
+        /// Like the other conference callbacks, this calls the page on its own thread with Invoke.
         /// </summary>
         public void OnUserListInConf(string sConfID, string[] sUsers)
         {
             VelsanixConfChatPage cp = VelsanixConfChatPage.GetPage(sConfID);
-            cp.OnUserListComming(sUsers);
+            cp.Invoke(new MethodInvoker(delegate { cp.OnUserListComming(sUsers); }));
         }
 
         // Search Result
@@ -1130,6 +1157,8 @@ namespace VelsaNix.Controls
         public void OnGameCaroFinish(string gameID7, string whoWin)
         {
             if (!VelsanixCaroPage.isCreatedID(gameID7)) return;
+			string sMess = string.Format(VelsanixUtil.GetResString("Tabmanager_sWin"), whoWin);
+			MessageBox.Show(sMess);
             try
             {
                 VelsanixCaroPage currentPage = VelsanixCaroPage.GetPage(gameID7);
@@ -1146,6 +1175,7 @@ namespace VelsaNix.Controls
 			CaroInfo caroInfo = new CaroInfo(gameID, player1, player2, view);
 			VelsanixCaroRoomPage caroRoomPage = VelsanixCaroRoomPage.GetInstance();
 			this.Invoke(new EventHandler(caroRoomPage.CreateCaroList), new object[] { caroInfo, null });
+            this.Invoke(new EventHandler(OnCaroPlayingList), caroRoomPage, null);
         }
 
         public void OnGameCaroJoinViewSuccess(string gameID9)
@@ -1235,6 +1265,8 @@ namespace VelsaNix.Controls
         public void StartDialog(string sInfo, string sLeftAction, byte[] bLeftAction, string sCenterAction, byte[] bCenterAction, string sRightAction, byte[] bRightAction)
         {
             VelsanixCustomPage temp = VelsanixCustomPage.GetPage(-999);
+            AddTabPageFromServer(temp);
+            SwichToLastPage();
             PageUtilities.AddText(temp, sInfo, -1);
 
 

@@ -928,8 +928,6 @@ namespace VelsaNix.Controls
 				return;
 
 			}
-			string sMess = string.Format(VelsanixUtil.GetResString("Tabmanager_sWin"), whoWin);
-			MessageBox.Show(sMess);
 			if (!VelsanixCaroPage.isCreatedID(gameID7))
 			{
 				return;

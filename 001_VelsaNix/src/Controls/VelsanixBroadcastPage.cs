@@ -149,6 +149,8 @@ namespace VelsaNix.Controls
             if (this.Parent is TabControl)
             {
                 TabControl tc = (TabControl)this.Parent;
+                // The first page is selected first: removing the selected last page fails under Mono.
+                tc.SelectedIndex = 0;
                 tc.TabPages.RemoveAt(tc.TabPages.IndexOf(this));
             }
             base.Dispose();

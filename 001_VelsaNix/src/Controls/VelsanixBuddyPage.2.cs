@@ -1107,6 +1107,7 @@ namespace VelsaNix.Controls {
             } else {
                 m_lsBuddies.ChangeBuddyStatus(b.Nick, b.Status);
                 m_lsBuddies.ChangeBuddyStatusString(b.Nick, b.StatusString);
+                lstBuddies.Invalidate();
             }
         }
 

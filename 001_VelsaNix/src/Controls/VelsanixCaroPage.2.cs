@@ -729,7 +729,11 @@ namespace VelsaNix.Controls {
             }
         }
 
+        /// <summary>
+        /// Asks for the running games; the list opens the room page (TabManager.OnGameCaroPlayingList).
+        /// </summary>
         private void mnWhoView_Click(object sender, EventArgs e) {
+            VelsanixOutService.GameCaroRequestPlayingList();
         }
 
         /// <summary>

@@ -336,6 +336,8 @@ namespace VelsaNix.Controls
         		confPage.ConferenceTitle = m_sConfTitle;
     			confPage.InviteFriends(m_arrInviteFriends);
                 VelsanixUtil.AddTabPage(this, confPage);
+                // Shown before this page goes, so its handle (and the Invoke of its callbacks) is the UI thread's.
+                ((TabControl)Parent).SelectedTab = confPage;
     			Close();
             }
 		}
@@ -434,8 +436,8 @@ namespace VelsaNix.Controls
 		/// <param name="e">Some more info about the event.</param>
 		public void OnCreateConfFail(object sender, EventArgs e)
 		{
-			// After a failure the page goes to the Invite step, not back to Title.
-			InviteStep = InviteSteps.Invite;
+			// After a failure the page goes back to the Title step.
+			InviteStep = InviteSteps.Title;
 			MessageBox.Show(VelsanixUtil.GetResString("VelsanixConfInvitePage_sCreateFail", culture),
 							VelsanixUtil.GetResString("General_sError", culture));
 		}

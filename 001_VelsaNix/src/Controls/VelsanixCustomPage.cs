@@ -130,6 +130,9 @@ namespace VelsaNix.Controls
         {
             ListComponent.Clear();
             ListCustomPage.Remove(m_iWebID);
+            // The focus leaves the page first: Mono's TabControl fails to remove its selected last
+            // page while a control on it holds the focus.
+            if (ContainsFocus && Parent != null) Parent.Focus();
             base.Dispose();
         }
         /// <summary>

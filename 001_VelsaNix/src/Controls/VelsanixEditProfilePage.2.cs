@@ -348,6 +348,8 @@ namespace VelsaNix.Controls
 			if (this.Parent is TabControl)
 			{
 				TabControl ctl=(TabControl)this.Parent;
+				// The first page is selected first: removing the selected last page fails under Mono.
+				ctl.SelectedIndex=0;
 				ctl.TabPages.RemoveAt(ctl.TabPages.IndexOf(this));
 			}
 			this.inpPanel.Dispose();

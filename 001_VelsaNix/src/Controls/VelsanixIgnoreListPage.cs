@@ -128,6 +128,8 @@ namespace VelsaNix.Controls
             if (Parent is TabControl)
             {
                 TabControl tabCtl = (TabControl)Parent;
+                // The first page is selected first: removing the selected last page fails under Mono.
+                tabCtl.SelectedIndex = 0;
                 tabCtl.TabPages.RemoveAt(tabCtl.TabPages.IndexOf(this));
             }
             // Clearing the singleton before Dispose keeps Instance from handing out a disposed

@@ -299,6 +299,8 @@ namespace VelsaNix.Controls
             if (this.Parent is TabControl)
             {
                 TabControl owner = (TabControl)this.Parent;
+                // The first page is selected first: removing the selected last page fails under Mono.
+                owner.SelectedIndex = 0;
                 owner.TabPages.RemoveAt(owner.TabPages.IndexOf(this));
             }
 

@@ -241,6 +241,8 @@ namespace VelsaNix.Controls
                     "Yahoo!", sAdderNick);
                 ntfAddMe.LeftSoftKey = new NotificationSoftKey(SoftKeyType.Ok,
                     VelsanixUtil.GetResString("General_sAdd", Culture));
+                // Detached first, so a later request does not open the add form twice.
+                ntfAddMe.LeftSoftKeyClick -= new EventHandler(ntfAddMe_LeftSoftKeyClick);
                 ntfAddMe.LeftSoftKeyClick += new EventHandler(ntfAddMe_LeftSoftKeyClick);
                 ntfAddMe.RightSoftKey = new NotificationSoftKey(SoftKeyType.Dismiss,
                     VelsanixUtil.GetResString("General_sNo", Culture));
@@ -264,6 +266,13 @@ namespace VelsaNix.Controls
             if (f.ShowDialog() == DialogResult.OK)
                 AddBuddyIntoList(f.ContactName, f.NewGroupName);
             
+        }
+        public void OnUpdateBuddyStatusString(object sender, EventArgs e)
+        {
+            Buddy bd = (Buddy)sender;
+            m_lsBuddies.ChangeBuddyStatusString(bd.Nick, bd.StatusString);
+            lstBuddies.Invalidate();
+            lstBuddies.UpdateSelectedItem();
         }
         public void OnUpdateBuddyStatus(object sender, EventArgs e)
         {

@@ -194,6 +194,13 @@ namespace VelsaNix.Handlers
                     Listener.OnRegisterFail();
                     break;
 				}
+            case (int)ChatMsgTypes.NTSERVEREXTEND_BEAN_SEARCH_SEARCHTOTALPAGEBEAN_NTSERVEREXTEND:
+                {
+                    // Number of result pages; the page then asks for the first one itself.
+                    int iTotalPages = SerializerHelper.ReadInt(message.Data);
+                    Listener.OnGetSearchResultCount(iTotalPages);
+                    break;
+                }
             case (int)ChatMsgTypes.NTSERVEREXTEND_BEAN_SEARCH_SEARCHRESULTBEAN_NTSERVEREXTEND:
                 {
                     // so ket qua se tra ve client

@@ -308,6 +308,8 @@ namespace VelsaNix.Networking
 			{
 				if (abort)
 				{
+					// What is queued (the logout) still goes out before the threads are stopped.
+					SendOutgoing();
 					m_SendThread.Abort();
 					m_RecvThread.Abort();
 				}

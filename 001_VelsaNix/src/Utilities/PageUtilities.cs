@@ -298,6 +298,7 @@ namespace VelsaNix.Utilities
 
                 picture.Size = bm.Size;
                 picture.Location = new Point(middle, page.CurrentAddedY);
+                page.CurrentAddedY += picture.Height + VelsanixUtil.GetScaledDistance(5, true);
                 picture.Image = bm;
                 page.Controls.Add(picture);
                 return picture;
@@ -322,6 +323,7 @@ namespace VelsaNix.Utilities
                 comboBox.Items.Add(sCurrItem);
 
             comboBox.Location = new Point(page.CurrentAddedX + 40, page.CurrentAddedY);
+            page.CurrentAddedY += comboBox.Height + VelsanixUtil.GetScaledDistance(5, true);
             comboBox.Width = page.Width - VelsanixUtil.GetScaledDistance(50, false) - 20;
             comboBox.Tag = bAction;
             comboBox.SelectedIndexChanged += new EventHandler(Item_Click);

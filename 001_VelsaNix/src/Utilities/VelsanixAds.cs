@@ -72,10 +72,8 @@ namespace VelsaNix.Utilities
 				// loop.
 				foreach (AdsData ads in m_lsAds.ToArray())
 				{
-					// Only the seconds fields are compared, so the difference lies between -59 and
-					// 59 and wraps each minute. For example, received at :50 and now :05 gives
-					// -45.
-					long timediff = DateTime.Now.Second - ads.ReceivedTime.Second;
+					// Whole seconds since the ad arrived.
+					long timediff = (long)(DateTime.Now - ads.ReceivedTime).TotalSeconds;
 					if (timediff > ads.AppearTime)
 					{
 						m_lsAds.Remove(ads);

@@ -221,9 +221,10 @@ namespace VelsaNix.Utilities
             get
             {
                 string s = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName);
-                // The result always ends with a backslash, so callers can append file names
-                // directly.
-                return s.EndsWith("\\") ? s : s + "\\";
+                // The result always ends with the directory separator (a backslash on the device),
+                // so callers can append file names directly; files written by native code (GDI+)
+                // land there too.
+                return s.EndsWith(Path.DirectorySeparatorChar.ToString()) ? s : s + Path.DirectorySeparatorChar;
             }
         }
         public static BuddyViewStyle BuddyListStyle

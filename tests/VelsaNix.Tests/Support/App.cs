@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -28,6 +29,9 @@ namespace VelsaNix.Tests.Support
 
         /// <summary>"caption|text" of every MessageBox the program showed, in order.</summary>
         public static readonly List<string> Dialogs = new List<string>();
+
+        /// <summary>Exceptions thrown on the UI thread (first chance, also the ones the program catches), for failure messages.</summary>
+        public static readonly List<string> Errors = new List<string>();
 
         /// <summary>Answers for the next MessageBoxes; when empty, OK or Yes is chosen.</summary>
         public static readonly Queue<DialogResult> Answers = new Queue<DialogResult>();
@@ -126,6 +130,11 @@ namespace VelsaNix.Tests.Support
                 throw new InvalidOperationException("use App.Run(() => ...) for a test that drives the program");
             if (m_Main == null)
             {
+                AppDomain.CurrentDomain.FirstChanceException += (o, e) =>
+                {
+                    if (Thread.CurrentThread == m_UiThread)
+                        lock (Errors) Errors.Add(e.Exception.GetType().Name + ": " + e.Exception.Message + " @ " + string.Join(" | ", new StackTrace(1, false).ToString().Split('\n').Skip(1).Take(4)));
+                };
                 m_Main = new frmMain();
                 m_Main.Show();
                 m_ModalTimer = new System.Windows.Forms.Timer();
@@ -141,10 +150,22 @@ namespace VelsaNix.Tests.Support
         {
             Start();
             if (Page<VelsanixBuddyPage>() != null)
-                Logout();
+            {
+                try { Logout(); }
+                catch (Exception) { }
+            }
             if (Connected)
                 CNetwork.GetInstance(NetworkInstance.Velsanix).CloseConnection(true);
-            WaitFor(() => Page<VelsanixLoginPage>() != null, 5000);
+            if (!WaitFor(() => Page<VelsanixLoginPage>() != null, 3000))
+            {
+                // After a failed test: what the program does when the connection is lost.
+                foreach (TabPage p in Pages<TabPage>())
+                {
+                    try { ((IVelsanixPage)p).ClosePage(); }
+                    catch (Exception) { Tabs.TabPages.Remove(p); }
+                }
+                VelsanixUtil.AddTabPage(Tabs, VelsanixLoginPage.GetInstance());
+            }
             Pump(100);
             Dialogs.Clear();
             Answers.Clear();
@@ -229,6 +250,8 @@ namespace VelsaNix.Tests.Support
             int dialogs = Dialogs.Count;
             Click(Field<Control>(page, "btnLogIn"));
             WaitFor(() => Page<VelsanixBuddyPage>() != null || Dialogs.Count > dialogs, ms);
+            // The messages that follow LOGIN_OK (lists, services, pages the server opens) settle.
+            Pump(800);
             return Page<VelsanixBuddyPage>() != null;
         }
 

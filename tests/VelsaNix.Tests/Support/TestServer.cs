@@ -66,6 +66,7 @@ namespace VelsaNix.Tests.Support
             psi.UseShellExecute = false;
             psi.RedirectStandardOutput = true;
             psi.RedirectStandardError = true;
+            psi.RedirectStandardInput = true;
             m_Process = new Process();
             m_Process.StartInfo = psi;
             m_Process.OutputDataReceived += OnOutput;
@@ -94,7 +95,10 @@ namespace VelsaNix.Tests.Support
             }
         }
 
-        /// <summary>Kills the server process (the connection-lost job); Start(Port) brings it back.</summary>
+        /// <summary>
+        /// Stops the server with "quit" on its input (it resets every connection: the connection-lost
+        /// job), killing it if it does not end; Start(Port) brings it back.
+        /// </summary>
         public void Stop()
         {
             if (m_Process == null) return;
@@ -102,7 +106,9 @@ namespace VelsaNix.Tests.Support
             {
                 if (!m_Process.HasExited)
                 {
-                    m_Process.Kill();
+                    m_Process.StandardInput.WriteLine("quit");
+                    if (!m_Process.WaitForExit(5000))
+                        m_Process.Kill();
                     m_Process.WaitForExit(5000);
                 }
             }
@@ -133,10 +139,20 @@ namespace VelsaNix.Tests.Support
             return Log.Contains(text);
         }
 
-        /// <summary>Text of the accounts file as the server saved it.</summary>
+        /// <summary>Text of the accounts file as the server saved it (read again while a save has it empty).</summary>
         public string Accounts
         {
-            get { return File.ReadAllText(Path.Combine(DataFolder, "accounts.txt")); }
+            get
+            {
+                string text = "";
+                for (int i = 0; i < 50 && text.Length == 0; i++)
+                {
+                    try { text = File.ReadAllText(Path.Combine(DataFolder, "accounts.txt")); }
+                    catch (IOException) { }
+                    if (text.Length == 0) Thread.Sleep(20);
+                }
+                return text;
+            }
         }
 
         private void OnOutput(object sender, DataReceivedEventArgs e)
