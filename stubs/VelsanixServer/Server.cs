@@ -662,6 +662,17 @@ namespace VelsanixServer
 				s.Send(BuddyListMessage(a));
 			s.Send(Msg(56, CMD_CHAT, sum));
 			s.Send(OnlineListMessage(a));
+			// Each buddy's avatar ids, after the list, so the program asks for the pictures.
+			foreach (Group g in a.Groups)
+				foreach (string b in g.Buddies)
+				{
+					Account ba = m_accounts.Find(b);
+					if (ba == null || ba.Avatar.Count == 0) continue;
+					Message bav = Msg(ONLINE_CHANGE, CMD_ADD_FRIEND, b, ba.Avatar.Count);
+					foreach (int item in ba.Avatar)
+						Write(bav, item);
+					s.Send(bav);
+				}
 			foreach (string[] r in a.Requests)
 				s.Send(Msg(ADD_FRIEND_REQUEST, CMD_ADD_FRIEND, r[0]));
 			a.Requests.Clear();

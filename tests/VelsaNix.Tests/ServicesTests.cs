@@ -259,6 +259,33 @@ namespace VelsaNix.Tests
         }
 
         [Fact]
+        public void BuddyAvatar_IdsAtLogIn_PictureSaved_ShownBesideTheSelectedBuddy()
+        {
+            Run(server =>
+            {
+                System.Collections.Hashtable images = App.Field<System.Collections.Hashtable>(ImageManager, "images");
+                images.Clear();
+                File.Delete(VelsanixUtil.CurrentPath + "Avarta\\img2");
+                Assert.True(App.Login("alice", "alice"));
+
+                // bob's avatar items (-1, 0, 0, 2) come after the list: picture 2 is asked for and saved.
+                ListBoxPlus list = App.Field<ListBoxPlus>(VelsanixBuddyPage.GetInstance(), "lstBuddies");
+                Func<int> bobRow = () => { for (int i = 0; i < list.Items.Count; i++) if (list.Items[i] is Buddy && ((Buddy)list.Items[i]).Nick == "bob" && ((Buddy)list.Items[i]).avatar.Length == 4) return i; return -1; };
+                Assert.True(App.WaitFor(() => bobRow() >= 0, 5000), server.Log);
+                Assert.True(App.WaitFor(() => images[2] != null && images[2] != App.Field<System.Drawing.Image>(ImageManager, "defaultImage"), 5000), server.Log);
+                Assert.True(File.Exists(VelsanixUtil.CurrentPath + "Avarta\\img2"));
+
+                // Selecting bob's row: the row carries his ids and the picture shows beside it.
+                list.SelectedIndex = bobRow();
+                list.UpdateSelectedItem();
+                App.Pump(100);
+                Assert.Equal(new[] { -1, 0, 0, 2 }, App.Field<BuddyPlus>(list, "buddy").Avarta);
+                System.Drawing.Image shown = App.Field<PictureBox>(VelsanixBuddyPage.GetInstance(), "picAvatar").Image;
+                Assert.Equal(new System.Drawing.Size(50, 120), shown.Size);
+            });
+        }
+
+        [Fact]
         public void ImageManager_AsksOnce_KeepsInMemoryAndOnDisk_MissingPictureGivesDefault()
         {
             Run(server =>

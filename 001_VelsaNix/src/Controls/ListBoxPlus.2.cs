@@ -241,9 +241,6 @@ namespace VelsaNix.Controls
 
           buddy.SelectedChanged(true);
           buddy.Visible = true;
-          
-          // set avarta
-          buddy.Avarta = ((Buddy)item).avatar;
         }
       }
       base.OnSelectedIndexChanged(e);
@@ -480,8 +477,6 @@ namespace VelsaNix.Controls
           buddy.RealName = ((Buddy)item).RealName;
           buddy.StatusString = ((Buddy)item).StatusString;
           buddy.Data = ((Buddy)item).Data;
-          // set the avarta
-          buddy.Avarta = ((Buddy)item).avatar;
 
           if (group.Visible)
           {

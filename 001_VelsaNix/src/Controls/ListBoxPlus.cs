@@ -270,6 +270,9 @@ namespace VelsaNix.Controls
                     buddy.SelectedChanged(true);
 
                     buddy.Visible = true;
+
+                    // set avarta
+                    buddy.Avarta = ((Buddy)item).avatar;
                 }
             }
             base.OnSelectedIndexChanged(e);
@@ -550,6 +553,8 @@ namespace VelsaNix.Controls
                     buddy.PhoneNumber = ((Buddy)item).PhoneNumber;
                     buddy.RealName = ((Buddy)item).RealName;
                     buddy.StatusString = ((Buddy)item).StatusString;
+                    // set the avarta
+                    buddy.Avarta = ((Buddy)item).avatar;
 
                     if (group.Visible)
                     {

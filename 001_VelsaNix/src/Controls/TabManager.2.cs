@@ -515,12 +515,20 @@ namespace VelsaNix.Controls
         /// </summary>
         private BuddyList MyBuddyList;
         /// <summary>
-        /// The username is not checked, so every avatar change is stored as the host avatar.
+        /// The host's avatar is stored as HostAvarta; another user's goes to that buddy in the list.
         /// </summary>
         public void onChangeAvatarOf(string username, int[] avatar)
         {
-            HostAvarta = avatar;
             var bdList = VelsanixBuddyPage.GetInstance();
+            if (!string.Equals(username, VelsanixUtil.HostUser, StringComparison.OrdinalIgnoreCase))
+            {
+                bdList.Invoke((MethodInvoker)delegate {
+                    Buddy b = bdList.BuddyList == null ? null : bdList.BuddyList.getBuddy(username);
+                    if (b != null) { b.avatar = avatar; bdList.OnUpdateBuddyStatusString(b, null); }
+                });
+                return;
+            }
+            HostAvarta = avatar;
             bdList.Invoke(new EventHandler(bdList.onChangeAvatarOf), avatar, null);
 
 
