@@ -7,6 +7,7 @@ using VelsaNix.Data;
 using VelsaNix.Networking;
 using VelsaNix.Services;
 using VelsaNix.Tests.Support;
+using static VelsaNix.Tests.Support.Jobs;
 using VelsaNix.Utilities;
 using Xunit;
 using Message = VelsaNix.Networking.Message;
@@ -21,18 +22,6 @@ namespace VelsaNix.Tests
     public class CaroTests
     {
         #region Helpers
-        private static string Res(string key)
-        {
-            return VelsanixUtil.GetResString(key);
-        }
-
-        private static Message Got(Peer peer, int type, int cmd, TestServer server)
-        {
-            Message m = peer.Expect(type, cmd);
-            Assert.True(m != null, "no (" + type + "," + cmd + ") for " + peer.User + "\n" + server.Log);
-            return m;
-        }
-
         private static string Str(Message m)
         {
             return SerializerHelper.ReadString(m.Data);
@@ -150,25 +139,11 @@ namespace VelsaNix.Tests
 
         private static void Run(Action<TestServer> body)
         {
-            App.Run(() =>
+            Jobs.Run(server =>
             {
-                using (TestServer server = new TestServer())
-                {
-                    App.Reset();
-                    try
-                    {
-                        App.ClearCache("alice");
-                        Assert.True(App.Login("alice", "alice"));
-                        body(server);
-                    }
-                    catch
-                    {
-                        try { App.Reset(); }
-                        catch (Exception) { }
-                        throw;
-                    }
-                    App.Reset();
-                }
+                App.ClearCache("alice");
+                Assert.True(App.Login("alice", "alice"));
+                body(server);
             });
         }
         #endregion

@@ -6,6 +6,7 @@ using VelsaNix.Controls;
 using VelsaNix.Handlers;
 using VelsaNix.Networking;
 using VelsaNix.Tests.Support;
+using static VelsaNix.Tests.Support.Jobs;
 using VelsaNix.Utilities;
 using Xunit;
 using Message = VelsaNix.Networking.Message;
@@ -20,11 +21,6 @@ namespace VelsaNix.Tests
     public class ConferenceTests
     {
         #region Helpers
-        private static string Res(string key)
-        {
-            return VelsanixUtil.GetResString(key);
-        }
-
         private static string Text(ChatPage page)
         {
             StringBuilder sb = new StringBuilder();
@@ -44,9 +40,7 @@ namespace VelsaNix.Tests
 
         private static Message Got(Peer peer, int type, TestServer server)
         {
-            Message m = peer.Expect(type, 1000);
-            Assert.True(m != null, "no (" + type + ",1000) for " + peer.User + "\n" + server.Log);
-            return m;
+            return Jobs.Got(peer, type, 1000, server);
         }
 
         private static string[] Strings(Message m, int n)
@@ -98,28 +92,6 @@ namespace VelsaNix.Tests
             return App.Page<VelsanixConfChatPage>();
         }
 
-        private static void Run(Action<TestServer> body)
-        {
-            App.Run(() =>
-            {
-                using (TestServer server = new TestServer())
-                {
-                    App.Reset();
-                    try
-                    {
-                        body(server);
-                    }
-                    catch
-                    {
-                        // Back to the login page for the next test; the body's failure is the one reported.
-                        try { App.Reset(); }
-                        catch (Exception) { }
-                        throw;
-                    }
-                    App.Reset();
-                }
-            });
-        }
         #endregion
 
         #region Jobs

@@ -7,6 +7,7 @@ using VelsaNix.Controls;
 using VelsaNix.Data;
 using VelsaNix.Networking;
 using VelsaNix.Tests.Support;
+using static VelsaNix.Tests.Support.Jobs;
 using VelsaNix.Utilities;
 using Xunit;
 using Message = VelsaNix.Networking.Message;
@@ -21,11 +22,6 @@ namespace VelsaNix.Tests
     public class ContactsTests
     {
         #region Helpers
-        private static string Res(string key)
-        {
-            return VelsanixUtil.GetResString(key);
-        }
-
         private static ListBoxPlus BuddyList
         {
             get { return App.Field<ListBoxPlus>(VelsanixBuddyPage.GetInstance(), "lstBuddies"); }
@@ -101,13 +97,6 @@ namespace VelsaNix.Tests
             return App.Dialogs.Any(d => d.EndsWith("|" + text));
         }
 
-        private static Message Got(Peer peer, int type, int cmd, TestServer server)
-        {
-            Message m = peer.Expect(type, cmd);
-            Assert.True(m != null, "no (" + type + "," + cmd + ") for " + peer.User + "\n" + server.Log);
-            return m;
-        }
-
         private static void Login(string user, string password)
         {
             App.ClearCache(user);
@@ -115,27 +104,6 @@ namespace VelsaNix.Tests
             Assert.True(App.WaitFor(() => Rows().Count > 0, 5000), "empty list");
         }
 
-        private static void Run(Action<TestServer> body)
-        {
-            App.Run(() =>
-            {
-                using (TestServer server = new TestServer())
-                {
-                    App.Reset();
-                    try
-                    {
-                        body(server);
-                    }
-                    catch
-                    {
-                        try { App.Reset(); }
-                        catch (Exception) { }
-                        throw;
-                    }
-                    App.Reset();
-                }
-            });
-        }
         #endregion
 
         #region Add a friend

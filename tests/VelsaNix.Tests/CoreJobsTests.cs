@@ -10,6 +10,7 @@ using VelsaNix.Controls;
 using VelsaNix.Data;
 using VelsaNix.Networking;
 using VelsaNix.Tests.Support;
+using static VelsaNix.Tests.Support.Jobs;
 using VelsaNix.Utilities;
 using Xunit;
 using Message = VelsaNix.Networking.Message;
@@ -23,11 +24,6 @@ namespace VelsaNix.Tests
     public class CoreJobsTests
     {
         #region Helpers
-        private static string Res(string key)
-        {
-            return VelsanixUtil.GetResString(key);
-        }
-
         private static ListBoxPlus BuddyList
         {
             get { return App.Field<ListBoxPlus>(VelsanixBuddyPage.GetInstance(), "lstBuddies"); }
@@ -68,14 +64,6 @@ namespace VelsaNix.Tests
             App.Pump();
         }
 
-        /// <summary>The frame the peer must get (the server log tells why when it does not come).</summary>
-        private static Message Got(Peer peer, int type, int cmd, TestServer server)
-        {
-            Message m = peer.Expect(type, cmd);
-            Assert.True(m != null, "no (" + type + "," + cmd + ") for " + peer.User + "\n" + server.Log);
-            return m;
-        }
-
         /// <summary>Logs in through the login page; on failure the dialogs, pages and server log tell why.</summary>
         private static void LogIn(TestServer server, string user, bool invisible = false)
         {
@@ -84,28 +72,6 @@ namespace VelsaNix.Tests
                 + "; dialogs " + string.Join(" / ", App.Dialogs) + "\n" + server.Log + string.Join("\n", App.Errors));
         }
 
-        private static void Run(Action<TestServer> body)
-        {
-            App.Run(() =>
-            {
-                using (TestServer server = new TestServer())
-                {
-                    App.Reset();
-                    try
-                    {
-                        body(server);
-                    }
-                    catch
-                    {
-                        // Back to the login page for the next test; the body's failure is the one reported.
-                        try { App.Reset(); }
-                        catch (Exception) { }
-                        throw;
-                    }
-                    App.Reset();
-                }
-            });
-        }
         #endregion
 
         #region Log in

@@ -6,6 +6,7 @@ using VelsaNix.Controls;
 using VelsaNix.Data;
 using VelsaNix.Networking;
 using VelsaNix.Tests.Support;
+using static VelsaNix.Tests.Support.Jobs;
 using VelsaNix.Utilities;
 using Xunit;
 using Message = VelsaNix.Networking.Message;
@@ -58,27 +59,6 @@ namespace VelsaNix.Tests
             Assert.True(App.WaitFor(() => VelsanixDatingPage.HasFriendList, 5000), "the dating page stays waiting");
         }
 
-        private static void Run(Action<TestServer> body)
-        {
-            App.Run(() =>
-            {
-                using (TestServer server = new TestServer())
-                {
-                    App.Reset();
-                    try
-                    {
-                        body(server);
-                    }
-                    catch
-                    {
-                        try { App.Reset(); }
-                        catch (Exception) { }
-                        throw;
-                    }
-                    App.Reset();
-                }
-            });
-        }
         #endregion
 
         #region Jobs

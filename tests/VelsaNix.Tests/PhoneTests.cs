@@ -8,6 +8,7 @@ using GDIPlusLib.ControlPlus;
 using VelsaNix.Controls;
 using VelsaNix.Data;
 using VelsaNix.Tests.Support;
+using static VelsaNix.Tests.Support.Jobs;
 using VelsaNix.Utilities;
 using Xunit;
 
@@ -21,11 +22,6 @@ namespace VelsaNix.Tests
     public class PhoneTests
     {
         #region Helpers
-        private static string Res(string key)
-        {
-            return VelsanixUtil.GetResString(key);
-        }
-
         /// <summary>The device log of this test process (the stand-in reads the variable at each call).</summary>
         private static readonly string m_Log = Path.Combine(Path.GetTempPath(), "velsanix-device-" + System.Diagnostics.Process.GetCurrentProcess().Id + ".log");
 
@@ -307,23 +303,5 @@ namespace VelsaNix.Tests
         }
         #endregion
 
-        private static void Run(Action<TestServer> body)
-        {
-            App.Run(() =>
-            {
-                using (TestServer server = new TestServer())
-                {
-                    App.Reset();
-                    try
-                    {
-                        body(server);
-                    }
-                    finally
-                    {
-                        App.Reset();
-                    }
-                }
-            });
-        }
     }
 }

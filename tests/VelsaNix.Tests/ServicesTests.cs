@@ -10,6 +10,7 @@ using VelsaNix.Controls;
 using VelsaNix.Data;
 using VelsaNix.Networking;
 using VelsaNix.Tests.Support;
+using static VelsaNix.Tests.Support.Jobs;
 using VelsaNix.Utilities;
 using Xunit;
 using Message = VelsaNix.Networking.Message;
@@ -23,11 +24,6 @@ namespace VelsaNix.Tests
     public class ServicesTests
     {
         #region Helpers
-        private static string Res(string key)
-        {
-            return VelsanixUtil.GetResString(key);
-        }
-
         private static Type ImageManager
         {
             get { return typeof(TabManager).Assembly.GetType("VelsaNix.Controls.ImageManager"); }
@@ -64,27 +60,6 @@ namespace VelsaNix.Tests
             return n;
         }
 
-        private static void Run(Action<TestServer> body)
-        {
-            App.Run(() =>
-            {
-                using (TestServer server = new TestServer())
-                {
-                    App.Reset();
-                    try
-                    {
-                        body(server);
-                    }
-                    catch
-                    {
-                        try { App.Reset(); }
-                        catch (Exception) { }
-                        throw;
-                    }
-                    App.Reset();
-                }
-            });
-        }
         #endregion
 
         #region VServices

@@ -9,6 +9,7 @@ using VelsaNix.Controls;
 using VelsaNix.Data;
 using VelsaNix.Networking;
 using VelsaNix.Tests.Support;
+using static VelsaNix.Tests.Support.Jobs;
 using VelsaNix.Utilities;
 using Xunit;
 using Message = VelsaNix.Networking.Message;
@@ -23,11 +24,6 @@ namespace VelsaNix.Tests
     public class YahooTests
     {
         #region Helpers
-        private static string Res(string key)
-        {
-            return VelsanixUtil.GetResString(key);
-        }
-
         private static string B64(string s)
         {
             return Convert.ToBase64String(Encoding.UTF8.GetBytes(s));
@@ -68,13 +64,6 @@ namespace VelsaNix.Tests
             Peer peer = Peer.LoggedIn(server.Port, user, user);
             PeerYahooLogin(peer, id, password, server);
             return peer;
-        }
-
-        private static Message Got(Peer peer, int type, int cmd, TestServer server)
-        {
-            Message m = peer.Expect(type, cmd);
-            Assert.True(m != null, "no (" + type + "," + cmd + ") for " + peer.User + "\n" + server.Log);
-            return m;
         }
 
         /// <summary>Rows of the Yahoo list as shown: "[group]" or "nick:status:status text".</summary>
@@ -134,25 +123,11 @@ namespace VelsaNix.Tests
 
         private static void Run(Action<TestServer> body)
         {
-            App.Run(() =>
+            Jobs.Run(server =>
             {
-                using (TestServer server = new TestServer())
-                {
-                    App.Reset();
-                    ClearYahooCache("yalice");
-                    try
-                    {
-                        Assert.True(App.Login("alice", "alice"), server.Log);
-                        body(server);
-                    }
-                    catch
-                    {
-                        try { App.Reset(); }
-                        catch (Exception) { }
-                        throw;
-                    }
-                    App.Reset();
-                }
+                ClearYahooCache("yalice");
+                Assert.True(App.Login("alice", "alice"), server.Log);
+                body(server);
             });
         }
         #endregion

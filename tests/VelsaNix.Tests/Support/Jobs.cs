@@ -1,0 +1,54 @@
+using System;
+using VelsaNix.Utilities;
+using Xunit;
+using Message = VelsaNix.Networking.Message;
+
+namespace VelsaNix.Tests.Support
+{
+    /// <summary>
+    /// What the job tests share (import with `using static`): a run against a fresh server, the
+    /// program's resource texts, and a frame a peer must get.
+    /// </summary>
+    public static class Jobs
+    {
+        /// <summary>
+        /// Runs the body on the program's UI thread against a fresh server; the program is at its
+        /// login page before and after, also when the body fails.
+        /// </summary>
+        public static void Run(Action<TestServer> body)
+        {
+            App.Run(() =>
+            {
+                using (TestServer server = new TestServer())
+                {
+                    App.Reset();
+                    try
+                    {
+                        body(server);
+                    }
+                    catch
+                    {
+                        // Back to the login page for the next test; the body's failure is the one reported.
+                        try { App.Reset(); }
+                        catch (Exception) { }
+                        throw;
+                    }
+                    App.Reset();
+                }
+            });
+        }
+
+        public static string Res(string key)
+        {
+            return VelsanixUtil.GetResString(key);
+        }
+
+        /// <summary>The first frame of that kind the peer gets; fails with the server's log when none comes.</summary>
+        public static Message Got(Peer peer, int type, int cmd, TestServer server)
+        {
+            Message m = peer.Expect(type, cmd);
+            Assert.True(m != null, "no (" + type + "," + cmd + ") for " + peer.User + "\n" + server.Log);
+            return m;
+        }
+    }
+}
