@@ -13,7 +13,7 @@
 //   pending carol           friend requests this user sent and that are not answered yet
 //   request dave<TAB>Friends         friend requests to this user not yet delivered (asker, group)
 //   blacklist eve
-//   avatar 0<TAB>...        avatar item ints (ImageBox layout), if any
+//   avatar -1<TAB>0<TAB>0<TAB>-389545983   avatar item ints (ImageBox: colour, 0, 0, then x << 24 | y << 16 | picture id)
 //   offline bob<TAB>time<TAB>text    queued offline message (\t, \n and \\ escaped in text)
 using System;
 using System.Collections.Generic;

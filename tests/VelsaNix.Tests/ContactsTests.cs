@@ -221,6 +221,7 @@ namespace VelsaNix.Tests
                 GroupMenu("Pals", "mnuRename");
                 Submit("Mates");
                 Assert.Contains("[Mates]", Rows());
+                Assert.Equal("Mates", App.Field<GroupPlus>(BuddyList, "group").GroupName);
 
                 // A group with buddies is not deleted.
                 GroupMenu("Friends", "mnuDelete");

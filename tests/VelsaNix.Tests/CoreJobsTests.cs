@@ -193,15 +193,16 @@ namespace VelsaNix.Tests
                     Assert.Equal(new[] { "[Friends]", "bob:1:busy", "carol:0:", "[Work]" }, Rows());
                     App.Field<MenuItem>(VelsanixBuddyPage.GetInstance(), "mnuContactsShowOffline").PerformClick();
                     Assert.Equal(new[] { "[Friends]", "bob:1:busy", "[Work]" }, Rows());
-                    App.Field<MenuItem>(VelsanixBuddyPage.GetInstance(), "mnuContactsShowOffline").PerformClick();
 
-                    // Carol comes online, bob goes offline, while the list is shown.
+                    // Carol comes online, bob goes offline, while only online buddies are shown.
                     using (Peer carol = Peer.LoggedIn(server.Port, "carol", "carol"))
                     {
-                        Assert.True(App.WaitFor(() => Rows().Contains("carol:1:"), 5000));
+                        Assert.True(App.WaitFor(() => Rows().Contains("carol:1:"), 5000), string.Join(",", Rows()));
                         bob.Logout();
-                        Assert.True(App.WaitFor(() => Rows().Contains("bob:0:busy") || Rows().Contains("bob:0:"), 5000), string.Join(",", Rows()));
+                        Assert.True(App.WaitFor(() => !Rows().Any(r => r.StartsWith("bob:")), 5000), string.Join(",", Rows()));
                     }
+                    App.Field<MenuItem>(VelsanixBuddyPage.GetInstance(), "mnuContactsShowOffline").PerformClick();
+                    Assert.True(App.WaitFor(() => Rows().Contains("bob:0:busy") || Rows().Contains("bob:0:"), 5000), string.Join(",", Rows()));
 
                     // Collapse Friends with a tap on its header.
                     BuddyList.SelectedIndex = 0;
@@ -367,6 +368,9 @@ namespace VelsaNix.Tests
                 Assert.Null(App.Page<VelsanixBuddyPage>());
                 Assert.False(App.Connected);
                 Assert.Contains(Application.OpenForms.Cast<Form>(), f => f is frmNotification && f.Visible);
+                // The server is back: logging in works again.
+                server.Start(server.Port);
+                LogIn(server, "alice");
             });
         }
         #endregion

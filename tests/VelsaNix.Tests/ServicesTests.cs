@@ -132,13 +132,14 @@ namespace VelsaNix.Tests
                     typeof(VelsanixAds).GetField("m_imgBk", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
                     Assert.Equal(new System.Drawing.Size(240, 294), VelsanixAds.BackgroundImage.Size);
 
-                    // The inline ad is the first line of a new chat page.
+                    // The inline ad is the first line of a new chat page; the bad words are masked.
                     using (Peer bob = Peer.LoggedIn(server.Port, "bob", "bob"))
                     {
-                        bob.Chat("alice", "hi");
+                        bob.Chat("alice", "hi, that movie was crap");
                         Assert.True(App.WaitFor(() => App.Page<VelsanixChatPage>() != null, 5000), "no chat page");
                         ChatBoxPlus box = App.Field<ChatBoxPlus>(App.Page<VelsanixChatPage>(), "chatBox");
                         Assert.StartsWith("Tip: Menu > VServices has a weather bot", Text(box));
+                        Assert.True(App.WaitFor(() => Text(box).EndsWith("bob: hi, that movie was ***"), 5000), Text(box));
                     }
                 }
                 finally
@@ -185,7 +186,7 @@ namespace VelsaNix.Tests
                 File.Delete(VelsanixUtil.CurrentPath + "Avarta\\img1");
                 Assert.True(App.Login("alice", "alice"));
 
-                // My avatar items (-1, 0, 0, 1) came at log in: picture 1 is asked for and saved.
+                // My avatar items (white, 0, 0, picture 1 at x -24 y -56) came at log in: picture 1 is asked for and saved.
                 Assert.True(App.WaitFor(() => images[1] != null && images[1] != App.Field<System.Drawing.Image>(ImageManager, "defaultImage"), 5000), server.Log);
                 Assert.True(File.Exists(VelsanixUtil.CurrentPath + "Avarta\\img1"));
 
@@ -196,8 +197,12 @@ namespace VelsaNix.Tests
                     Assert.True(App.WaitFor(() => App.Page<VelsanixChatPage>() != null, 5000));
                     VelsanixChatPage chat = App.Page<VelsanixChatPage>();
                     ImageBox mine = App.Field<ImageBox>(chat, "MyAvarta");
-                    Assert.Equal(new[] { -1, 0, 0, 1 }, App.Field<int[]>(mine, "imgItems"));
+                    Assert.Equal(new[] { -1, 0, 0, -389545983 }, App.Field<int[]>(mine, "imgItems"));
                     Assert.Same(chat, mine.Parent);
+                    // The picture (a blue circle) is drawn inside the box.
+                    System.Drawing.Bitmap drawn = new System.Drawing.Bitmap(mine.Width, mine.Height);
+                    mine.DrawToBitmap(drawn, new System.Drawing.Rectangle(0, 0, mine.Width, mine.Height));
+                    Assert.Equal(System.Drawing.Color.FromArgb(0x33, 0x66, 0xCC), drawn.GetPixel(16, 12));
                     App.Tabs.SelectedTab = chat;
                     App.Pump(100);
                     bool shown = mine.Visible;
@@ -243,7 +248,7 @@ namespace VelsaNix.Tests
                 File.Delete(VelsanixUtil.CurrentPath + "Avarta\\img2");
                 Assert.True(App.Login("alice", "alice"));
 
-                // bob's avatar items (-1, 0, 0, 2) come after the list: picture 2 is asked for and saved.
+                // bob's avatar items (white, 0, 0, picture 2 at x -24 y -56) come after the list: picture 2 is asked for and saved.
                 ListBoxPlus list = App.Field<ListBoxPlus>(VelsanixBuddyPage.GetInstance(), "lstBuddies");
                 Func<int> bobRow = () => { for (int i = 0; i < list.Items.Count; i++) if (list.Items[i] is Buddy && ((Buddy)list.Items[i]).Nick == "bob" && ((Buddy)list.Items[i]).avatar.Length == 4) return i; return -1; };
                 Assert.True(App.WaitFor(() => bobRow() >= 0, 5000), server.Log);
@@ -254,9 +259,11 @@ namespace VelsaNix.Tests
                 list.SelectedIndex = bobRow();
                 list.UpdateSelectedItem();
                 App.Pump(100);
-                Assert.Equal(new[] { -1, 0, 0, 2 }, App.Field<BuddyPlus>(list, "buddy").Avarta);
-                System.Drawing.Image shown = App.Field<PictureBox>(VelsanixBuddyPage.GetInstance(), "picAvatar").Image;
-                Assert.Equal(new System.Drawing.Size(50, 120), shown.Size);
+                Assert.Equal(new[] { -1, 0, 0, -389545982 }, App.Field<BuddyPlus>(list, "buddy").Avarta);
+                PictureBox shown = App.Field<PictureBox>(VelsanixBuddyPage.GetInstance(), "picAvatar");
+                // His picture (an orange square) lies inside the 32x32 box.
+                Assert.Equal(new System.Drawing.Size(32, 32), shown.Size);
+                Assert.Equal(System.Drawing.Color.FromArgb(0xCC, 0x66, 0x33), ((System.Drawing.Bitmap)shown.Image).GetPixel(16, 16));
             });
         }
 

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
+using VelsaNix.Utilities;
 
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("VelsaNix.Tests")]
 
@@ -140,7 +141,7 @@ namespace VelsaNix.Controls
         {
             List<Run> msg = new List<Run>();
             this.AddText(msg, sNick + ": ", FontStyle.Bold, (iDirection == 1) ? Color.Blue : Color.Red, false);
-            this.AddText(msg, sMess, FontStyle.Regular, this.ForeColor, true);
+            this.AddText(msg, StringValidation.FilterBadWord(sMess), FontStyle.Regular, this.ForeColor, true);
             this.AddMessage(msg);
         }
 
@@ -151,7 +152,7 @@ namespace VelsaNix.Controls
         {
             List<Run> msg = new List<Run>();
             this.AddText(msg, sNick + " (" + sTime + "): ", FontStyle.Bold, Color.DarkRed, false);
-            this.AddText(msg, sMess, FontStyle.Regular, this.ForeColor, true);
+            this.AddText(msg, StringValidation.FilterBadWord(sMess), FontStyle.Regular, this.ForeColor, true);
             this.AddMessage(msg);
         }
 

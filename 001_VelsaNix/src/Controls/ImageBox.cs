@@ -46,8 +46,8 @@ namespace VelsaNix.Controls
 					// byte a signed Y offset, and the low 16 bits a signed image id. The
 					// arithmetic shifts keep the sign, so 0x02FE0005 gives addX 2, addY -2 and id
 					// 5.
-					int addX = imgItems[i]>>(8+8+16);
-					int addY = (imgItems[i] << 8)>>(8+8+16);
+					int addX = imgItems[i]>>(8+16);
+					int addY = (imgItems[i] << 8)>>(8+16);
 					short imageId = (short)((imgItems[i] << 16)>>16);
 
 					Image image = ImageManager.getImage(imageId);
@@ -117,8 +117,8 @@ namespace VelsaNix.Controls
 				g.DrawRectangle(new Pen(Color.Gray), 0, 0, image.Width - 1, image.Height);
 				for(int i = 3; i < imgItems.Length; i++)
 				{
-					int addX = imgItems[i]>>(8+8+16);
-					int addY = (imgItems[i] << 8)>>(8+8+16);
+					int addX = imgItems[i]>>(8+16);
+					int addY = (imgItems[i] << 8)>>(8+16);
 					short imageId = (short)((imgItems[i] << 16)>>16);
 
 					Image temp1 = ImageManager.getImage(imageId);

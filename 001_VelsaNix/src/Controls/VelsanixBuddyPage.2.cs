@@ -811,6 +811,7 @@ namespace VelsaNix.Controls {
                 if(resp != string.Empty && resp != m_sOldGroupName) {
                     if(m_lsBuddies.RenameGroup(m_sOldGroupName, resp)) {
                         lstBuddies.Invalidate();
+                        lstBuddies.UpdateSelectedItem();
                         VelsanixOutService.RenameGroup(m_sOldGroupName, resp);
                     }
                 }
@@ -1084,7 +1085,7 @@ namespace VelsaNix.Controls {
                 }
                 notification.Show(3000);
                 m_lsBuddies.ChangeBuddyStatus(b.Nick, b.Status);
-                lstBuddies.Invalidate();
+                lstBuddies.PopulateBuddyList(m_lsBuddies, mnuContactsShowOffline.Checked);
                 lstBuddies.UpdateSelectedItem();
             }
         }

@@ -441,7 +441,11 @@ namespace VelsaNix.Networking
 		{
 			int k = 0;
 			while (k < len) {
-				k += sock.Receive(dest, k, len - k, SocketFlags.None);
+				int n = sock.Receive(dest, k, len - k, SocketFlags.None);
+				// The server closed the connection: a lost connection, as a reset is.
+				if (n == 0)
+					throw new SocketException((int)SocketError.ConnectionReset);
+				k += n;
 			}
 		}
 

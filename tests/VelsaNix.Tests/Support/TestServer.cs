@@ -96,8 +96,8 @@ namespace VelsaNix.Tests.Support
         }
 
         /// <summary>
-        /// Stops the server with "quit" on its input (it resets every connection: the connection-lost
-        /// job), killing it if it does not end; Start(Port) brings it back.
+        /// Ends the server process, so that its connections close as at any end of the server (the
+        /// connection-lost job); Start(Port) brings it back.
         /// </summary>
         public void Stop()
         {
@@ -106,9 +106,7 @@ namespace VelsaNix.Tests.Support
             {
                 if (!m_Process.HasExited)
                 {
-                    m_Process.StandardInput.WriteLine("quit");
-                    if (!m_Process.WaitForExit(5000))
-                        m_Process.Kill();
+                    m_Process.Kill();
                     m_Process.WaitForExit(5000);
                 }
             }
