@@ -243,6 +243,7 @@ namespace VelsaNix.Tests
                     Config(LoginMenu("mnuOptionsConfig"), 2, 1, true, true);
                     Assert.Equal(ControlPlusData.ColorThemeOrchid, ControlPlusData.DrawColor);
                     Assert.Equal("en-AU", App.Page<VelsanixLoginPage>().Culture.Name);
+                    Assert.Equal("Dang nhap", App.Field<Control>(App.Page<VelsanixLoginPage>(), "btnLogIn").Text);
                     Assert.True(VelsanixUtil.NotificationVibrate);
 
                     Config(LoginMenu("mnuOptionsConfig"), 3, 2, false, false);

@@ -1,5 +1,10 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Resources;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using VelsaNix.Controls;
@@ -100,6 +105,23 @@ namespace VelsaNix.Tests
                 }
                 Assert.Empty(errors);
             });
+        }
+
+        /// <summary>
+        /// Each text of the two Vietnamese languages (en-AU without accents, en-CA with them) keeps
+        /// the placeholders and line breaks of its English text, or is the English text itself.
+        /// </summary>
+        [Fact]
+        public void EveryLanguageKeepsThePlaceholdersOfEachText()
+        {
+            ResourceManager texts = new ResourceManager("VelsaNix.Utilities.ResString", typeof(VelsanixUtil).Assembly);
+            Func<string, string> marks = s => string.Join(" ", Regex.Matches(s, @"\{\d+\}|\[nl\]").Cast<Match>().Select(m => m.Value).OrderBy(m => m));
+            foreach (DictionaryEntry text in texts.GetResourceSet(CultureInfo.InvariantCulture, true, false))
+            {
+                foreach (string culture in new[] { "en-AU", "en-CA" })
+                    Assert.Equal(marks((string)text.Value), marks(texts.GetString((string)text.Key, new CultureInfo(culture))));
+            }
+            Assert.Equal("Bạn đã bị ngắt kết nối.", texts.GetString("General_sDisconnected", new CultureInfo("en-CA")));
         }
     }
 }
