@@ -1086,7 +1086,6 @@ namespace VelsaNix.Controls {
                 notification.Show(3000);
                 m_lsBuddies.ChangeBuddyStatus(b.Nick, b.Status);
                 lstBuddies.PopulateBuddyList(m_lsBuddies, mnuContactsShowOffline.Checked);
-                lstBuddies.UpdateSelectedItem();
             }
         }
 
