@@ -142,10 +142,6 @@ namespace VelsaNix.Tests
             Jobs.Run(server =>
             {
                 App.ClearCache("alice");
-                // This test's server numbers its games from 1 again: a page an earlier test left in the
-                // program's registry (one asked for a denied view, or one a finish shown after its page
-                // closed brought back) would stand for this test's game of the same number.
-                VelsanixCaroPage.GetListCaroID().Clear();
                 Assert.True(App.Login("alice", "alice"));
                 body(server);
             });

@@ -29,31 +29,6 @@ namespace VelsaNix.Tests
             get { return App.Field<ListBoxPlus>(VelsanixBuddyPage.GetInstance(), "lstBuddies"); }
         }
 
-        /// <summary>Rows of the buddy list as shown: "[group]" or "nick:status:status text".</summary>
-        private static List<string> Rows()
-        {
-            List<string> rows = new List<string>();
-            foreach (SmartListItem item in BuddyList.Items)
-            {
-                if (item is Group) rows.Add("[" + ((Group)item).Name + "]");
-                else
-                {
-                    Buddy b = (Buddy)item;
-                    rows.Add(b.Nick + ":" + (int)b.Status + ":" + b.StatusString);
-                }
-            }
-            return rows;
-        }
-
-        private static string ChatText(VelsanixChatPage page)
-        {
-            StringBuilder sb = new StringBuilder();
-            foreach (List<ChatBoxPlus.Run> row in App.Field<ChatBoxPlus>(page, "chatBox").Rows)
-                foreach (ChatBoxPlus.Run run in row)
-                    sb.Append(run.Image != null ? "[img]" : run.Text);
-            return sb.ToString();
-        }
-
         private static void Select(string nick)
         {
             ListBoxPlus list = BuddyList;
@@ -189,20 +164,20 @@ namespace VelsaNix.Tests
                     App.ClearCache("alice");
                     LogIn(server, "alice");
                     // Offline buddies are shown at first; Show offline hides them and shows them again.
-                    Assert.True(App.WaitFor(() => Rows().Count == 4, 5000), string.Join(",", Rows()));
-                    Assert.Equal(new[] { "[Friends]", "bob:1:busy", "carol:0:", "[Work]" }, Rows());
+                    Assert.True(App.WaitFor(() => Rows(BuddyList).Count == 4, 5000), string.Join(",", Rows(BuddyList)));
+                    Assert.Equal(new[] { "[Friends]", "bob:1:busy", "carol:0:", "[Work]" }, Rows(BuddyList));
                     App.Field<MenuItem>(VelsanixBuddyPage.GetInstance(), "mnuContactsShowOffline").PerformClick();
-                    Assert.Equal(new[] { "[Friends]", "bob:1:busy", "[Work]" }, Rows());
+                    Assert.Equal(new[] { "[Friends]", "bob:1:busy", "[Work]" }, Rows(BuddyList));
 
                     // Carol comes online, bob goes offline, while only online buddies are shown.
                     using (Peer carol = Peer.LoggedIn(server.Port, "carol", "carol"))
                     {
-                        Assert.True(App.WaitFor(() => Rows().Contains("carol:1:"), 5000), string.Join(",", Rows()));
+                        Assert.True(App.WaitFor(() => Rows(BuddyList).Contains("carol:1:"), 5000), string.Join(",", Rows(BuddyList)));
                         bob.Logout();
-                        Assert.True(App.WaitFor(() => !Rows().Any(r => r.StartsWith("bob:")), 5000), string.Join(",", Rows()));
+                        Assert.True(App.WaitFor(() => !Rows(BuddyList).Any(r => r.StartsWith("bob:")), 5000), string.Join(",", Rows(BuddyList)));
                     }
                     App.Field<MenuItem>(VelsanixBuddyPage.GetInstance(), "mnuContactsShowOffline").PerformClick();
-                    Assert.True(App.WaitFor(() => Rows().Contains("bob:0:busy") || Rows().Contains("bob:0:"), 5000), string.Join(",", Rows()));
+                    Assert.True(App.WaitFor(() => Rows(BuddyList).Contains("bob:0:busy") || Rows(BuddyList).Contains("bob:0:"), 5000), string.Join(",", Rows(BuddyList)));
 
                     // Collapse Friends with a tap on its header.
                     BuddyList.SelectedIndex = 0;
@@ -210,7 +185,7 @@ namespace VelsaNix.Tests
                     GroupPlus header = App.Field<GroupPlus>(BuddyList, "group");
                     header.Status = GroupStatus.Collapsed;
                     App.Pump();
-                    Assert.Equal(new[] { "[Friends]", "[Work]" }, Rows());
+                    Assert.Equal(new[] { "[Friends]", "[Work]" }, Rows(BuddyList));
                     header.Status = GroupStatus.Normal;
                     App.Pump();
 
@@ -230,7 +205,7 @@ namespace VelsaNix.Tests
             {
                 App.ClearCache("alice");
                 LogIn(server, "alice");
-                App.WaitFor(() => Rows().Count > 0, 5000);
+                App.WaitFor(() => Rows(BuddyList).Count > 0, 5000);
                 int sum = VelsanixUtil.GetBuddyListCheckSum(0, "alice");
                 Assert.NotEqual(-1, sum);
                 App.Logout();
@@ -248,7 +223,7 @@ namespace VelsaNix.Tests
                 using (Peer bob = Peer.LoggedIn(server.Port, "bob", "bob"))
                 {
                     LogIn(server, "alice");
-                    Assert.True(App.WaitFor(() => Rows().Contains("bob:1:"), 5000), string.Join(",", Rows()));
+                    Assert.True(App.WaitFor(() => Rows(BuddyList).Contains("bob:1:"), 5000), string.Join(",", Rows(BuddyList)));
                     bob.Chat("alice", "still there?");
                     Assert.True(App.WaitFor(() => App.Page<VelsanixChatPage>() != null, 5000));
                     Assert.Contains("still there?", ChatText(App.Page<VelsanixChatPage>()));
@@ -271,7 +246,7 @@ namespace VelsaNix.Tests
                     using (Peer bob = Peer.LoggedIn(server.Port, "bob", "bob"))
                     {
                         LogIn(server, "alice");
-                        Assert.True(App.WaitFor(() => Rows().Contains("bob:1:"), 5000), string.Join(",", Rows()));
+                        Assert.True(App.WaitFor(() => Rows(BuddyList).Contains("bob:1:"), 5000), string.Join(",", Rows(BuddyList)));
 
                         // An incoming message opens the page by itself; not selected, so it vibrates.
                         Led led = App.Field<Led>(typeof(VelsanixUtil), "led");

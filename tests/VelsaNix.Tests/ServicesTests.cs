@@ -40,18 +40,6 @@ namespace VelsaNix.Tests
             File.WriteAllLines(Path.Combine(server.DataFolder, file), lines);
         }
 
-        /// <summary>The chat box's text, its wrapped rows joined again.</summary>
-        private static string Text(ChatBoxPlus box)
-        {
-            StringBuilder sb = new StringBuilder();
-            foreach (List<ChatBoxPlus.Run> row in box.Rows)
-            {
-                foreach (ChatBoxPlus.Run run in row)
-                    sb.Append(run.Image != null ? "[img]" : run.Text);
-            }
-            return sb.ToString();
-        }
-
         private static int CountOf(string text, string part)
         {
             int n = 0;
@@ -76,8 +64,7 @@ namespace VelsaNix.Tests
                 services.MenuItems[0].PerformClick();
                 Assert.True(App.WaitFor(() => App.Selected is VServicePage, 5000));
                 VServicePage page = (VServicePage)App.Selected;
-                ChatBoxPlus box = App.Field<ChatBoxPlus>(page, "chatBox");
-                Assert.Contains("Weather bot: type a city", Text(box));
+                Assert.Contains("Weather bot: type a city", ChatText(page));
 
                 Control input = App.Field<Control>(page, "txtChat");
                 input.Text = "   ";
@@ -87,10 +74,10 @@ namespace VelsaNix.Tests
 
                 input.Text = "Weather in Hanoi?";
                 App.Call(page, "SendMessage");
-                Assert.True(App.WaitFor(() => Text(box).Contains("Hanoi: 24 C"), 5000), Text(box));
+                Assert.True(App.WaitFor(() => ChatText(page).Contains("Hanoi: 24 C"), 5000), ChatText(page));
                 input.Text = "paris";
                 App.Call(page, "SendMessage");
-                Assert.True(App.WaitFor(() => Text(box).Contains("No forecast for \"paris\". Cities I know: hanoi, saigon, danang."), 5000), Text(box));
+                Assert.True(App.WaitFor(() => ChatText(page).Contains("No forecast for \"paris\". Cities I know: hanoi, saigon, danang."), 5000), ChatText(page));
                 Assert.Equal("1:2", App.Field<string>(page, "m_sStateID"));
             });
         }
@@ -137,9 +124,9 @@ namespace VelsaNix.Tests
                     {
                         bob.Chat("alice", "hi, that movie was crap");
                         Assert.True(App.WaitFor(() => App.Page<VelsanixChatPage>() != null, 5000), "no chat page");
-                        ChatBoxPlus box = App.Field<ChatBoxPlus>(App.Page<VelsanixChatPage>(), "chatBox");
-                        Assert.StartsWith("Tip: Menu > VServices has a weather bot", Text(box));
-                        Assert.True(App.WaitFor(() => Text(box).EndsWith("bob: hi, that movie was ***"), 5000), Text(box));
+                        VelsanixChatPage page = App.Page<VelsanixChatPage>();
+                        Assert.StartsWith("Tip: Menu > VServices has a weather bot", ChatText(page));
+                        Assert.True(App.WaitFor(() => ChatText(page).EndsWith("bob: hi, that movie was ***"), 5000), ChatText(page));
                     }
                 }
                 finally
@@ -341,7 +328,7 @@ namespace VelsaNix.Tests
                         VelsanixUtil.NotificationPopup = false;
                         seen.Clear();
                         bob.Chat("alice", "two");
-                        Assert.True(App.WaitFor(() => Text(App.Field<ChatBoxPlus>(App.Page<VelsanixChatPage>(), "chatBox")).Contains("two"), 5000));
+                        Assert.True(App.WaitFor(() => ChatText(App.Page<VelsanixChatPage>()).Contains("two"), 5000));
                         App.Pump(300);
                         Assert.DoesNotContain("led On", seen);
 
@@ -351,7 +338,7 @@ namespace VelsaNix.Tests
                         App.Tabs.SelectedTab = App.Page<VelsanixChatPage>();
                         seen.Clear();
                         bob.Chat("alice", "three");
-                        Assert.True(App.WaitFor(() => Text(App.Field<ChatBoxPlus>(App.Page<VelsanixChatPage>(), "chatBox")).Contains("three"), 5000));
+                        Assert.True(App.WaitFor(() => ChatText(App.Page<VelsanixChatPage>()).Contains("three"), 5000));
                         App.Pump(300);
                         Assert.DoesNotContain("led On", seen);
                         Assert.True(!seen.Contains("popup three"), App.Tabs.SelectedIndex + " " + string.Join(",", App.Tabs.TabPages.Cast<TabPage>().Select(t => t.GetType().Name + ":" + t.Text)));

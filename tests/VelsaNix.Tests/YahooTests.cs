@@ -66,29 +66,10 @@ namespace VelsaNix.Tests
             return peer;
         }
 
-        /// <summary>Rows of the Yahoo list as shown: "[group]" or "nick:status:status text".</summary>
-        private static List<string> Rows()
+        /// <summary>The Yahoo page's buddy list.</summary>
+        private static ListBoxPlus BuddyList
         {
-            List<string> rows = new List<string>();
-            foreach (SmartListItem item in App.Field<ListBoxPlus>(YahooBuddyPage.Instance, "lstBuddies").Items)
-            {
-                if (item is Group) rows.Add("[" + ((Group)item).Name + "]");
-                else
-                {
-                    Buddy b = (Buddy)item;
-                    rows.Add(b.Nick + ":" + (int)b.Status + ":" + b.StatusString);
-                }
-            }
-            return rows;
-        }
-
-        private static string ChatText(ChatPage page)
-        {
-            StringBuilder sb = new StringBuilder();
-            foreach (List<ChatBoxPlus.Run> row in App.Field<ChatBoxPlus>(page, "chatBox").Rows)
-                foreach (ChatBoxPlus.Run run in row)
-                    sb.Append(run.Image != null ? "[img]" : run.Text);
-            return sb.ToString();
+            get { return App.Field<ListBoxPlus>(YahooBuddyPage.Instance, "lstBuddies"); }
         }
 
         private static YahooChatPage ChatPageOf(string id)
@@ -140,9 +121,9 @@ namespace VelsaNix.Tests
             {
                 Assert.True(YahooLogin("yalice", "alice123"));
                 // Show offline (checked at first) lists bob in Friends while he is away; unchecked hides him.
-                Assert.Equal(new[] { "[Friends]", "ybob:0:" }, Rows());
+                Assert.Equal(new[] { "[Friends]", "ybob:0:" }, Rows(BuddyList));
                 Menu("mnuContactsShowOffline").PerformClick();
-                Assert.Equal(new[] { "[Friends]" }, Rows());
+                Assert.Equal(new[] { "[Friends]" }, Rows(BuddyList));
                 Menu("mnuContactsShowOffline").PerformClick();
                 using (Peer bob = YahooPeer(server, "bob", "ybob", "bob123"))
                 {
@@ -151,7 +132,7 @@ namespace VelsaNix.Tests
                     Assert.Equal(1, SerializerHelper.ReadInt(online.Data));
                     Assert.Equal(0, SerializerHelper.ReadInt(online.Data));
                     // alice sees bob come online.
-                    Assert.True(App.WaitFor(() => Rows().Contains("ybob:1:"), 5000), string.Join(",", Rows()));
+                    Assert.True(App.WaitFor(() => Rows(BuddyList).Contains("ybob:1:"), 5000), string.Join(",", Rows(BuddyList)));
 
                     // bob writes first: the chat page opens on the message.
                     bob.Send(3, 20, "ybob", "yalice", "hello alice");
@@ -177,7 +158,7 @@ namespace VelsaNix.Tests
 
                     // bob leaves Yahoo: alice sees it offline and writes to it.
                     bob.Send(28, 20, "ybob");
-                    Assert.True(App.WaitFor(() => Rows().Contains("ybob:0:"), 5000));
+                    Assert.True(App.WaitFor(() => Rows(BuddyList).Contains("ybob:0:"), 5000));
                     Say(page, "see you later");
                     Assert.True(server.WaitForLog("type=3 cmd=20", 3000));
                     App.Pump(300);
@@ -237,7 +218,7 @@ namespace VelsaNix.Tests
                 {
                     bob.Send(8, 20, "on the road");
                     Assert.True(YahooLogin("yalice", "alice123"));
-                    Assert.Equal(new[] { "[Friends]", "ybob:1:on the road" }, Rows());
+                    Assert.Equal(new[] { "[Friends]", "ybob:1:on the road" }, Rows(BuddyList));
 
                     Assert.NotNull(bob.Expect(5, 2));   // yalice came online
                     bob.Clear();
@@ -250,7 +231,7 @@ namespace VelsaNix.Tests
                     Assert.Equal("in a meeting", SerializerHelper.ReadString(m.Data));
 
                     bob.Send(8, 20, "back home");
-                    Assert.True(App.WaitFor(() => Rows().Contains("ybob:1:back home"), 5000), string.Join(",", Rows()));
+                    Assert.True(App.WaitFor(() => Rows(BuddyList).Contains("ybob:1:back home"), 5000), string.Join(",", Rows(BuddyList)));
                 }
             });
         }
@@ -305,7 +286,7 @@ namespace VelsaNix.Tests
                     Assert.Contains("contact|ycarol|Pals|yalice", data);
                     Assert.Contains("contact|yalice|Friends|ycarol", data);
                     // Added as the code does: offline in the chosen group, until its next status change.
-                    Assert.Contains("ycarol:0:", Rows());
+                    Assert.Contains("ycarol:0:", Rows(BuddyList));
 
                     // Add contact from the menu: ydan is offline, so the request waits for him.
                     App.OnDialog = f =>
@@ -315,8 +296,8 @@ namespace VelsaNix.Tests
                         App.Field<MenuItem>(f, "mnuAdd").PerformClick();
                     };
                     Menu("mnuContactsAddContact").PerformClick();
-                    Assert.Contains("[Work]", Rows());
-                    Assert.Contains("ydan:0:", Rows());
+                    Assert.Contains("[Work]", Rows(BuddyList));
+                    Assert.Contains("ydan:0:", Rows(BuddyList));
                     Assert.True(App.WaitFor(() => File.ReadAllText(Path.Combine(server.DataFolder, "yahoo.txt")).Contains("request|ydan|yalice|Work"), 3000));
                 }
             });

@@ -167,6 +167,10 @@ namespace VelsaNix.Tests.Support
                 VelsanixUtil.AddTabPage(Tabs, VelsanixLoginPage.GetInstance());
             }
             Pump(100);
+            // Each test's server numbers its games from 1 again: a caro page an earlier test left in the
+            // program's registry (one asked for a denied view, or one a finish shown after its page
+            // closed brought back) would stand for a later test's game of the same number.
+            VelsanixCaroPage.GetListCaroID().Clear();
             Dialogs.Clear();
             Answers.Clear();
             OnDialog = null;

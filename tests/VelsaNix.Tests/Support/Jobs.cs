@@ -1,4 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.Text;
+using System.Windows.Forms;
+using GDIPlusLib.ControlPlus;
+using VelsaNix.Controls;
+using VelsaNix.Data;
 using VelsaNix.Utilities;
 using Xunit;
 using Message = VelsaNix.Networking.Message;
@@ -41,6 +47,32 @@ namespace VelsaNix.Tests.Support
         public static string Res(string key)
         {
             return VelsanixUtil.GetResString(key);
+        }
+
+        /// <summary>Text of a page's chat box (chat, Yahoo chat, VService), its wrapped rows joined again, a picture as "[img]".</summary>
+        public static string ChatText(Control page)
+        {
+            StringBuilder sb = new StringBuilder();
+            foreach (List<ChatBoxPlus.Run> row in App.Field<ChatBoxPlus>(page, "chatBox").Rows)
+                foreach (ChatBoxPlus.Run run in row)
+                    sb.Append(run.Image != null ? "[img]" : run.Text);
+            return sb.ToString();
+        }
+
+        /// <summary>Rows of a buddy list as shown: "[group]" or "nick:status:status text".</summary>
+        public static List<string> Rows(ListBoxPlus list)
+        {
+            List<string> rows = new List<string>();
+            foreach (SmartListItem item in list.Items)
+            {
+                if (item is Group) rows.Add("[" + ((Group)item).Name + "]");
+                else
+                {
+                    Buddy b = (Buddy)item;
+                    rows.Add(b.Nick + ":" + (int)b.Status + ":" + b.StatusString);
+                }
+            }
+            return rows;
         }
 
         /// <summary>The first frame of that kind the peer gets; fails with the server's log when none comes.</summary>
