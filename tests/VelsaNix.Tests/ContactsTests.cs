@@ -430,6 +430,7 @@ namespace VelsaNix.Tests
                 keyword.Text = "Walker";
                 App.Click(App.Field<Control>(page, "btnSearch"));
                 Assert.True(App.WaitFor(() => label.Text.Contains("1/2"), 5000), label.Text + "\n" + server.Log);
+                Assert.Equal("-- Page 1/2 --", label.Text);
                 Assert.Equal(10, results.Items.Count);
                 Assert.True(next.Enabled);
                 Assert.False(previous.Enabled);

@@ -257,7 +257,14 @@ namespace VelsaNix.Tests
                     // Its menu is enabled once the buddy list is in.
                     MenuItem menu = App.Field<MenuItem>(VelsanixBuddyPage.GetInstance(), "mnuMenu");
                     Assert.True(App.WaitFor(() => menu.Enabled, 5000));
+                    // The menus of the buddy and group rows (the library's texts) follow each language.
+                    ListBoxPlus list = App.Field<ListBoxPlus>(VelsanixBuddyPage.GetInstance(), "lstBuddies");
+                    Func<string> rowMenus = () => App.Field<MenuItem>(App.Field<BuddyPlus>(list, "buddy"), "mnuCall").Text + "|" + App.Field<MenuItem>(App.Field<GroupPlus>(list, "group"), "mnuRename").Text;
+                    Assert.Equal("Goi dien|Doi ten nhom", rowMenus());
+                    Config(App.Field<MenuItem>(VelsanixBuddyPage.GetInstance(), "mnuMenuConfig"), 2, 2, true, true);
+                    Assert.Equal("Gọi điện|Đổi tên nhóm", rowMenus());
                     Config(App.Field<MenuItem>(VelsanixBuddyPage.GetInstance(), "mnuMenuConfig"), 1, 0, false, true);
+                    Assert.Equal("Call|Rename group", rowMenus());
                     Assert.Equal(ControlPlusData.ColorThemeLightGreen, ControlPlusData.DrawColor);
                     Assert.False(VelsanixUtil.NotificationVibrate);
                     VelsanixUtil.CloseRegistry();

@@ -311,6 +311,13 @@ namespace VelsaNix.Tests
                     string now = "led " + led.GetLedStatus(1);
                     if (seen.Count == 0 || seen[seen.Count - 1] != now) seen.Add(now);
                 };
+                // The message popup is up while the UI thread sleeps after showing it, so it is looked for from another thread.
+                List<string> popups = new List<string>();
+                System.Threading.Timer look = new System.Threading.Timer(delegate
+                {
+                    try { lock (popups) popups.AddRange(OpenForms<frmNotification>().Where(f => f.Type == frmNotification.NotificationType.BuddyMessage).Select(f => App.Field<string>(f, "m_sLowerMess"))); }
+                    catch (Exception) { }
+                }, null, 0, 10);
                 try
                 {
                     Assert.True(App.Login("alice", "alice"));
@@ -320,8 +327,10 @@ namespace VelsaNix.Tests
                         VelsanixUtil.NotificationVibrate = true;
                         VelsanixUtil.NotificationPopup = true;
                         watch.Start();
-                        bob.Chat("alice", "one");
+                        bob.Chat("alice", "one crap");
                         Assert.True(App.WaitFor(() => seen.Count > 0 && seen.Last() == "led Off" && seen.Contains("led On"), 8000), string.Join(", ", seen));
+                        // The seeded notices give the bad-word list: the popup masks them as the chat line does.
+                        lock (popups) Assert.Contains("one ***", popups);
 
                         // Settings off: neither.
                         VelsanixUtil.NotificationVibrate = false;
@@ -347,6 +356,7 @@ namespace VelsaNix.Tests
                 finally
                 {
                     watch.Dispose();
+                    look.Dispose();
                     VelsanixUtil.NotificationVibrate = vibrate;
                     VelsanixUtil.NotificationPopup = popup;
                 }

@@ -175,7 +175,7 @@ namespace VelsaNix.Controls
 
                 if (VelsanixUtil.NotificationPopup)
                 {
-                    using (frmNotification a = new frmNotification("Velsanix for PPC", frmNotification.NotificationType.BuddyMessage, prefix + mess.Nick, mess.Message))
+                    using (frmNotification a = new frmNotification("Velsanix for PPC", frmNotification.NotificationType.BuddyMessage, prefix + mess.Nick, StringValidation.FilterBadWord(mess.Message)))
                     {
                         a.Show(2000);
                         System.Threading.Thread.Sleep(2000);

@@ -441,9 +441,9 @@ namespace VelsaNix.Controls
 
         private void ShowNoResult()
         {
-            // Only a culture named exactly "en" gets the English format; any other name uses the
-            // Vietnamese one. With no results the label reads "Page 0/0".
-            this.lblResult.Text = string.Format(culture.Name == "en" ? PAGEFMT_EN : PAGEFMT_VN, 0, 0);
+            // English arrives as the specific culture "en-US" and gets the English format; the
+            // Vietnamese cultures use the Vietnamese one. With no results the label reads "Page 0/0".
+            this.lblResult.Text = string.Format(culture.Name == "en-US" ? PAGEFMT_EN : PAGEFMT_VN, 0, 0);
             this.lstResult.Items.Clear();
 
             SwitchState(false);
@@ -452,7 +452,7 @@ namespace VelsaNix.Controls
         private void ShowResult()
         {
             // m_iViewingPage is one-based here, so the first page shows as "Page 1/...".
-            this.lblResult.Text = string.Format(culture.Name == "en" ? PAGEFMT_EN : PAGEFMT_VN, this.m_iViewingPage, this.m_iTotalResult);
+            this.lblResult.Text = string.Format(culture.Name == "en-US" ? PAGEFMT_EN : PAGEFMT_VN, this.m_iViewingPage, this.m_iTotalResult);
             this.lstResult.Items.Clear();
 
             if (m_aResult != null)
