@@ -350,7 +350,7 @@ namespace VelsaNix.Tests
                         Assert.True(App.WaitFor(() => ChatText(App.Page<VelsanixChatPage>()).Contains("three"), 5000));
                         App.Pump(300);
                         Assert.DoesNotContain("led On", seen);
-                        Assert.True(!seen.Contains("popup three"), App.Tabs.SelectedIndex + " " + string.Join(",", App.Tabs.TabPages.Cast<TabPage>().Select(t => t.GetType().Name + ":" + t.Text)));
+                        lock (popups) Assert.True(!popups.Contains("three"), App.Tabs.SelectedIndex + " " + string.Join(",", App.Tabs.TabPages.Cast<TabPage>().Select(t => t.GetType().Name + ":" + t.Text)));
                     }
                 }
                 finally
