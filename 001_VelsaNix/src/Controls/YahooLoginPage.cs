@@ -21,7 +21,7 @@ namespace VelsaNix.Controls
             // Saved credentials are filled in again each time a new instance is created.
             txtID.Text = VelsanixUtil.YahooHostUser;
 			txtPassword.Text = VelsanixUtil.YahooHostPassword;
-			chkInvisible.Checked = VelsanixUtil.InvisibleChoice;
+			chkInvisible.Checked = VelsanixUtil.YahooInvisibleChoice;
         }
 
 		public static YahooLoginPage Instance
