@@ -57,6 +57,11 @@ namespace VelsaNix.Tests
                     Assert.Equal(3, SerializerHelper.ReadInt(head));
                     Assert.Equal(2, SerializerHelper.ReadInt(head));
                     Assert.Equal(new byte[] { 0, 0, 0, 2, 0, (byte)'h', 0, (byte)'i' }, Read(peer, 8));
+
+                    // A graceful close ends while the server sends nothing.
+                    Thread close = new Thread(() => net.CloseConnection(false)) { IsBackground = true };
+                    close.Start();
+                    Assert.True(close.Join(5000));
                 }
                 finally
                 {
@@ -92,6 +97,13 @@ namespace VelsaNix.Tests
                     Assert.Equal(1097, got.Type);
                     Assert.Equal(77, got.CommandType);
                     Assert.Equal(-42, SerializerHelper.ReadInt(got.Data));
+
+                    // The server closes: the loss is reported once, not again and again.
+                    int fails = 0;
+                    net.OnConnectionFail += delegate { Interlocked.Increment(ref fails); };
+                    peer.Shutdown(SocketShutdown.Both);
+                    Thread.Sleep(500);
+                    Assert.Equal(1, fails);
                 }
                 finally
                 {
@@ -106,6 +118,7 @@ namespace VelsaNix.Tests
             MemoryStream ms = new MemoryStream();
             SerializerHelper.WriteString("Xin chào", ms);
             SerializerHelper.WriteString("", ms);
+            SerializerHelper.WriteString(null, ms);
             SerializerHelper.WriteInt(-123456, ms);
             SerializerHelper.WriteLong(-9876543210L, ms);
             SerializerHelper.WriteBoolean(true, ms);
@@ -114,6 +127,7 @@ namespace VelsaNix.Tests
             ms.Position = 0;
 
             Assert.Equal("Xin chào", SerializerHelper.ReadString(ms));
+            Assert.Equal("", SerializerHelper.ReadString(ms));
             Assert.Equal("", SerializerHelper.ReadString(ms));
             Assert.Equal(-123456, SerializerHelper.ReadInt(ms));
             Assert.Equal(-9876543210L, SerializerHelper.ReadLong(ms));

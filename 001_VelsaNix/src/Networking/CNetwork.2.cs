@@ -474,6 +474,10 @@ namespace VelsaNix.Networking
 			bool nextTime = false;
 			try
 			{
+				// Waits a while only, so ReceivingMsg still sees the exit event of a graceful close.
+				if (!m_clnSocket.Poll(300000, SelectMode.SelectRead))
+					return false;
+
 				// message length
 				byte[] cLen = new byte[4];
 				// fields msg.type and msg.commandType
@@ -509,8 +513,9 @@ namespace VelsaNix.Networking
 				byte[] data = ReadSockBody(m_clnSocket, iDataLen);
 				Message m = new Message(iMsgType, iCmdType, data);
 
-				// enqueue
-				m_qInMsg.Enqueue(m);
+				// enqueue, under the lock ProcessMsg dequeues with
+				lock (m_qInMsg.SyncRoot)
+					m_qInMsg.Enqueue(m);
 
 				// tính toán số bytes đã nhận
 				if (iMsgLen < 500000)
@@ -530,6 +535,8 @@ namespace VelsaNix.Networking
 			// An abort from CloseConnection (ServerIPComing reconnecting, logout) is no lost connection.
 			catch (Exception e) when (!(e is ThreadAbortException))
 			{
+				// The socket is broken: reading it again fails again, so the receive loop ends.
+				m_RecvThreadExitEvent.Set();
 				if (m_ConnectionFailHandler != null)
 					m_ConnectionFailHandler(this, new NetworkConnectionArgs(e));
 			}

@@ -348,8 +348,8 @@ namespace VelsaNix.Networking
 
         void ReceivingMsg()
         {
-            // The exit event is checked only between frames, because reading a frame blocks on the
-            // socket.
+            // The exit event is checked between frames and while GetIcoming waits for one; reading
+            // a frame that has begun blocks on the socket.
             while (!m_RecvThreadExitEvent.WaitOne(10, false))
             {
                 if (GetIcoming())
@@ -370,7 +370,11 @@ namespace VelsaNix.Networking
             {
                 // Receive may return fewer bytes than asked for, so this loops until exactly len
                 // bytes are in dest.
-                start += sock.Receive(dest, start, len - start, SocketFlags.None);
+                int n = sock.Receive(dest, start, len - start, SocketFlags.None);
+                // The server closed the connection: a lost connection, as a reset is.
+                if (n == 0)
+                    throw new SocketException((int)SocketError.ConnectionReset);
+                start += n;
             }
         }
 
@@ -395,6 +399,9 @@ namespace VelsaNix.Networking
                 byte[] b2 = new byte[4];
                 const int INTSIZE = 4;
                 const int MAX_MSG_LEN = 500000; //should be the length of the bigest picture we can receive 
+                // Waits a while only, so ReceivingMsg still sees the exit event of a graceful close.
+                if (!m_clnSocket.Poll(300000, SelectMode.SelectRead))
+                    return false;
                 ReadSockData(m_clnSocket, INTSIZE, b1);
                 int iLenMsg = Bytes2Int(b1);
 
@@ -421,7 +428,9 @@ namespace VelsaNix.Networking
                 ReadSockData(m_clnSocket, realLength, message);
 
                 Message msg = new Message(iType, iCommandType, message);
-                m_qInMsg.Enqueue(msg);
+                // Under the lock ProcessMsg dequeues with.
+                lock (m_qInMsg.SyncRoot)
+                    m_qInMsg.Enqueue(msg);
                 m_iBytesRecv += iLenMsg;
                 result = true;
             }
@@ -438,7 +447,8 @@ namespace VelsaNix.Networking
             catch (Exception e)
             {
                 // something went wrong so we have to warn all other listeners
-                // about the error.
+                // about the error. The socket is broken, so the receive loop ends.
+                m_RecvThreadExitEvent.Set();
                 if (OnConnectionFail != null)
                 {
                     OnConnectionFail(this, new NetworkConnectionArgs(e));

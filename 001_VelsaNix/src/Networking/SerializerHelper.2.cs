@@ -83,8 +83,9 @@ namespace VelsaNix.Networking
 
 		public static void WriteString(string s, Stream stream)
 		{
+			// Null goes out as an empty string, so the fields after it still line up.
 			if (s == null)
-				return;
+				s = string.Empty;
 
 			int iStrLen = s.Length;
 			WriteInt(iStrLen, stream);
@@ -210,6 +211,9 @@ namespace VelsaNix.Networking
         public static string ReadString(Stream stream)
 		{
 			int length = ReadInt(stream);
+			// A length the rest of the stream cannot hold reads as null before anything is allocated.
+			if ((long)length * 2 > stream.Length - stream.Position)
+				return null;
 			try
 			{
 				char[] ca = new char[length];

@@ -71,7 +71,7 @@ namespace VelsaNix.Networking
 		
 		/// <summary>
 		/// Each char takes 2 bytes after a 4-byte count, so "ab" takes 4 + 2*2 = 8 bytes. A null
-		/// string writes nothing, not even the count.
+		/// string is written as an empty one, a count of 0, so the fields after it still line up.
 		/// </summary>
 		public static void WriteString(string s, Stream stream)
 		{
@@ -85,6 +85,8 @@ namespace VelsaNix.Networking
 					WriteChar(c, stream);
 				}
 			}
+			else
+				WriteInt(0, stream);
 		}
 
 		/// <summary>
