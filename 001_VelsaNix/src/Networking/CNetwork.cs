@@ -230,7 +230,7 @@ namespace VelsaNix.Networking
 
         /// <summary>
         /// With abort false, signals both threads to exit and waits for their end events and Join.
-        /// Abort kills them immediately instead.
+        /// Abort sends what is queued, then kills them.
         /// </summary>
         public bool CloseConnection(bool abort)
         {
@@ -240,6 +240,8 @@ namespace VelsaNix.Networking
             {
                 if (abort)
                 {
+                    // What is queued (the logout) still goes out before the threads are stopped.
+                    SendOutgoing();
                     m_SendThread.Abort();
                     m_RecvThread.Abort();
                 }
