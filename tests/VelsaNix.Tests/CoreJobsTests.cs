@@ -55,6 +55,10 @@ namespace VelsaNix.Tests
         {
             Run(server =>
             {
+                // A password remembered in plain text before is still read.
+                Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Velsanix").SetValue("HostPassword", "alice");
+                Assert.Equal("alice", VelsanixUtil.HostPassword);
+
                 // Empty password: nothing is sent, the page stays.
                 Assert.False(App.Login("alice", "", ms: 1000));
                 Assert.DoesNotContain("type=-1", server.Log);
@@ -66,6 +70,9 @@ namespace VelsaNix.Tests
 
                 Assert.True(App.Login("Alice ", "alice"));
                 Assert.Null(App.Page<VelsanixLoginPage>());
+                // The password is remembered, but not as plain text in the registry.
+                Assert.Equal("alice", VelsanixUtil.HostPassword);
+                Assert.DoesNotContain("alice", (string)Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Velsanix").GetValue("HostPassword"));
                 Assert.NotNull(App.Page<YahooLoginPage>());
                 // GetServerIP, then the login on the connection it names.
                 Assert.True(server.Log.IndexOf("type=-1 cmd=-1") < server.Log.LastIndexOf("type=1027 cmd=13"));

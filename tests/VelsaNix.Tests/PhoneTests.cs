@@ -124,6 +124,13 @@ namespace VelsaNix.Tests
 
                 Assert.True((bool)App.Call(typeof(VelsanixUtil), "SendMessage_WM2k3", "+5550123", "hello"));
                 Assert.Equal("SMS via=sms to=+5550123 text=hello", Device().Last());
+
+                // Sends in quick succession each reach their own number with their own text.
+                ClearDevice();
+                for (int i = 0; i < 5; i++)
+                    VelsanixUtil.SendSMS("555013" + i, "text " + i);
+                Assert.True(App.WaitFor(() => Device().Count == 5, 5000));
+                Assert.Equal(Enumerable.Range(0, 5).Select(i => "SMS via=" + via + " to=555013" + i + " text=text " + i), Device().OrderBy(l => l));
             });
         }
         #endregion

@@ -128,6 +128,10 @@ namespace VelsaNix.Tests
                         Assert.StartsWith("Tip: Menu > VServices has a weather bot", ChatText(page));
                         Assert.True(App.WaitFor(() => ChatText(page).EndsWith("bob: hi, that movie was ***"), 5000), ChatText(page));
                     }
+                    // The inline ads cached in the registry read back as they were.
+                    List<string> cached = new List<string>();
+                    VelsanixUtil.ReadStringList(cached, "VelsanixInlineAds");
+                    Assert.Equal(App.Field<List<string>>(typeof(VelsanixAds), "m_lsInlineAds"), cached);
                 }
                 finally
                 {

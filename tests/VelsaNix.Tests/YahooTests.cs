@@ -192,6 +192,7 @@ namespace VelsaNix.Tests
                 Assert.Same(YahooBuddyPage.Instance, App.Selected);
                 Assert.Equal("yalice", VelsanixUtil.YahooHostUser);
                 Assert.Equal("alice123", VelsanixUtil.YahooHostPassword);
+                Assert.DoesNotContain("alice123", (string)Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Velsanix").GetValue("YahooHostPassword"));
                 Assert.True(VelsanixUtil.YahooInvisibleChoice);
 
                 // Log out (confirmed) brings the Yahoo! tab back, filled with what was remembered.

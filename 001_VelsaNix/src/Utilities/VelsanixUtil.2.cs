@@ -6,6 +6,7 @@ using System.IO;
 using System.Reflection;
 using System.Resources;
 using System.Runtime.InteropServices;
+using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Xml;
@@ -90,6 +91,31 @@ namespace VelsaNix.Utilities
             }
         }
 
+        /// <summary>
+        /// Saved passwords are encrypted for the current user and stored as base64. A value that
+        /// does not decrypt, such as a password saved in plain text before, reads back as stored
+        /// and is encrypted the next time it is saved.
+        /// </summary>
+        private static string ProtectPassword(string sPassword)
+        {
+            return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(sPassword), null, DataProtectionScope.CurrentUser));
+        }
+        private static string UnprotectPassword(string sStored)
+        {
+            try
+            {
+                return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(sStored), null, DataProtectionScope.CurrentUser));
+            }
+            catch (FormatException)
+            {
+                return sStored;
+            }
+            catch (CryptographicException)
+            {
+                return sStored;
+            }
+        }
+
         public static string ConnectingServer
         {
             get { return RegVelsanix.GetValue("ConnectingServer", string.Empty).ToString(); }
@@ -147,8 +173,8 @@ namespace VelsaNix.Utilities
         }
         public static string YahooHostPassword
         {
-            get { return (string)RegVelsanix.GetValue("YahooHostPassword", string.Empty); }
-            set { RegVelsanix.SetValue("YahooHostPassword", value); }
+            get { return UnprotectPassword((string)RegVelsanix.GetValue("YahooHostPassword", string.Empty)); }
+            set { RegVelsanix.SetValue("YahooHostPassword", ProtectPassword(value)); }
         }
         public static bool YahooInvisibleChoice
         {
@@ -188,8 +214,8 @@ namespace VelsaNix.Utilities
         }
         public static string HostPassword
         {
-            get { return (string)RegVelsanix.GetValue("HostPassword", string.Empty); }
-            set { RegVelsanix.SetValue("HostPassword", value); }
+            get { return UnprotectPassword((string)RegVelsanix.GetValue("HostPassword", string.Empty)); }
+            set { RegVelsanix.SetValue("HostPassword", ProtectPassword(value)); }
         }
         public static bool InvisibleChoice
         {
@@ -475,9 +501,9 @@ namespace VelsaNix.Utilities
             {
                 return;
             }
-            // Because of the trailing separator, the split always yields one extra empty string as
-            // the last element.
-            string[] tmp = data.Split('\xFFFF');
+            // The trailing separator is cut off before the split, so it yields no extra empty
+            // string as the last element.
+            string[] tmp = data.Substring(0, data.Length - 1).Split('\xFFFF');
             foreach (string item in tmp)
             {
                 lst.Add(item);
@@ -578,16 +604,18 @@ namespace VelsaNix.Utilities
         }
 
         static Thread m_SendSMSThread = null;
-        static string m_sRecipientPhone;
-        static string m_sSMSContent;
-        private static void SendSMS()
+        /// <summary>
+        /// The recipient and text come as the thread's argument, a pair of strings.
+        /// </summary>
+        private static void SendSMS(object oSMS)
         {
+            string[] sms = (string[])oSMS;
             CultureInfo culture = CurrentCulture;
             // OS major versions below 5 use the sms.dll path; later versions use the cemapi
             // export. Both report success as 0.
             if (Environment.OSVersion.Version.Major < 5)
             {
-                if (!SendMessage_WM2k3(m_sRecipientPhone, m_sSMSContent))
+                if (!SendMessage_WM2k3(sms[0], sms[1]))
                 {
                     MessageBox.Show(GetResString("General_sErrorSMS", culture),
                         GetResString("General_sError", culture),
@@ -603,7 +631,7 @@ namespace VelsaNix.Utilities
             }
             else
             {
-                if (SendSMSMessage(m_sRecipientPhone, m_sSMSContent, false) != 0)
+                if (SendSMSMessage(sms[0], sms[1], false) != 0)
                 {
                     MessageBox.Show(GetResString("General_sErrorSMS", culture),
                         GetResString("General_sError", culture),
@@ -620,16 +648,13 @@ namespace VelsaNix.Utilities
         }
 
         /// <summary>
-        /// Sending runs on a new thread so the UI is not blocked. Recipient and text pass through
-        /// static fields, so a second call before the first thread reads them overwrites them.
+        /// Sending runs on a new thread so the UI is not blocked. Recipient and text are handed
+        /// to that thread as its argument, so each call sends its own.
         /// </summary>
         public static void SendSMS(string recipient, string sContent)
         {
-            m_sRecipientPhone = recipient;
-            m_sSMSContent = sContent;
-
-            m_SendSMSThread = new Thread(SendSMS);
-            m_SendSMSThread.Start();
+            m_SendSMSThread = new Thread(new ParameterizedThreadStart(SendSMS));
+            m_SendSMSThread.Start(new string[] { recipient, sContent });
         }
 
         public static void MakeCall(string sPhoneNum)

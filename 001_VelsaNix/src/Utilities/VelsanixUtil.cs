@@ -17,6 +17,7 @@ using VelsaNix.Data;
 using GDIPlusLib.ControlPlus;
 using System.Runtime.InteropServices;
 using System.Threading;
+using System.Security.Cryptography;
 
 #endregion
 
@@ -46,8 +47,6 @@ namespace VelsaNix.Utilities
         private static NotificationWithSoftKeys ntfNotify = null;
 
         private static Thread m_SendSMSThread = null;
-        private static string m_sRecipientPhone = null;
-        private static string m_sSMSContent = null;
 
         [DllImport("cemapi.dll", EntryPoint = "#48", SetLastError = true)]
         public static extern int SendSMSMessage(String RecipientAddress, String MessageText, Boolean DeliveryReportRequested);
@@ -87,6 +86,31 @@ namespace VelsaNix.Utilities
                     m_regVelsanix = Registry.CurrentUser.CreateSubKey(REG_KEY);
                 }
                 return m_regVelsanix;
+            }
+        }
+
+        /// <summary>
+        /// Saved passwords are encrypted for the current user and stored as base64. A value that
+        /// does not decrypt, such as a password saved in plain text before, reads back as stored
+        /// and is encrypted the next time it is saved.
+        /// </summary>
+        private static string ProtectPassword(string sPassword)
+        {
+            return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(sPassword), null, DataProtectionScope.CurrentUser));
+        }
+        private static string UnprotectPassword(string sStored)
+        {
+            try
+            {
+                return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(sStored), null, DataProtectionScope.CurrentUser));
+            }
+            catch (FormatException)
+            {
+                return sStored;
+            }
+            catch (CryptographicException)
+            {
+                return sStored;
             }
         }
 
@@ -196,11 +220,11 @@ namespace VelsaNix.Utilities
         {
             get
             {
-                return (string)RegVelsanix.GetValue("YahooHostPassword", string.Empty);
+                return UnprotectPassword((string)RegVelsanix.GetValue("YahooHostPassword", string.Empty));
             }
             set
             {
-                RegVelsanix.SetValue("YahooHostPassword", value);
+                RegVelsanix.SetValue("YahooHostPassword", ProtectPassword(value));
             }
         }
 
@@ -269,11 +293,11 @@ namespace VelsaNix.Utilities
         {
             get
             {
-                return (string)RegVelsanix.GetValue("HostPassword", string.Empty);
+                return UnprotectPassword((string)RegVelsanix.GetValue("HostPassword", string.Empty));
             }
             set
             {
-                RegVelsanix.SetValue("HostPassword", value);
+                RegVelsanix.SetValue("HostPassword", ProtectPassword(value));
             }
         }
         public static bool InvisibleChoice
@@ -565,10 +589,10 @@ namespace VelsaNix.Utilities
             string sLsts = RegVelsanix.GetValue(sKey, string.Empty).ToString();
             if (string.IsNullOrEmpty(sLsts))
                 return;
-            // Every item is followed by the separator, so the split always ends with one empty
-            // string, and that empty string is added to the list too. An item that contains U+FFFF
-            // itself comes back as two items.
-            string[] sSplitLst = sLsts.Split(Char.ConvertFromUtf32(65535).ToCharArray());
+            // Every item is followed by the separator, so the last one is cut off before the split
+            // and no empty string is added at the end. An item that contains U+FFFF itself comes
+            // back as two items.
+            string[] sSplitLst = sLsts.Substring(0, sLsts.Length - 1).Split(Char.ConvertFromUtf32(65535).ToCharArray());
             foreach (string s in sSplitLst)
             {
                 lst.Add(s);
@@ -686,14 +710,16 @@ namespace VelsaNix.Utilities
             return false;
         }
 
-        private static void SendSMS()
+        private static void SendSMS(object oSMS)
         {
+            // The recipient and text come as the thread's argument, a pair of strings.
+            string[] sms = (string[])oSMS;
             CultureInfo culture = CurrentCulture;
             // A major version below 5 uses the sms.dll path. Every other version uses the cemapi
             // entry.
             if (Environment.OSVersion.Version.Major < 5)
             {
-                if (!SendMessage_WM2k3(m_sRecipientPhone, m_sSMSContent))
+                if (!SendMessage_WM2k3(sms[0], sms[1]))
                 {
                     MessageBox.Show(GetResString("General_sErrorSMS", culture), GetResString("General_sError", culture), MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
                     return;
@@ -702,7 +728,7 @@ namespace VelsaNix.Utilities
             }
             else 
             {
-                if (SendSMSMessage(m_sRecipientPhone, m_sSMSContent, false) != 0)
+                if (SendSMSMessage(sms[0], sms[1], false) != 0)
                 {
                     MessageBox.Show(GetResString("General_sErrorSMS", culture), GetResString("General_sError", culture), MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
                     return;
@@ -713,15 +739,13 @@ namespace VelsaNix.Utilities
         }
 
         /// <summary>
-        /// The worker thread takes no arguments, so the recipient and text are passed through
-        /// static fields that it reads when it runs.
+        /// The recipient and text are handed to the worker thread as its argument, so each call
+        /// sends its own.
         /// </summary>
         public static void SendSMS(string recipient, string sContent)
         {
-            m_sRecipientPhone = recipient;
-            m_sSMSContent = sContent;
-            m_SendSMSThread = new Thread(SendSMS);
-            m_SendSMSThread.Start();
+            m_SendSMSThread = new Thread(new ParameterizedThreadStart(SendSMS));
+            m_SendSMSThread.Start(new string[] { recipient, sContent });
         }
 
         public static void MakeCall(string sPhoneNum)
