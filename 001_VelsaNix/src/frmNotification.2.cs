@@ -24,10 +24,9 @@ namespace VelsaNix
             Advertisement
         }
         /// <summary>
-        /// Static and reassigned by every constructor, so all notices share it; the last one built
-        /// sets the icon box for every instance that paints later.
+        /// The icon box of this notice, set by its constructor from its height.
         /// </summary>
-        private static Rectangle rectStatus = new Rectangle(2, 2, 16, 16);
+        private Rectangle rectStatus = new Rectangle(2, 2, 16, 16);
         static readonly Brush m_brText = new SolidBrush(Color.Black);
         readonly Bitmap m_imgAds;
         NotificationType m_iType;
@@ -129,7 +128,7 @@ namespace VelsaNix
                     // Two text lines plus margins; the upper line is measured in bold because it
                     // is drawn bold, and the wider of the two lines sets the width.
                     Height = (int)sizeUpper.Height * 2 + 8;
-                    int iWidthLower = (int)g.MeasureString(lowerMess, Font).Width + 30;
+                    int iWidthLower = (int)g.MeasureString(lowerMess, Font).Width + Height + 5;
                     int iWidthUpper = (int)g.MeasureString(upperMess, new Font(this.Font.Name, this.Font.Size, FontStyle.Bold)).Width + 32;
                     int iWidth = Math.Max(iWidthLower, iWidthUpper);
                     Width = Math.Min(iWidth, iMaxWidth);
@@ -141,11 +140,11 @@ namespace VelsaNix
         }
 
         /// <summary>
-        /// Advertisement constructor. Unlike the other constructor it never calls
-        /// InitializeComponent, so border, topmost and font stay at Form defaults.
+        /// Advertisement constructor.
         /// </summary>
         public frmNotification(string text, string sContent, Bitmap image)
         {
+            InitializeComponent();
             Text = text;
             m_bVibrate = false;
             m_iType = NotificationType.Advertisement;
@@ -216,9 +215,8 @@ namespace VelsaNix
                 else
                 {
                     g.DrawString(m_sUpperMess, new Font(Font.Name, Font.Size, FontStyle.Bold), m_brText, 25, 2);
-                    // The lower line is indented by half the height, which puts it under the
-                    // icon's right half.
-                    g.DrawString(m_sLowerMess, Font, m_brText, Height / 2, Height / 2 + 2);
+                    // The lower line starts 2 pixels right of the icon box.
+                    g.DrawString(m_sLowerMess, Font, m_brText, rectStatus.Right + 2, Height / 2 + 2);
                 }
             }
         }
@@ -233,6 +231,7 @@ namespace VelsaNix
             else
                 PaintBuddies(bmp);
             e.Graphics.DrawImage(bmp, 0, 0);
+            bmp.Dispose();
         }
 
         protected override void OnPaintBackground(PaintEventArgs e)
@@ -273,6 +272,7 @@ namespace VelsaNix
             // 500 ms until it passes the right edge.
             leftEdge = -Width;
             topEdge = 2;
+            this.Location = new Point(leftEdge, topEdge);
             base.Show();
             Application.DoEvents();
             this.timer = new Timer();
@@ -295,6 +295,7 @@ namespace VelsaNix
                 Left += 20;
             else
             {
+                timer.Enabled = false;
                 Close();
                 Dispose();
             }

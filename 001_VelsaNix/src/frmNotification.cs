@@ -76,13 +76,14 @@ namespace VelsaNix
                 else
                 {
                     // Two-line layout: height is two text lines plus 8 px. Width fits the wider of
-                    // the bold upper line (+32) and the plain lower line (+30), with the same cap.
+                    // the bold upper line (+32) and the plain lower line, which starts right of the
+                    // icon square (+Height +5), with the same cap.
                     this.Height = ((int)size.Height) * 2 + 8;
                     SizeF boldSize = g.MeasureString(upperMess, 
                         new Font(this.Font.Name, this.Font.Size, FontStyle.Bold));
                     SizeF lowerSize = g.MeasureString(lowerMess, this.Font);
                     
-                    int iMax = Math.Max((int)lowerSize.Width + 30, (int)boldSize.Width + 32);
+                    int iMax = Math.Max((int)lowerSize.Width + this.Height + 5, (int)boldSize.Width + 32);
                     this.Width = Math.Min(iMax, max);
                 }
             }
@@ -139,9 +140,9 @@ namespace VelsaNix
 
         private static readonly Brush m_brText = new SolidBrush(Color.Black);
         /// <summary>
-        /// The icon area is shared by all instances and is overwritten by each constructor.
+        /// The icon area of this notification, set by its constructor from its height.
         /// </summary>
-        private static Rectangle rectStatus = new Rectangle(2, 2, 16, 16);
+        private Rectangle rectStatus = new Rectangle(2, 2, 16, 16);
 
         private void PaintAds(Image bmpOff)
         {
@@ -195,10 +196,10 @@ namespace VelsaNix
                 {
                     g.DrawString(this.m_sUpperMess, new Font(this.Font.Name, this.Font.Size,
                         FontStyle.Bold), frmNotification.m_brText, 25, 2);
-                    // The lower line starts at Height/2 on both axes. This places it to the right
-                    // of the icon and below the bold first line.
+                    // The lower line starts 2 px right of the icon square and at Height/2, below
+                    // the bold first line.
                     g.DrawString(this.m_sLowerMess, this.Font, frmNotification.m_brText,
-                        this.Height / 2, this.Height / 2 + 2);
+                        rectStatus.Right + 2, this.Height / 2 + 2);
                 }
             }
         }
@@ -216,6 +217,7 @@ namespace VelsaNix
                 PaintBuddies(bmpOff);
             }
             e.Graphics.DrawImage(bmpOff, 0, 0);
+            bmpOff.Dispose();
         }
 
         protected override void OnPaintBackground(PaintEventArgs e)
@@ -295,6 +297,7 @@ namespace VelsaNix
             }
             else
             {
+                this.timer.Enabled = false;
                 this.Close();
                 base.Dispose();
             }

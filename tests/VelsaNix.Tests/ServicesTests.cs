@@ -162,6 +162,14 @@ namespace VelsaNix.Tests
                 Assert.DoesNotContain("old", shown);
                 Assert.Equal(new[] { "at four", "at three" }, ads.Select(a => a.Content).ToArray());
                 ads.Clear();
+
+                // An ad that has slid past the right edge closes and stops its timer.
+                frmNotification slid = new frmNotification("Velsanix for PPC", "slid", null);
+                slid.ShowAds();
+                slid.Left = Screen.PrimaryScreen.WorkingArea.Width;
+                App.Call(slid, "timerAds_Tick", null, EventArgs.Empty);
+                Assert.True(slid.IsDisposed);
+                Assert.False(App.Field<Timer>(slid, "timer").Enabled);
             });
         }
         #endregion
@@ -322,6 +330,22 @@ namespace VelsaNix.Tests
                     try { lock (popups) popups.AddRange(OpenForms<frmNotification>().Where(f => f.Type == frmNotification.NotificationType.BuddyMessage).Select(f => App.Field<string>(f, "m_sLowerMess"))); }
                     catch (Exception) { }
                 }, null, 0, 10);
+
+                // A taller notice made later leaves the icon of an earlier one as it was.
+                frmNotification online = new frmNotification("Velsanix for PPC", frmNotification.NotificationType.OnlineBuddy, "bob is online", "");
+                System.Drawing.Bitmap first = new System.Drawing.Bitmap(online.Width, online.Height), again = new System.Drawing.Bitmap(online.Width, online.Height);
+                App.Call(online, "PaintBuddies", first);
+                frmNotification plain = new frmNotification("Velsanix for PPC", frmNotification.NotificationType.BuddyMessage, "bob is writing", "");
+                App.Call(online, "PaintBuddies", again);
+                Assert.True(Enumerable.Range(0, online.Width * online.Height).All(i => first.GetPixel(i % online.Width, i / online.Width) == again.GetPixel(i % online.Width, i / online.Width)));
+                // The lower line of a message is drawn right of the icon box only.
+                frmNotification message = new frmNotification("Velsanix for PPC", frmNotification.NotificationType.BuddyMessage, "bob is writing", "hi");
+                System.Drawing.Bitmap upper = new System.Drawing.Bitmap(message.Width, message.Height), both = new System.Drawing.Bitmap(message.Width, message.Height);
+                App.Call(plain, "PaintBuddies", upper);
+                App.Call(message, "PaintBuddies", both);
+                int right = App.Field<System.Drawing.Rectangle>(message, "rectStatus").Right;
+                Assert.True(Enumerable.Range(0, message.Width * message.Height).All(i => i % message.Width >= right || upper.GetPixel(i % message.Width, i / message.Width) == both.GetPixel(i % message.Width, i / message.Width)));
+                online.Dispose(); plain.Dispose(); message.Dispose();
                 try
                 {
                     Assert.True(App.Login("alice", "alice"));

@@ -37,7 +37,8 @@ namespace VelsaNix.Utilities
                     {
                         try
                         {
-                            m_imgBk = new Bitmap(VelsanixUtil.CurrentPath + ADS_PIC);
+                            // Read into memory so the file stays free for the setter to save over.
+                            m_imgBk = new Bitmap(new MemoryStream(File.ReadAllBytes(VelsanixUtil.CurrentPath + ADS_PIC)));
                         }
                         catch (Exception) { m_imgBk = Resources.bg; }
                     }
@@ -179,10 +180,8 @@ namespace VelsaNix.Utilities
 			m_sAdsContent = ads;
 			if (image != null && image.Length > 0)
 			{
-				using (MemoryStream ms = new MemoryStream(image))
-				{
-					m_img = new Bitmap(ms);
-				}
+				// The stream stays open: the bitmap reads from it for as long as it lives.
+				m_img = new Bitmap(new MemoryStream(image));
 			}
 			else
 			{
