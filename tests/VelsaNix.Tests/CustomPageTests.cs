@@ -50,6 +50,12 @@ namespace VelsaNix.Tests
                 return this;
             }
 
+            public Code Y(byte[] value)
+            {
+                SerializerHelper.WriteBytes(value, m_Stream);
+                return this;
+            }
+
             /// <summary>A nested block (an action), ended with exit.</summary>
             public Code Block(Code block)
             {
@@ -222,6 +228,31 @@ namespace VelsaNix.Tests
                 Execute(new Code().I(19, 902, 2, 3));
                 Assert.Equal(price.Bottom + 2, count.Top);
 
+                // Page tabs: an image, a choice and an image list of tab 0 stay hidden until it opens; an empty tab opens too.
+                MemoryStream png = new MemoryStream();
+                new System.Drawing.Bitmap(30, 20).Save(png, System.Drawing.Imaging.ImageFormat.Png);
+                Execute(new Code().I(12, 902, 2).S("Photos", "Empty"));
+                Execute(new Code().I(6, 902).Y(6).I(0).Y(png.ToArray()).I(4)
+                    .I(6, 902).Y(7).S("Size").I(0, 2).S("S", "M").Block(new Code()).I(5)
+                    .I(6, 902).Y(8).I(0).Y(1).I(1, 20, 20).B(true).I(6));
+                Control photo = page.GetComponentFromComID(4), size = page.GetComponentFromComID(5), gallery = page.GetComponentFromComID(6);
+                PageTab[] tabs = page.pageTabs;
+                Assert.True(tabs[0].components.Contains(photo) && tabs[0].components.Contains(size) && tabs[0].components.Contains(gallery));
+                Assert.False(photo.Visible || size.Visible || gallery.Visible);
+                App.Click(tabs[1]);
+                App.Click(tabs[0]);
+                Assert.True(photo.Visible && size.Visible && gallery.Visible);
+                Assert.True(photo.Bottom <= size.Top && size.Bottom <= gallery.Top && gallery.Bottom <= tabs[1].Top,
+                    photo.Bounds + " " + size.Bounds + " " + gallery.Bounds + " " + tabs[1].Bounds);
+                // A part repainted gets the border of the whole box, not one around the part.
+                using (System.Drawing.Bitmap shot = new System.Drawing.Bitmap(gallery.Width, gallery.Height))
+                using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(shot))
+                {
+                    App.Call(gallery, "OnPaint", new PaintEventArgs(g, new System.Drawing.Rectangle(5, 5, 10, 10)));
+                    Assert.Equal(255, shot.GetPixel(0, 0).A);
+                    Assert.Equal(0, shot.GetPixel(5, 5).A);
+                }
+
                 // (the window must hold the display's focus; a popup of an earlier test may have taken it)
                 App.Main.Activate();
                 App.Pump(100);
@@ -229,10 +260,13 @@ namespace VelsaNix.Tests
                 Assert.True(App.WaitFor(() => count.Focused || count.ContainsFocus, 2000));
 
                 // Show menu: the right soft-key menu gets the items and opens (F2 through the Win32 stand-in).
+                int sent = Win32.SentInputs.Length;
                 Execute(new Code().I(11).Y(1).I(2)
                     .S("Buy").Block(new Code().I(24, 902, 2).S("1"))
                     .S("Close").Block(new Code().I(22).S("Shop")));
                 MenuItem right = page.Menu.MenuItems[1];
+                // One press of F2: down, then up.
+                Assert.Equal(new[] { "113/0", "113/2" }, Win32.SentInputs.Skip(sent).Select(k => k.wVk + "/" + k.dwFlags).ToArray());
                 Assert.Same(right, Win32.OpenedMenu);
                 Assert.Equal(new[] { "Buy", "Close" }, right.MenuItems.Cast<MenuItem>().Select(m => m.Text).ToArray());
                 right.MenuItems[0].PerformClick();

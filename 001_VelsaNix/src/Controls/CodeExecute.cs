@@ -638,11 +638,9 @@ namespace VelsaNix.Controls
                                     {
                                         int y = SerializerHelper.ReadInt(msg.Data);
                                         byte[] imgData = SerializerHelper.ReadBytes(msg.Data);
-                                        System.Drawing.Bitmap img;
-                                        using (MemoryStream inputStream = new MemoryStream(imgData))
-                                        {
-                                            img = new System.Drawing.Bitmap(inputStream);
-                                        }
+                                        // The bitmap reads its stream for as long as it lives, so the stream stays open.
+                                        MemoryStream inputStream = new MemoryStream(imgData);
+                                        System.Drawing.Bitmap img = new System.Drawing.Bitmap(inputStream);
 
                                         m_componenet = PageUtilities.AddImage(m_page, img, y);
                                         break;

@@ -64,10 +64,10 @@ namespace VelsaNix.Controls
 						// so that colour is left out wherever it appears.
 						Color key = temp.GetPixel(0, 0);
         
-						// The image's top-left corner sits at the centre of the clip rectangle
-						// plus the offset. A clip 33 wide gives (32>>1) = 16.
-						Rectangle r = new Rectangle(e.ClipRectangle.X + ((e.ClipRectangle.Width - 1) >> 1) + addX, 
-							e.ClipRectangle.Y + ((e.ClipRectangle.Height - 1) >> 1) + addY, 
+						// The image's top-left corner sits at the centre of the client area
+						// plus the offset. A control 33 wide gives (32>>1) = 16.
+						Rectangle r = new Rectangle(this.ClientRectangle.X + ((this.ClientRectangle.Width - 1) >> 1) + addX, 
+							this.ClientRectangle.Y + ((this.ClientRectangle.Height - 1) >> 1) + addY, 
 							image.Width, 
 							image.Height);
         
@@ -88,10 +88,10 @@ namespace VelsaNix.Controls
 			{
 				// The table holds RGB values; the device draws them opaque, so the alpha is set here.
 				g.DrawRectangle(new Pen(Color.FromArgb(255, Color.FromArgb(ColorTable.buttonBorder_method()))), 
-					e.ClipRectangle.X, 
-					e.ClipRectangle.Y, 
-					e.ClipRectangle.Width - 1, 
-					e.ClipRectangle.Height - 1);
+					this.ClientRectangle.X, 
+					this.ClientRectangle.Y, 
+					this.ClientRectangle.Width - 1, 
+					this.ClientRectangle.Height - 1);
 			}
 			base.OnPaint(e);
 		}

@@ -173,7 +173,7 @@ namespace VelsaNix.Controls
             if (!ListComponent.ContainsKey(iCompID))ListComponent.Add(iCompID, c);
         }
         /// <summary>
-        /// Replace the right menu with the given items and open it by simulated key presses
+        /// Replace the right menu with the given items and open it by a simulated key press
         /// </summary>
         /// <param name="lsMenu"></param>
         public void ShowMenu(int iPos, List<MenuItemPlus> lsMenu) {
@@ -191,7 +191,7 @@ namespace VelsaNix.Controls
             input[1].wVk = VK_F2;
             input[0].wVk = VK_F2;
 
-            input[1].dwFlags = 0;
+            input[1].dwFlags = (uint)Win32.KEYBOARDINPUT_FLAGS.KEYEVENTF_KEYUP;
             uint icnt = Win32.SendInput(2, input, 7 * 4);
             if (icnt != 2)
             {
@@ -199,8 +199,6 @@ namespace VelsaNix.Controls
                 int err = MarshalEx.GetLastWin32Error();
                 System.Diagnostics.Debug.WriteLine(string.Format("Send Input err {0}", err));
             }
-            input[1].dwFlags = (uint)Win32.KEYBOARDINPUT_FLAGS.KEYEVENTF_KEYUP;
-            Win32.SendInput(2, input, 7 * 4);
         }
         public void Group_Click(object sender, EventArgs e) {
             this.AutoScroll = false;
@@ -214,7 +212,7 @@ namespace VelsaNix.Controls
                     foreach (System.Windows.Forms.Control c in pt.components) {
                         c.Visible = !c.Visible;
                     }
-                    if (pt.isOpened == false) {
+                    if (pt.isOpened == false && pt.components.Count > 0) {
                         iCurrentY = ((System.Windows.Forms.Control)pt.components[pt.components.Count - 1]).Top + ((System.Windows.Forms.Control)pt.components[pt.components.Count - 1]).Height + VelsanixUtil.GetScaledDistance(5, true);
                     }
                     pt.isOpened = !pt.isOpened;

@@ -300,6 +300,22 @@ namespace VelsaNix.Utilities
                 picture.Location = new Point(middle, page.CurrentAddedY);
                 page.CurrentAddedY += picture.Height + VelsanixUtil.GetScaledDistance(5, true);
                 picture.Image = bm;
+
+                if (iTabBelong == -1)
+                    picture.Visible = true;
+                else
+                {
+                    if (page.pageTabs != null)
+                        for (int i = 0; i < page.pageTabs.Length; i++)
+                            if (iTabBelong == page.pageTabs[i].tabId)
+                            {
+                                picture.Location = new Point(middle, page.pageTabs[i].currentAddedY);
+                                page.pageTabs[i].components.Add(picture);
+                                page.pageTabs[i].currentAddedY += picture.Height + VelsanixUtil.GetScaledDistance(5, true);
+                                picture.Visible = false;
+                            }
+                }
+
                 page.Controls.Add(picture);
                 return picture;
             }
@@ -319,11 +335,41 @@ namespace VelsaNix.Utilities
 
             page.CurrentAddedY += label.Height;
 
+            if (iTabBelong == -1)
+                label.Visible = true;
+            else
+            {
+                if (page.pageTabs != null)
+                    for (int i = 0; i < page.pageTabs.Length; i++)
+                        if (iTabBelong == page.pageTabs[i].tabId)
+                        {
+                            label.Location = new Point(page.CurrentAddedX + VelsanixUtil.GetScaledDistance(40, true), page.pageTabs[i].currentAddedY);
+                            page.pageTabs[i].components.Add(label);
+                            page.pageTabs[i].currentAddedY += label.Height + VelsanixUtil.GetScaledDistance(5, true);
+                            label.Visible = false;
+                        }
+            }
+
             foreach (String sCurrItem in sItems)
                 comboBox.Items.Add(sCurrItem);
 
             comboBox.Location = new Point(page.CurrentAddedX + 40, page.CurrentAddedY);
             page.CurrentAddedY += comboBox.Height + VelsanixUtil.GetScaledDistance(5, true);
+
+            if (iTabBelong == -1)
+                comboBox.Visible = true;
+            else
+            {
+                if (page.pageTabs != null)
+                    for (int i = 0; i < page.pageTabs.Length; i++)
+                        if (iTabBelong == page.pageTabs[i].tabId)
+                        {
+                            comboBox.Location = new Point(page.CurrentAddedX + VelsanixUtil.GetScaledDistance(40, true), page.pageTabs[i].currentAddedY);
+                            page.pageTabs[i].components.Add(comboBox);
+                            page.pageTabs[i].currentAddedY += comboBox.Height + VelsanixUtil.GetScaledDistance(5, true);
+                            comboBox.Visible = false;
+                        }
+            }
             comboBox.Width = page.Width - VelsanixUtil.GetScaledDistance(50, false) - 20;
             comboBox.Tag = bAction;
             comboBox.SelectedIndexChanged += new EventHandler(Item_Click);
@@ -346,6 +392,22 @@ namespace VelsaNix.Utilities
             gallery.Location = new Point(middle, page.CurrentAddedY);
             page.CurrentAddedY += gallery.Height + VelsanixUtil.GetScaledDistance(5, true);
             gallery.setImageItems(imageItems);
+
+            if (tabBelong2 == -1)
+                gallery.Visible = true;
+            else
+            {
+                if (page.pageTabs != null)
+                    for (int i = 0; i < page.pageTabs.Length; i++)
+                        if (tabBelong2 == page.pageTabs[i].tabId)
+                        {
+                            gallery.Location = new Point(middle, page.pageTabs[i].currentAddedY);
+                            page.pageTabs[i].components.Add(gallery);
+                            page.pageTabs[i].currentAddedY += gallery.Height + VelsanixUtil.GetScaledDistance(5, true);
+                            gallery.Visible = false;
+                        }
+            }
+
             page.Controls.Add(gallery);
 
             return gallery;
