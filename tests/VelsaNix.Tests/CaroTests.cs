@@ -282,6 +282,12 @@ namespace VelsaNix.Tests
                     App.Dialogs.Clear();
                     page = Game(bob, server);
                     id = page.m_iGameID;
+                    // She answers No first: no draw, the game goes on.
+                    App.Answers.Enqueue(DialogResult.No);
+                    bob.Send(1103, 25, id);
+                    Assert.True(App.WaitFor(() => App.Answers.Count == 0, 5000));
+                    Assert.Null(bob.Expect(1104, 1, 1500));
+                    Assert.True(VelsanixCaroPage.isCreatedID(id) && !App.Dialogs.Contains("|" + Res("Tabmanager_sDraw")));
                     bob.Send(1103, 25, id);
                     Message draw = Got(bob, 1104, 1, server);
                     Assert.Equal(new[] { id, "alice" }, new[] { Str(draw), Str(draw) });

@@ -1146,20 +1146,23 @@ namespace VelsaNix.Controls
         }
 
         /// <summary>
-        /// Whatever the answer, the game is reported as a draw, the page closed and the ID removed,
-        /// and GameCaroAcceptDraw is sent afterward.
+        /// Asked on the UI thread. Only on Yes is GameCaroAcceptDraw sent, the game reported as a
+        /// draw, the page closed and the ID removed; on No the game goes on.
         /// </summary>
         public void OnGameCaroRequestDraw(string gameID8, string WhoWant)
         {
             if (!VelsanixCaroPage.isCreatedID(gameID8)) return;
-            string askDraw = string.Format(VelsanixUtil.GetResString("Tabmanager_sRequestDraw"), WhoWant);
-            if (MessageBox.Show(askDraw, "You are Requested Draw,", MessageBoxButtons.YesNo, MessageBoxIcon.Question,
-                                MessageBoxDefaultButton.Button1) == DialogResult.Yes)
-               VelsanixOutService.GameCaroAcceptDraw(gameID8);
-            MessageBox.Show(VelsanixUtil.GetResString("Tabmanager_sDraw"));
-            VelsanixCaroPage.GetPage(gameID8).ClosePage();
-            VelsanixCaroPage.GetListCaroID().Remove(gameID8);
-            VelsanixOutService.GameCaroAcceptDraw(gameID8);
+            Invoke((MethodInvoker)delegate {
+                string askDraw = string.Format(VelsanixUtil.GetResString("Tabmanager_sRequestDraw"), WhoWant);
+                if (MessageBox.Show(askDraw, "You are Requested Draw,", MessageBoxButtons.YesNo, MessageBoxIcon.Question,
+                                    MessageBoxDefaultButton.Button1) == DialogResult.Yes)
+                {
+                    VelsanixOutService.GameCaroAcceptDraw(gameID8);
+                    MessageBox.Show(VelsanixUtil.GetResString("Tabmanager_sDraw"));
+                    VelsanixCaroPage.GetPage(gameID8).ClosePage();
+                    VelsanixCaroPage.GetListCaroID().Remove(gameID8);
+                }
+            });
         }
 
         public void OnGameCaroFinish(string gameID7, string whoWin)

@@ -190,15 +190,14 @@ namespace VelsaNix.Controls
 			chatPage.OnVelsanixBuzz();
 		}
 		/// <summary>
-		/// Runs on the UI thread through OnConnectionFail. It closes every IVelsanixPage on the
-		/// parent TabControl and puts the login page back.
+		/// Runs on the UI thread through OnConnectionFail. It closes every IVelsanixPage of this
+		/// TabControl and puts the login page back.
 		/// </summary>
 		private void ConnectionFail(object sender, EventArgs e)
 		{
 			CNetwork.GetInstance(NetworkInstance.Velsanix).CloseConnection(true);
-			// If Parent is not a TabControl this cast throws. A null parent skips page cleanup but
-			// still resets the login page.
-			TabControl tc = (TabControl)this.Parent;
+			// The pages are this control's own (its parent is the main form).
+			TabControl tc = this;
 			if (tc != null)
 			{
 				// Walks backwards so indexes stay valid if ClosePage removes the page from the
@@ -892,7 +891,8 @@ namespace VelsaNix.Controls
 
 		}
 		/// <summary>
-		/// Once the box is answered, the page is closed and the ID removed whatever the answer.
+		/// Asked on the UI thread. Only on Yes is the draw accepted, the page closed and the ID
+		/// removed; on No the game goes on.
 		/// </summary>
 		public void OnGameCaroRequestDraw(string gameID8, string WhoWant)
 		{
@@ -902,20 +902,21 @@ namespace VelsaNix.Controls
 
 			}
 
-			//confirm draw
-			string sMess = string.Format(VelsanixUtil.GetResString("Tabmanager_sRequestDraw"), WhoWant);
-			DialogResult result = MessageBox.Show(sMess, "You are Requested Draw,", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
+			this.Invoke((MethodInvoker)delegate
+			{
+				//confirm draw
+				string sMess = string.Format(VelsanixUtil.GetResString("Tabmanager_sRequestDraw"), WhoWant);
+				DialogResult result = MessageBox.Show(sMess, "You are Requested Draw,", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
 
-			if (result == DialogResult.Yes)
-			{//send to user draw accept draw if one agree
-				VelsanixOutService.GameCaroAcceptDraw(gameID8);
-
-			}
-			//when draw come
-			MessageBox.Show(VelsanixUtil.GetResString("Tabmanager_sDraw"));
-			VelsanixCaroPage.GetPage(gameID8).ClosePage();
-			VelsanixCaroPage.GetListCaroID().Remove(gameID8);
-			VelsanixOutService.GameCaroAcceptDraw(gameID8);
+				if (result == DialogResult.Yes)
+				{//send to user draw accept draw if one agree
+					VelsanixOutService.GameCaroAcceptDraw(gameID8);
+					//when draw come
+					MessageBox.Show(VelsanixUtil.GetResString("Tabmanager_sDraw"));
+					VelsanixCaroPage.GetPage(gameID8).ClosePage();
+					VelsanixCaroPage.GetListCaroID().Remove(gameID8);
+				}
+			});
 		}
 		/// <summary>
 		/// isCreatedID is checked again after the modal box returns, because the game ID may have

@@ -348,7 +348,7 @@ namespace VelsaNix.Controls {
                     // The win start point is converted back from table indices to board cells by
                     // subtracting the 2-cell offset, matching the coordinates sent in
                     // GameCaroMove.
-                    VelsanixOutService.GameCaroMoveAndWin(m_iGameID, m_ctCaroTable.pStartWin.X - 2, m_ctCaroTable.pStartWin.Y - 2, m_ctCaroTable.windx, m_ctCaroTable.windy, m_iCurrentX, m_iCurrentY);
+                    VelsanixOutService.GameCaroMoveAndWin(m_iGameID, m_ctCaroTable.pStartWin.X - 2, m_ctCaroTable.pStartWin.Y - 2, m_ctCaroTable.windx, m_ctCaroTable.windy, x, y);
                     // The page leaves the registry only if the game was already marked ended by
                     // OnGameFinish.
                     if (m_bEndGame) m_CaroPages.Remove(m_iGameID);
@@ -497,7 +497,7 @@ namespace VelsaNix.Controls {
             }
             // Spectators and players both lose chat, draw and viewer items after a game ends; the
             // page leaves the registry only when the board itself detected the finish.
-            if (m_ctCaroTable.isFinish)
+            if (m_ctCaroTable != null && m_ctCaroTable.isFinish)
                 m_CaroPages.Remove(m_iGameID);
         }
 

@@ -642,7 +642,7 @@ namespace VelsaNix.Controls
                     // pStartWin is in margin coordinates, so 2 is subtracted to report the win
                     // start in 0..19 board coordinates, the same space as m_iCurrentX/Y.
                     VelsanixOutService.GameCaroMoveAndWin(m_iGameID, m_ctCaroTable.pStartWin.X - 2, m_ctCaroTable.pStartWin.Y - 2
-                       , m_ctCaroTable.windx, m_ctCaroTable.windy, m_iCurrentX, m_iCurrentY);
+                       , m_ctCaroTable.windx, m_ctCaroTable.windy, iCurrentX, iCurrentY);
                     // The page is unregistered here only if the finish notice has already set
                     // m_bEndGame.
                     if (m_bEndGame == true)
@@ -715,10 +715,10 @@ namespace VelsaNix.Controls
                 return;
 
             /*x, y tu hien thi chuyen sang vi tri tren t co*/
-            int x = (e.X + m_iStartLocateX) / VelsanixUtil.GetScaledDistance(CARO_CELL_SIZE, false);
+            int x = (e.X - m_iStartLocateX) / CARO_CELL_SIZE;
             // Converts the tap to a cell index. With a cell of 12 px and no offset, a tap at X =
             // 150 gives 150 / 12 = 12, then 10 after the margin is removed below.
-            int y = (e.Y + m_iStartLocateY) / VelsanixUtil.GetScaledDistance(CARO_CELL_SIZE, true);
+            int y = (e.Y - m_iStartLocateY) / CARO_CELL_SIZE;
             /*x - 2, y - 2*/
             x -= 2;
             // Removes the two-cell margin the table draws above and to the left of the playable
@@ -935,7 +935,7 @@ namespace VelsaNix.Controls
 
             // The page is dropped from the registry only when the local board detected the win
             // itself. Otherwise it stays until ClosePage.
-            if (m_ctCaroTable.isFinish)
+            if (m_ctCaroTable != null && m_ctCaroTable.isFinish)
                 m_CaroPages.Remove(m_iGameID);
         }
         #endregion
