@@ -340,6 +340,13 @@ namespace VelsaNix.Tests
                 VelsanixEditProfilePage page = App.Page<VelsanixEditProfilePage>();
                 Assert.Equal("Alice Archer", App.Field<Control>(page, "txtFullName").Text);
 
+                // Cancel keeps the name the server has (the change below is still sent).
+                App.Field<Control>(page, "txtFullName").Text = "Alice Ace";
+                App.Field<MenuItem>(page, "mnuCancel").PerformClick();
+                Assert.Equal("Alice Archer", VelsanixBuddyPage.GetInstance().FullName);
+                Menu("mnuMenuEditProfile");
+                page = App.Page<VelsanixEditProfilePage>();
+
                 // Password panel: mismatched, then empty new passwords; then a wrong old one.
                 App.Click(App.Field<Control>(page, "llblChangePass"));
                 App.Field<Control>(page, "txtOldPass").Text = "alice";

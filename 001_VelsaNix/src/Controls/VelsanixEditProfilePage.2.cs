@@ -336,15 +336,13 @@ namespace VelsaNix.Controls
 		}
 
 		/// <summary>
-		/// Clears the password boxes, copies the edited name back to the buddy page, and removes
-		/// this page from its TabControl. It then drops the shared instance, so the next Instance
-		/// call builds a fresh page.
+		/// Clears the password boxes and removes this page from its TabControl. It then drops the
+		/// shared instance, so the next Instance call builds a fresh page.
 		/// </summary>
 		private void Close()
 		{
 			this.SwitchState(false);
 			txtOldPass.Text=txtNewPass.Text=txtRetypePass.Text=string.Empty;
-			VelsanixBuddyPage.GetInstance().FullName=this.txtFullName.Text;
 			if (this.Parent is TabControl)
 			{
 				TabControl ctl=(TabControl)this.Parent;
@@ -435,6 +433,9 @@ namespace VelsaNix.Controls
 				if (isOK)
 				{
 					MessageBox.Show(VelsanixUtil.GetResString("VelsanixEditProfilePage_sChangeSuccess",this.Culture),VelsanixUtil.GetResString("General_sVelsanix",this.Culture));
+					// The name is copied back only once the server took it; a cancel or failure keeps the
+					// old one.
+					VelsanixBuddyPage.GetInstance().FullName=this.txtFullName.Text;
 					this.Close();
 				}
 				else

@@ -144,8 +144,6 @@ namespace VelsaNix.Controls
             this.SwitchState(false);
             // Passwords are cleared so they do not stay in the text boxes.
             this.txtOldPass.Text = this.txtNewPass.Text = this.txtRetypePass.Text = string.Empty;
-            // The typed name is written back even when Close follows a cancel.
-            VelsanixBuddyPage.GetInstance().FullName = this.txtFullName.Text;
             if (this.Parent is TabControl)
             {
                 TabControl mainTabs = this.Parent as TabControl;
@@ -251,6 +249,9 @@ namespace VelsaNix.Controls
                 if (isOK)
                 {
                     MessageBox.Show(VelsanixUtil.GetResString("VelsanixEditProfilePage_sChangeSuccess", culture), VelsanixUtil.GetResString("General_sVelsanix", culture));
+                    // The name is written back only once the server took it; a cancel or failure keeps
+                    // the old one.
+                    VelsanixBuddyPage.GetInstance().FullName = this.txtFullName.Text;
                     this.Close();
                 }
                 else
