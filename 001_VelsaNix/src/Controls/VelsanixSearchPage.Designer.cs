@@ -264,14 +264,14 @@ namespace VelsaNix.Controls
 
         private void ShowNoResult()
         {
-            lblResult.Text = string.Format(culture.Name == "en" ? PAGEFMT_EN : PAGEFMT_VN, 0, 0);
+            lblResult.Text = string.Format(culture.Name == "en-US" ? PAGEFMT_EN : PAGEFMT_VN, 0, 0);
             lstResult.Items.Clear();
             SwitchState(false);
         }
 
         private void ShowResult()
         {
-            lblResult.Text = string.Format(culture.Name == "en" ? PAGEFMT_EN : PAGEFMT_VN, m_iViewingPage, m_iTotalResult);
+            lblResult.Text = string.Format(culture.Name == "en-US" ? PAGEFMT_EN : PAGEFMT_VN, m_iViewingPage, m_iTotalResult);
             lstResult.Items.Clear();
             if (m_aResult != null)
             {
@@ -301,7 +301,7 @@ namespace VelsaNix.Controls
             }
             else
             {
-                GetResultPage(0);
+                GetResultPage(1);
             }
         }
 

@@ -495,7 +495,7 @@ namespace VelsaNix.Controls
                 return;
             }
 
-            this.GetResultPage(0);
+            this.GetResultPage(1);
         }
 
         public void OnSearchResult(object searchRet, EventArgs e)
