@@ -50,7 +50,7 @@ namespace VelsaNix.Data
 		{
 			this.Nick = nick;
 			this.RealName = realName;
-			this.status = status;
+			this.Status = (BuddyStatus)status;
 			this.StatusString = statusString;
 			this.avatar = avatar;
 			this.subscription = subcription;
