@@ -170,8 +170,8 @@ namespace VelsanixServer
 					}
 					break;
 				case CARO_ACCEPT_DRAW:
-					// The asked client sends this (and a quit) whatever its user answers, so the
-					// first word from it after the request ends the game as a draw.
+					// The asked client sends this (then a quit) when its user answers Yes; a No
+					// sends nothing and the game goes on.
 					if (game.Running && game.DrawAsker != null && s.User == game.Other(game.DrawAsker))
 						DrawGame(game);
 					break;
@@ -230,7 +230,7 @@ namespace VelsanixServer
 		/// <summary>
 		/// Ends the game as a draw. The asked client shows the draw by itself; the asker and the
 		/// viewers get (1104,1) [gameID, asked player], since the client's only draw path is its
-		/// answer to a draw request (it shows the draw and closes the page whatever is answered).
+		/// answer to a draw request (on Yes it shows the draw and closes the page).
 		/// </summary>
 		private void DrawGame(CaroGame game)
 		{
