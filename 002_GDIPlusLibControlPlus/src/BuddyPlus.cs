@@ -528,8 +528,8 @@ namespace GDIPlusLib.ControlPlus
 			{
 				if(OnBuddyEvent != null)
 					OnBuddyEvent(this, new BuddyEventArgs(m_sNick, BuddyEventType.BuddyAvatar));  // Avatar를 Request한다.
-				this.BackColor = isSelected ? Color.FromArgb(204, 204, 255) : Color.White;
 			}
+			this.BackColor = isSelected ? Color.FromArgb(204, 204, 255) : Color.White;
 
 			if(m_bSelected != isSelected) // Status가 변경되었으면
 			{

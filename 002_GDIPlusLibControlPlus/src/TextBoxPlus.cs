@@ -135,23 +135,20 @@ namespace GDIPlusLib.ControlPlus
 		}
 
 		/// <summary>
-		/// Pasting inserts the clipboard string at the caret, or replaces the selection. The caret
-		/// returns to the original start, which is before the pasted text.
+		/// Pasting inserts the clipboard string at the caret, or replaces the selection, through the
+		/// box's own paste so that Undo still works. A read-only box takes nothing, and a box with
+		/// a length limit takes only as much as fits. The caret returns to the original start,
+		/// which is before the pasted text.
 		/// </summary>
 		private void mnuContextPaste_Click(object sender, System.EventArgs e)
 		{
+			if(m_textBox.ReadOnly) return;
 			IDataObject iData = Clipboard.GetDataObject();
-			string text = m_textBox.Text;
+			string text = (string)(iData.GetData(typeof(string)));
 			int cursor = m_textBox.SelectionStart;
-			if(m_textBox.SelectionLength == 0)
-			{
-				text = text.Insert(m_textBox.SelectionStart, (string)(iData.GetData(typeof(string))));
-			}
-			else
-			{
-				text = text.Substring(0, m_textBox.SelectionStart) + (string)(iData.GetData(typeof(string))) + text.Substring(m_textBox.SelectionStart + m_textBox.SelectionLength);
-			}
-			m_textBox.Text = text;
+			int room = m_textBox.MaxLength - (m_textBox.TextLength - m_textBox.SelectionLength);
+			if(text.Length > room) text = text.Substring(0, Math.Max(room, 0));
+			m_textBox.Paste(text);
 			m_textBox.Select(cursor, 0);
 		}
 
@@ -580,15 +577,17 @@ namespace GDIPlusLib.ControlPlus
 			}
 
 			// Each change rebuilds the font with the same name and size. The foreground colour is
-			// saved before turning grey so that clearing the prompt can restore it.
+			// saved before turning grey, and only when the prompt was not shown yet, so that
+			// clearing the prompt can restore it.
 			set
 			{
+				bool bWasPrompt = this.usePrompt;
 				this.usePrompt = value;
 			
 				if(usePrompt)
 				{
 					this.Font = new Font(this.Font.Name, this.Font.Size, FontStyle.Italic);
-					this.m_OldForeColor = this.ForeColor;
+					if(!bWasPrompt) this.m_OldForeColor = this.ForeColor;
 					this.ForeColor = Color.Gray;
 				}
 				else

@@ -107,6 +107,14 @@ namespace VelsaNix.Tests
                     Assert.Equal("alice", SerializerHelper.ReadString(text.Data));
                     Assert.Equal("at lunch", SerializerHelper.ReadString(text.Data));
 
+                    // A paste from the box's menu stops at its 100 characters.
+                    Clipboard.SetDataObject(new string('x', 120));
+                    App.Field<Control>(VelsanixBuddyPage.GetInstance(), "txtStatus").ContextMenu.MenuItems[4].PerformClick();
+                    App.Click(App.Field<Control>(VelsanixBuddyPage.GetInstance(), "btnStatusOK"));
+                    text = Got(bob, 8, 1, server);
+                    SerializerHelper.ReadString(text.Data);
+                    Assert.Equal(100, SerializerHelper.ReadString(text.Data).Length);
+
                     // Invisible again: bob sees alice go offline; eve (no alice in her list) hears nothing.
                     App.Field<MenuItem>(VelsanixBuddyPage.GetInstance(), "mnuStatusInvis").PerformClick();
                     Message gone = Got(bob, 15, 1, server);

@@ -151,6 +151,30 @@ namespace VelsaNix.Tests
 
                 buddy.StatusString = "ignored while not online";
                 Assert.Equal(string.Empty, buddy.StatusString);
+
+                buddy.SelectedChanged(true);
+                buddy.SelectedChanged(false);                   // the highlight goes with the selection
+                Assert.Equal(Color.White, buddy.BackColor);
+            }
+        }
+
+        [Fact]
+        public void TextBoxPlus_PromptKeepsTheTextColourAndAPasteLeavesAReadOnlyBox()
+        {
+            using (Form form = new Form())
+            using (TextBoxPlus box = new TextBoxPlus())
+            {
+                box.ForeColor = Color.Blue;
+                box.TextPrompt = "Status";
+                form.Controls.Add(box);                         // empty: the prompt shows
+                box.Text = string.Empty;                        // and is set again
+                box.Text = "at lunch";
+                Assert.Equal(Color.Blue, box.ForeColor);
+
+                Clipboard.SetDataObject("0123456789");
+                box.ReadOnly = true;
+                box.ContextMenu.MenuItems[4].PerformClick();
+                Assert.Equal("at lunch", box.Text);
             }
         }
 
