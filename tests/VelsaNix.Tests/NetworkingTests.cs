@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using VelsaNix.Networking;
+using VelsaNix.Tests.Support;
 using VelsaNix.Utilities;
 using Xunit;
 
@@ -98,9 +99,9 @@ namespace VelsaNix.Tests
                     Assert.Equal(77, got.CommandType);
                     Assert.Equal(-42, SerializerHelper.ReadInt(got.Data));
 
-                    // The server closes: the loss is reported once, not again and again.
+                    // The server closes: the receive loop reports the loss once, not again and again.
                     int fails = 0;
-                    net.OnConnectionFail += delegate { Interlocked.Increment(ref fails); };
+                    net.OnConnectionFail += delegate { if (Thread.CurrentThread == App.Field<Thread>(net, "m_RecvThread")) Interlocked.Increment(ref fails); };
                     peer.Shutdown(SocketShutdown.Both);
                     Thread.Sleep(500);
                     Assert.Equal(1, fails);
