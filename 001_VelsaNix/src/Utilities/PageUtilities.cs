@@ -284,6 +284,28 @@ namespace VelsaNix.Utilities
         }
 
         /// <summary>
+        /// An item of no tab (-1) is shown on the page; an item of a tab is placed at that tab's
+        /// cursor, registered with it and hidden until the tab opens.
+        /// </summary>
+        private static void PlaceInTab(VelsanixCustomPage page, Control c, int x, int iTabBelong)
+        {
+            if (iTabBelong == -1)
+                c.Visible = true;
+            else
+            {
+                if (page.pageTabs != null)
+                    for (int i = 0; i < page.pageTabs.Length; i++)
+                        if (iTabBelong == page.pageTabs[i].tabId)
+                        {
+                            c.Location = new Point(x, page.pageTabs[i].currentAddedY);
+                            page.pageTabs[i].components.Add(c);
+                            page.pageTabs[i].currentAddedY += c.Height + VelsanixUtil.GetScaledDistance(5, true);
+                            c.Visible = false;
+                        }
+            }
+        }
+
+        /// <summary>
         /// Centers the bitmap horizontally. For example, a page 240 wide and a bitmap 200 wide give
         /// X = 20, and a bitmap wider than the page gives a negative X. With a null bitmap, an
         /// empty PictureBox is returned that is not added to the page.
@@ -301,20 +323,7 @@ namespace VelsaNix.Utilities
                 page.CurrentAddedY += picture.Height + VelsanixUtil.GetScaledDistance(5, true);
                 picture.Image = bm;
 
-                if (iTabBelong == -1)
-                    picture.Visible = true;
-                else
-                {
-                    if (page.pageTabs != null)
-                        for (int i = 0; i < page.pageTabs.Length; i++)
-                            if (iTabBelong == page.pageTabs[i].tabId)
-                            {
-                                picture.Location = new Point(middle, page.pageTabs[i].currentAddedY);
-                                page.pageTabs[i].components.Add(picture);
-                                page.pageTabs[i].currentAddedY += picture.Height + VelsanixUtil.GetScaledDistance(5, true);
-                                picture.Visible = false;
-                            }
-                }
+                PlaceInTab(page, picture, middle, iTabBelong);
 
                 page.Controls.Add(picture);
                 return picture;
@@ -335,20 +344,7 @@ namespace VelsaNix.Utilities
 
             page.CurrentAddedY += label.Height;
 
-            if (iTabBelong == -1)
-                label.Visible = true;
-            else
-            {
-                if (page.pageTabs != null)
-                    for (int i = 0; i < page.pageTabs.Length; i++)
-                        if (iTabBelong == page.pageTabs[i].tabId)
-                        {
-                            label.Location = new Point(page.CurrentAddedX + VelsanixUtil.GetScaledDistance(40, true), page.pageTabs[i].currentAddedY);
-                            page.pageTabs[i].components.Add(label);
-                            page.pageTabs[i].currentAddedY += label.Height + VelsanixUtil.GetScaledDistance(5, true);
-                            label.Visible = false;
-                        }
-            }
+            PlaceInTab(page, label, page.CurrentAddedX + VelsanixUtil.GetScaledDistance(40, true), iTabBelong);
 
             foreach (String sCurrItem in sItems)
                 comboBox.Items.Add(sCurrItem);
@@ -356,20 +352,7 @@ namespace VelsaNix.Utilities
             comboBox.Location = new Point(page.CurrentAddedX + 40, page.CurrentAddedY);
             page.CurrentAddedY += comboBox.Height + VelsanixUtil.GetScaledDistance(5, true);
 
-            if (iTabBelong == -1)
-                comboBox.Visible = true;
-            else
-            {
-                if (page.pageTabs != null)
-                    for (int i = 0; i < page.pageTabs.Length; i++)
-                        if (iTabBelong == page.pageTabs[i].tabId)
-                        {
-                            comboBox.Location = new Point(page.CurrentAddedX + VelsanixUtil.GetScaledDistance(40, true), page.pageTabs[i].currentAddedY);
-                            page.pageTabs[i].components.Add(comboBox);
-                            page.pageTabs[i].currentAddedY += comboBox.Height + VelsanixUtil.GetScaledDistance(5, true);
-                            comboBox.Visible = false;
-                        }
-            }
+            PlaceInTab(page, comboBox, page.CurrentAddedX + VelsanixUtil.GetScaledDistance(40, true), iTabBelong);
             comboBox.Width = page.Width - VelsanixUtil.GetScaledDistance(50, false) - 20;
             comboBox.Tag = bAction;
             comboBox.SelectedIndexChanged += new EventHandler(Item_Click);
@@ -393,20 +376,7 @@ namespace VelsaNix.Utilities
             page.CurrentAddedY += gallery.Height + VelsanixUtil.GetScaledDistance(5, true);
             gallery.setImageItems(imageItems);
 
-            if (tabBelong2 == -1)
-                gallery.Visible = true;
-            else
-            {
-                if (page.pageTabs != null)
-                    for (int i = 0; i < page.pageTabs.Length; i++)
-                        if (tabBelong2 == page.pageTabs[i].tabId)
-                        {
-                            gallery.Location = new Point(middle, page.pageTabs[i].currentAddedY);
-                            page.pageTabs[i].components.Add(gallery);
-                            page.pageTabs[i].currentAddedY += gallery.Height + VelsanixUtil.GetScaledDistance(5, true);
-                            gallery.Visible = false;
-                        }
-            }
+            PlaceInTab(page, gallery, middle, tabBelong2);
 
             page.Controls.Add(gallery);
 
