@@ -202,6 +202,11 @@ namespace VelsaNix.Tests
                     System.Drawing.Bitmap drawn = new System.Drawing.Bitmap(mine.Width, mine.Height);
                     mine.DrawToBitmap(drawn, new System.Drawing.Rectangle(0, 0, mine.Width, mine.Height));
                     Assert.Equal(System.Drawing.Color.FromArgb(0x33, 0x66, 0xCC), drawn.GetPixel(16, 12));
+                    // A part repainted (the lower right quarter) puts the picture where the whole box has it.
+                    System.Drawing.Bitmap part = new System.Drawing.Bitmap(mine.Width, mine.Height);
+                    using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(part))
+                        App.Call(mine, "OnPaint", new PaintEventArgs(g, new System.Drawing.Rectangle(mine.Width / 2, mine.Height / 2, mine.Width / 2, mine.Height / 2)));
+                    Assert.Equal(System.Drawing.Color.FromArgb(0x33, 0x66, 0xCC), part.GetPixel(16, 12));
                     App.Tabs.SelectedTab = chat;
                     App.Pump(100);
                     bool shown = mine.Visible;
