@@ -1,7 +1,7 @@
 // Caro (five in a row) of the Velsanix server stand-in (see Server.cs): a plain game server that keeps
 // each game (id, X = inviter, O = invitee, board, player to move, viewers) and relays between the
 // clients. The client sends on CommandType 25 and reads on 1 (ChatHandler). The board a viewer gets
-// (1111,1) is in the layout the client's own new class 001_VelsaNix/src/Data/CaroTable.cs reads, a
+// (1111,1) is in the layout the client's own new class VelsaNix/src/Data/CaroTable.cs reads, a
 // choice shared by the two: 400 bytes, row by row, byte [y * 20 + x] = 0 empty, 1 X, 2 O.
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,7 @@
 // Dating room of the Velsanix server stand-in (see Server.cs). The client asks with SearchWhere
 // (36, 8) carrying the lower-cased request text (resource VelsanixDatingPage_sDatingRequest, "dating");
 // each text is one room. The replies go out on CommandType 3 with numbers that are not in the client's
-// first code: they are the program's own choice, made once in 001_VelsaNix/src/Handlers/DatingHandler.cs
+// first code: they are the program's own choice, made once in VelsaNix/src/Handlers/DatingHandler.cs
 // and used here the same way:
 //   (36,3) the room: 1 group named after the text, n, n x buddy record (the others in the room)
 //   (10,3) a buddy record of a user who joins

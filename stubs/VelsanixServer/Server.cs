@@ -5,7 +5,7 @@
 // buddy lists and groups, chat and offline messages, friend requests, blacklist, profile and search.
 // Areas (conference, dating, caro, yahoo, services) live in Server.*.cs through the partial hooks.
 // The add-friend numbers are not in the client's first code: they are the program's own choice,
-// made once in 001_VelsaNix/src/Handlers/Commands.cs and used here the same way:
+// made once in VelsaNix/src/Handlers/Commands.cs and used here the same way:
 // CommandType 1001 (MessageType.ADD_FRIEND), REQ_ADD_ME 1009, R_ADD_FRIEND 1010, ONLINE_CHANGE 1023,
 // R_BUDDY_LIST 1026; the client sends its request as (1009,1002) and its answer as (1010,1001).
 using System;
