@@ -20,7 +20,7 @@ namespace VelsaNix
         /// Set by the splash thread once m_splash exists; auto-reset, so it releases only a single
         /// wait.
         /// </summary>
-        private readonly AutoResetEvent m_SplashThread = new AutoResetEvent(false);
+        private readonly AutoResetEvent m_SplashCreated = new AutoResetEvent(false);
 
         frmSplash m_splash;
         //splash screen thread
@@ -34,7 +34,7 @@ namespace VelsaNix
         {
             //the splash screen
             m_splash = new frmSplash();
-            m_SplashThread.Set();
+            m_SplashCreated.Set();
             // Blocks this thread, running the splash message loop until the form closes.
             Application.Run(m_splash);
         }

@@ -28,7 +28,7 @@ namespace VelsaNix
             m_ThreadSplash.Start();
             // Waits until StartSplash has assigned m_splash; without it the next line could read a
             // null field.
-            m_SplashThread.WaitOne();
+            m_SplashCreated.WaitOne();
             //wait for the splash screen to open before continuing... 
             //you may run into dead locks without this when creating controls on other threads
             m_splash.m_SplashEvent.WaitOne();
