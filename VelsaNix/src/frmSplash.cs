@@ -121,19 +121,19 @@ namespace VelsaNix
 
     private void Draw()
     {
-      string str = VelsanixUtil.GetResString("General_sVersion", VelsanixUtil.CurrentCulture);
+      string version = VelsanixUtil.GetResString("General_sVersion", VelsanixUtil.CurrentCulture);
       m_bmpDraw = new Bitmap(Width, Height);
       m_bmpLogo = Resources.logo;
       m_rProgress = new Rectangle(Width / 5, Height / 2, 3 * Width / 5, VelsanixUtil.GetScaledDistance(14, true));
       using (Graphics g = Graphics.FromImage(m_bmpDraw))
       {
-        SizeF size = g.MeasureString(str, this.Font);
+        SizeF size = g.MeasureString(version, this.Font);
         g.Clear(Color.White);
         g.DrawImage(Resources.bg, Width - VelsanixUtil.GetScaledDistance(Resources.bg.Width, false), Height - VelsanixUtil.GetScaledDistance(Resources.bg.Height, true));
         g.DrawRectangle(new Pen(Color.Black), m_rProgress);
         g.FillRectangle(new SolidBrush(Color.LightGray), m_rProgress.X + 1, m_rProgress.Y + 1, m_rProgress.Width - 2, m_rProgress.Height - 2);
         g.DrawString("Copyright (c) Fenrozo, 2008.", new Font(Font.Name, 7.5f, FontStyle.Regular), m_brText, 8, Height - (int)size.Height - 5);
-        g.DrawString(str, Font, m_brText, Width / 2 - size.Width / 2, m_rProgress.Y - size.Height - 8);
+        g.DrawString(version, Font, m_brText, Width / 2 - size.Width / 2, m_rProgress.Y - size.Height - 8);
         // Centres the logo horizontally and places it above the version text, which sits just
         // above the progress bar.
         m_rLogo = new Rectangle((Width / 2) - (m_bmpLogo.Width / 2), (Height / 2) - (int)size.Height - m_bmpLogo.Height - VelsanixUtil.GetScaledDistance(10, true), m_bmpLogo.Width, m_bmpLogo.Height);
