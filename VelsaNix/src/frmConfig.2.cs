@@ -20,37 +20,37 @@ namespace VelsaNix
 		/// </summary>
 		public void UpdateLocale()
 		{
-			System.Resources.ResourceManager reg = new System.Resources.ResourceManager(typeof(frmConfig));
+			System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(frmConfig));
 			culture = Utilities.VelsanixUtil.CurrentCulture;
 			
-			this.lblTheme.Text = reg.GetString("lblTheme.Text", culture);
-			this.lblLang.Text = reg.GetString("lblLang.Text", culture);
-			this.lblFriendList.Text = reg.GetString("lblFriendList.Text", culture);
-			this.lblNotify.Text = reg.GetString("lblNotify.Text", culture);
+			this.lblTheme.Text = resources.GetString("lblTheme.Text", culture);
+			this.lblLang.Text = resources.GetString("lblLang.Text", culture);
+			this.lblFriendList.Text = resources.GetString("lblFriendList.Text", culture);
+			this.lblNotify.Text = resources.GetString("lblNotify.Text", culture);
 			
 			// Initialize combobox after
 			this.cmbLang.Items.Clear();
 			// Items are rebuilt in this fixed order because the selected index, not the text, maps
 			// to the stored culture and theme.
-			this.cmbLang.Items.Add(reg.GetString("cmbLang.Items", culture));
-			this.cmbLang.Items.Add(reg.GetString("cmbLang.Items1", culture));
-			this.cmbLang.Items.Add(reg.GetString("cmbLang.Items2", culture));
+			this.cmbLang.Items.Add(resources.GetString("cmbLang.Items", culture));
+			this.cmbLang.Items.Add(resources.GetString("cmbLang.Items1", culture));
+			this.cmbLang.Items.Add(resources.GetString("cmbLang.Items2", culture));
 
 			this.cmbTheme.Items.Clear();
-			this.cmbTheme.Items.Add(reg.GetString("cmbTheme.Items", culture));
-			this.cmbTheme.Items.Add(reg.GetString("cmbTheme.Items1", culture));
-			this.cmbTheme.Items.Add(reg.GetString("cmbTheme.Items2", culture));
-			this.cmbTheme.Items.Add(reg.GetString("cmbTheme.Items3", culture));
+			this.cmbTheme.Items.Add(resources.GetString("cmbTheme.Items", culture));
+			this.cmbTheme.Items.Add(resources.GetString("cmbTheme.Items1", culture));
+			this.cmbTheme.Items.Add(resources.GetString("cmbTheme.Items2", culture));
+			this.cmbTheme.Items.Add(resources.GetString("cmbTheme.Items3", culture));
 			
 			// check boxes
-			this.chkCompactStyle.Text = reg.GetString("chkCompactStyle.Text", culture);
-			this.chkNotifyPopup.Text = reg.GetString("chkNotifyPopup.Text", culture);
-			this.chkNotifySound.Text = reg.GetString("chkNotifySound.Text", culture);
-			this.chkNotifyVibrate.Text = reg.GetString("chkNotifyVibrate.Text", culture);
+			this.chkCompactStyle.Text = resources.GetString("chkCompactStyle.Text", culture);
+			this.chkNotifyPopup.Text = resources.GetString("chkNotifyPopup.Text", culture);
+			this.chkNotifySound.Text = resources.GetString("chkNotifySound.Text", culture);
+			this.chkNotifyVibrate.Text = resources.GetString("chkNotifyVibrate.Text", culture);
 
 			// menu items
-			this.mnuOK.Text = reg.GetString("mnuOK.Text", culture);
-			this.mnuCancel.Text = reg.GetString("mnuCancel.Text", culture);
+			this.mnuOK.Text = resources.GetString("mnuOK.Text", culture);
+			this.mnuCancel.Text = resources.GetString("mnuCancel.Text", culture);
 		}
 		#endregion
 
@@ -129,11 +129,9 @@ namespace VelsaNix
 			// Load config
 
 			// -------------- COLOR THEME --------------
-			int index = Utilities.VelsanixUtil.ColorThemeChoice;
-			
 			// Throws if the stored choice is outside 0..3, since cmbTheme is filled with exactly
 			// four items by UpdateLocale before Load runs.
-			cmbTheme.SelectedIndex = index;
+			cmbTheme.SelectedIndex = Utilities.VelsanixUtil.ColorThemeChoice;
 
 			// -------------- LANGUAGE --------------
 			string sLang = Utilities.VelsanixUtil.CultureProfile;

@@ -154,15 +154,15 @@ namespace VelsaNix
 
         private void SaveConfig()
         {
-            String culture = "";
+            String sLang = "";
             // No selection (-1) or any index above 1 saves as en-CA.
             switch (cmbLang.SelectedIndex)
             {
-                case 0: culture = "en"; break;
-                case 1: culture = "en-AU"; break;
-                default: culture = "en-CA"; break;
+                case 0: sLang = "en"; break;
+                case 1: sLang = "en-AU"; break;
+                default: sLang = "en-CA"; break;
             }
-            VelsanixUtil.CultureProfile = culture;
+            VelsanixUtil.CultureProfile = sLang;
 
             int choice = cmbTheme.SelectedIndex;
 
