@@ -123,9 +123,9 @@ namespace VelsaNix
             tvBuddies.Nodes.Clear();
             m_arrBuddies.Clear();
 
-            BuddyList bl = VelsaNix.Controls.VelsanixBuddyPage.GetInstance().BuddyList;
+            BuddyList buddyList = VelsaNix.Controls.VelsanixBuddyPage.GetInstance().BuddyList;
 
-            foreach (Group g in bl.Groups)
+            foreach (Group g in buddyList.Groups)
             {
                 TreeNode groupNode = new TreeNode(g.Name);
                 tvBuddies.Nodes.Add(groupNode);

@@ -56,16 +56,16 @@ namespace VelsaNix
             // longer shown.
             this.m_arrBuddies.Clear();
 
-            BuddyList model = VelsanixBuddyPage.GetInstance().BuddyList;
-            foreach (Group group in model.Groups)
+            BuddyList buddyList = VelsanixBuddyPage.GetInstance().BuddyList;
+            foreach (Group group in buddyList.Groups)
             {
-                TreeNode node1 = new TreeNode(group.Name);
-                this.tvBuddies.Nodes.Add(node1);
+                TreeNode groupNode = new TreeNode(group.Name);
+                this.tvBuddies.Nodes.Add(groupNode);
 
                 foreach (Buddy buddy in group.Buddies)
                 {
-                    TreeNode node2 = new TreeNode(buddy.Nick);
-                    node1.Nodes.Add(node2);
+                    TreeNode buddyNode = new TreeNode(buddy.Nick);
+                    groupNode.Nodes.Add(buddyNode);
                 }
             }
         }
