@@ -175,9 +175,9 @@ namespace VelsaNix.Controls
 
                 if (VelsanixUtil.NotificationPopup)
                 {
-                    using (frmNotification a = new frmNotification("Velsanix for PPC", frmNotification.NotificationType.BuddyMessage, prefix + mess.Nick, StringValidation.FilterBadWord(mess.Message)))
+                    using (frmNotification notification = new frmNotification("Velsanix for PPC", frmNotification.NotificationType.BuddyMessage, prefix + mess.Nick, StringValidation.FilterBadWord(mess.Message)))
                     {
-                        a.Show(2000);
+                        notification.Show(2000);
                         System.Threading.Thread.Sleep(2000);
                     }
                 }
@@ -219,9 +219,9 @@ namespace VelsaNix.Controls
 
                 for (int i = tabs.TabPages.Count - 1; i >= 0; i--)
                 {
-                    if ((object)tabs.TabPages[i] is IVelsanixPage)
+                    if (tabs.TabPages[i] is IVelsanixPage)
                     {
-                        ((IVelsanixPage)(object)tabs.TabPages[i]).ClosePage();
+                        ((IVelsanixPage)tabs.TabPages[i]).ClosePage();
                     }
                 }
 
@@ -262,8 +262,7 @@ namespace VelsaNix.Controls
                 cp.AddSysMessage("");
                 if (!TabPages.Contains(cp))
                     VelsanixUtil.AddTabPage(this, cp);
-                var index = TabPages.IndexOf(cp);
-                SelectedIndex = index;
+                SelectedIndex = TabPages.IndexOf(cp);
             }
         }
 
@@ -409,36 +408,36 @@ namespace VelsaNix.Controls
         /// </summary>
         private void OnCaroJoinAnswer(object sender, EventArgs e)
         {
-            BuddyMessage me = (BuddyMessage)sender;
+            BuddyMessage answer = (BuddyMessage)sender;
 
-            bool result = me.OfflineMess;
-            string id = me.Message;
+            bool result = answer.OfflineMess;
+            string id = answer.Message;
             if (!result)
             {
-                string denyMessage = string.Format(VelsanixUtil.GetResString("VelsanixCaroPage_DeclineInvitation"), me.Nick);
+                string denyMessage = string.Format(VelsanixUtil.GetResString("VelsanixCaroPage_DeclineInvitation"), answer.Nick);
                 MessageBox.Show(denyMessage);
                 VelsanixCaroPage.GetListCaroID().Remove(id);
                 return;
             }
 
-            string newgamefriend = me.Nick;
-            VelsanixCaroPage temp = VelsanixCaroPage.GetPage(id);
-            temp.m_bIsView = false;
-            temp.StartAnimate();
-            int pos = TabPages.IndexOf(temp);
+            string newgamefriend = answer.Nick;
+            VelsanixCaroPage currentPage = VelsanixCaroPage.GetPage(id);
+            currentPage.m_bIsView = false;
+            currentPage.StartAnimate();
+            int pos = TabPages.IndexOf(currentPage);
 
             // A page not yet shown is initialised with both players before being added; an
             // existing tab is only selected.
             if (pos < 0)
             {
-                temp.Init(VelsanixUtil.HostUser, newgamefriend);
-                VelsanixUtil.AddTabPage(this, temp);
+                currentPage.Init(VelsanixUtil.HostUser, newgamefriend);
+                VelsanixUtil.AddTabPage(this, currentPage);
                 SelectedIndex = TabPages.Count - 1;
             }
             else
                 SelectedIndex = pos;
 
-            temp.StopAnimate();
+            currentPage.StopAnimate();
         }
 
         /// <summary>
@@ -447,22 +446,22 @@ namespace VelsaNix.Controls
         /// </summary>
         private void OnCaroGameInviteMe(object sender, EventArgs e)
         {
-            BuddyMessage a = (BuddyMessage)sender;
-            string username = a.Nick;
-            string gameID = a.Message;
+            BuddyMessage invite = (BuddyMessage)sender;
+            string username = invite.Nick;
+            string gameID = invite.Message;
             string inviteGame = string.Format(VelsanixUtil.GetResString("Tabmanager_sInviteRequest"), username);
             if (MessageBox.Show(inviteGame, "you are invited!!!", MessageBoxButtons.YesNo, MessageBoxIcon.Question,
                                 MessageBoxDefaultButton.Button1) == DialogResult.Yes)
             {
                 //Send Accept
                 VelsanixOutService.GameAnswerJoin(gameID, true);
-                VelsanixCaroPage temp = VelsanixCaroPage.GetPage(gameID);
-                temp.StartAnimate();
+                VelsanixCaroPage currentPage = VelsanixCaroPage.GetPage(gameID);
+                currentPage.StartAnimate();
 
-                this.Invoke(new EventHandler(temp.OnAcceptPlayCaro), username, null);
-                VelsanixUtil.AddTabPage(this, temp);
+                this.Invoke(new EventHandler(currentPage.OnAcceptPlayCaro), username, null);
+                VelsanixUtil.AddTabPage(this, currentPage);
                 SelectedIndex = TabPages.Count - 1;
-                temp.StopAnimate();
+                currentPage.StopAnimate();
             }
             else
                 VelsanixOutService.GameAnswerJoin(gameID, false);
@@ -481,11 +480,11 @@ namespace VelsaNix.Controls
 
         private void OnCaroPlayerInCurrentGame(object sender, EventArgs e)
         {
-            CaroInfo a = (CaroInfo)sender;
+            CaroInfo caroInfo = (CaroInfo)sender;
             // Only the first entry of the game ID array is used; OnGameCaroPlayerInCurrentGame
             // always builds a one-element array.
-            VelsanixCaroPage temp = VelsanixCaroPage.GetPage(a.getGameID()[0]);
-            temp.Invoke(new EventHandler(temp.OnPlayersInCaroGame), a.getPlayer1(), null);
+            VelsanixCaroPage currentPage = VelsanixCaroPage.GetPage(caroInfo.getGameID()[0]);
+            currentPage.Invoke(new EventHandler(currentPage.OnPlayersInCaroGame), caroInfo.getPlayer1(), null);
         }
 
         /// <summary>
@@ -762,14 +761,14 @@ namespace VelsaNix.Controls
         {
             // Conference ID and title are joined with a tab for the single-argument handler.
             var response = conf_ID + "\t" + title;
-            var ip = VelsanixConfInvitePage.Instance;
-            ip.Invoke(new EventHandler(ip.OnCreateConfSuccess), response, null);
+            var confInvitePage = VelsanixConfInvitePage.Instance;
+            confInvitePage.Invoke(new EventHandler(confInvitePage.OnCreateConfSuccess), response, null);
         }
 
         public void OnCreateConfFail()
         {
-            var ip = VelsanixConfInvitePage.Instance;
-            ip.Invoke(new EventHandler(ip.OnCreateConfFail), null, null);
+            var confInvitePage = VelsanixConfInvitePage.Instance;
+            confInvitePage.Invoke(new EventHandler(confInvitePage.OnCreateConfFail), null, null);
         }
 
         public void OnInviteToConf(string fromWho, string confID, string title)
@@ -975,8 +974,8 @@ namespace VelsaNix.Controls
 
         public void OnVServiceList(List<VService> vService)
         {
-            var vs = VelsanixBuddyPage.GetInstance();
-            vs.Invoke(new EventHandler(vs.OnVServiceList), vService, null);
+            var bdList = VelsanixBuddyPage.GetInstance();
+            bdList.Invoke(new EventHandler(bdList.OnVServiceList), vService, null);
         }
 
         public void OnVServiceMessage(string state, string msgContent)
@@ -1011,7 +1010,7 @@ namespace VelsaNix.Controls
         public void OnYahooChecksum(int checksum)
         {
             // List slot 1 is the Yahoo checksum; slot 0 is used for Velsanix in ServerIPComing.
-            VelsanixUtil.SetBuddyListCheckSum(1, VelsanixUtil.YahooHostUser, checksum);
+            VelsanixUtil.SetBuddyListCheckSum(IMNetwork.Yahoo, VelsanixUtil.YahooHostUser, checksum);
         }
 
         public void OnYahooOnlineBuddyListComing(List<OnlineBuddy> onlineBuddyList)
@@ -1079,11 +1078,11 @@ namespace VelsaNix.Controls
 
         public void OnGameInviteMe(string gameID, string inviter)
         {
-            BuddyMessage messageOfTemp = new BuddyMessage(inviter, gameID.ToString());
+            BuddyMessage invite = new BuddyMessage(inviter, gameID.ToString());
 
             EventHandler ev = OnCaroGameInviteMe;
 
-            Invoke(ev, messageOfTemp, EventArgs.Empty);
+            Invoke(ev, invite, EventArgs.Empty);
         }
 
 
@@ -1091,19 +1090,19 @@ namespace VelsaNix.Controls
         /// Ignored for unknown game IDs. The accept flag travels in OfflineMess; exceptions from
         /// the handler are swallowed.
         /// </summary>
-        public void OnGameJoinAnswer(string gameID2, bool result, string who)
+        public void OnGameJoinAnswer(string gameID, bool result, string who)
         {
-            if (!VelsanixCaroPage.isCreatedID(gameID2)) return;
-            VelsanixCaroPage thisPage = VelsanixCaroPage.GetPage(gameID2);
+            if (!VelsanixCaroPage.isCreatedID(gameID)) return;
+            VelsanixCaroPage thisPage = VelsanixCaroPage.GetPage(gameID);
 
             if (thisPage == null) return;
 
-            BuddyMessage me = new BuddyMessage(who, gameID2.ToString());
-            me.OfflineMess = result;
+            BuddyMessage answer = new BuddyMessage(who, gameID.ToString());
+            answer.OfflineMess = result;
             try
             {
                 EventHandler ev = OnCaroJoinAnswer;
-                Invoke(ev, me, EventArgs.Empty);
+                Invoke(ev, answer, EventArgs.Empty);
             }
             catch
             {
@@ -1111,36 +1110,36 @@ namespace VelsaNix.Controls
         }
 
 
-        public void OnGameCaroTurn(string gameID5, string username2, int timer)
+        public void OnGameCaroTurn(string gameID, string username, int timer)
         {
-            if (!VelsanixCaroPage.isCreatedID(gameID5)) return;
-            VelsanixCaroPage currentPage = VelsanixCaroPage.GetPage(gameID5);
+            if (!VelsanixCaroPage.isCreatedID(gameID)) return;
+            VelsanixCaroPage currentPage = VelsanixCaroPage.GetPage(gameID);
 
             // The timer travels as text in the message field.
-            BuddyMessage bm = new BuddyMessage(username2, timer.ToString());
+            BuddyMessage bm = new BuddyMessage(username, timer.ToString());
             currentPage.Invoke(new EventHandler(currentPage.OnCaroPlayerTurn), bm, null);
         }
 
 
-        public void OnGameCaroPlayerInCurrentGame(string gameID6, string[] Players)
+        public void OnGameCaroPlayerInCurrentGame(string gameID, string[] Players)
 
         {
             EventHandler ev = OnCaroPlayerInCurrentGame;
 
-            CaroInfo temp = new CaroInfo(new string[1] { gameID6 }, Players, null, null);
+            CaroInfo caroInfo = new CaroInfo(new string[1] { gameID }, Players, null, null);
 
-            Invoke(ev, temp, EventArgs.Empty);
+            Invoke(ev, caroInfo, EventArgs.Empty);
         }
 
-        public void OnGameCaroMove(string gameID4, string whoMove, int x, int y, int typez)
+        public void OnGameCaroMove(string gameID, string whoMove, int x, int y, int moveType)
         {
-            if (!VelsanixCaroPage.isCreatedID(gameID4)) return;
-            VelsanixCaroPage currentPage = VelsanixCaroPage.GetPage(gameID4);
+            if (!VelsanixCaroPage.isCreatedID(gameID)) return;
+            VelsanixCaroPage currentPage = VelsanixCaroPage.GetPage(gameID);
 
             if (currentPage == null) return;
             BuddyMessage bm = new BuddyMessage(whoMove, x.ToString(), y.ToString());
             // OfflineMess carries whether the move type equals 1.
-            bm.OfflineMess = (typez == 1);
+            bm.OfflineMess = (moveType == 1);
 
             Invoke(new EventHandler(currentPage.OnCaroMove), bm, null);
         }
@@ -1149,31 +1148,31 @@ namespace VelsaNix.Controls
         /// Asked on the UI thread. Only on Yes is GameCaroAcceptDraw sent, the game reported as a
         /// draw, the page closed and the ID removed; on No the game goes on.
         /// </summary>
-        public void OnGameCaroRequestDraw(string gameID8, string WhoWant)
+        public void OnGameCaroRequestDraw(string gameID, string WhoWant)
         {
-            if (!VelsanixCaroPage.isCreatedID(gameID8)) return;
+            if (!VelsanixCaroPage.isCreatedID(gameID)) return;
             Invoke((MethodInvoker)delegate {
                 string askDraw = string.Format(VelsanixUtil.GetResString("Tabmanager_sRequestDraw"), WhoWant);
                 if (MessageBox.Show(askDraw, "You are Requested Draw,", MessageBoxButtons.YesNo, MessageBoxIcon.Question,
                                     MessageBoxDefaultButton.Button1) == DialogResult.Yes)
                 {
-                    VelsanixOutService.GameCaroAcceptDraw(gameID8);
+                    VelsanixOutService.GameCaroAcceptDraw(gameID);
                     MessageBox.Show(VelsanixUtil.GetResString("Tabmanager_sDraw"));
-                    VelsanixCaroPage.GetPage(gameID8).ClosePage();
-                    VelsanixCaroPage.GetListCaroID().Remove(gameID8);
+                    VelsanixCaroPage.GetPage(gameID).ClosePage();
+                    VelsanixCaroPage.GetListCaroID().Remove(gameID);
                 }
             });
         }
 
-        public void OnGameCaroFinish(string gameID7, string whoWin)
+        public void OnGameCaroFinish(string gameID, string whoWin)
         {
-            if (!VelsanixCaroPage.isCreatedID(gameID7)) return;
+            if (!VelsanixCaroPage.isCreatedID(gameID)) return;
 			string sMess = string.Format(VelsanixUtil.GetResString("Tabmanager_sWin"), whoWin);
 			MessageBox.Show(sMess);
             try
             {
-                VelsanixCaroPage currentPage = VelsanixCaroPage.GetPage(gameID7);
-                Invoke(new EventHandler(currentPage.OnGameFinish), gameID7, null);
+                VelsanixCaroPage currentPage = VelsanixCaroPage.GetPage(gameID);
+                Invoke(new EventHandler(currentPage.OnGameFinish), gameID, null);
             }
             catch
             {
@@ -1189,11 +1188,11 @@ namespace VelsaNix.Controls
             this.Invoke(new EventHandler(OnCaroPlayingList), caroRoomPage, null);
         }
 
-        public void OnGameCaroJoinViewSuccess(string gameID9)
+        public void OnGameCaroJoinViewSuccess(string gameID)
         {
             EventHandler ev = onCaroJoinSuccess;
 
-            Invoke(ev, gameID9, EventArgs.Empty);
+            Invoke(ev, gameID, EventArgs.Empty);
         }
 
         public void OnGameCaroJoinViewFail()
@@ -1211,16 +1210,16 @@ namespace VelsaNix.Controls
             Invoke(new EventHandler(currentPage.OnGameCaroBoardCome), board, null);
         }
 
-        public void OnGameCaroChat(string usernamez, string gameID11, string contentz)
+        public void OnGameCaroChat(string username, string gameID, string content)
         {
-            if (!VelsanixCaroPage.isCreatedID(gameID11)) return;
+            if (!VelsanixCaroPage.isCreatedID(gameID)) return;
             try
             {
-                VelsanixCaroPage currentPage = VelsanixCaroPage.GetPage(gameID11);
+                VelsanixCaroPage currentPage = VelsanixCaroPage.GetPage(gameID);
 
                 if (currentPage == null) return;
 
-                BuddyMessage bm = new BuddyMessage(usernamez, contentz);
+                BuddyMessage bm = new BuddyMessage(username, content);
 
                 Invoke(new EventHandler(currentPage.OnCaroGameChat), bm, null);
             }
@@ -1275,30 +1274,30 @@ namespace VelsaNix.Controls
         /// </summary>
         public void StartDialog(string sInfo, string sLeftAction, byte[] bLeftAction, string sCenterAction, byte[] bCenterAction, string sRightAction, byte[] bRightAction)
         {
-            VelsanixCustomPage temp = VelsanixCustomPage.GetPage(-999);
-            AddTabPageFromServer(temp);
+            VelsanixCustomPage dialogPage = VelsanixCustomPage.GetPage(-999);
+            AddTabPageFromServer(dialogPage);
             SwichToLastPage();
-            PageUtilities.AddText(temp, sInfo, -1);
+            PageUtilities.AddText(dialogPage, sInfo, -1);
 
 
-            MenuItemPlus newMenu = new MenuItemPlus();
-            newMenu.Text = sLeftAction;
-            newMenu.Tag = bLeftAction;
-            newMenu.Click += new EventHandler(mn_Click);
+            MenuItemPlus leftMenu = new MenuItemPlus();
+            leftMenu.Text = sLeftAction;
+            leftMenu.Tag = bLeftAction;
+            leftMenu.Click += new EventHandler(mn_Click);
 
-            MenuItemPlus newMenu1 = new MenuItemPlus();
-            newMenu1.Text = sCenterAction;
-            newMenu1.Tag = bCenterAction;
-            newMenu1.Click += new EventHandler(mn_Click);
+            MenuItemPlus centerMenu = new MenuItemPlus();
+            centerMenu.Text = sCenterAction;
+            centerMenu.Tag = bCenterAction;
+            centerMenu.Click += new EventHandler(mn_Click);
 
-            MenuItemPlus newMenu2 = new MenuItemPlus();
-            newMenu2.Text = sRightAction;
-            newMenu2.Tag = bRightAction;
-            newMenu2.Click += new EventHandler(mn_Click);
+            MenuItemPlus rightMenu = new MenuItemPlus();
+            rightMenu.Text = sRightAction;
+            rightMenu.Tag = bRightAction;
+            rightMenu.Click += new EventHandler(mn_Click);
 
-            temp.AddMenuToPage(newMenu, 0);
-            temp.AddMenuToPage(newMenu1, 0);
-            temp.AddMenuToPage(newMenu2, 0);
+            dialogPage.AddMenuToPage(leftMenu, 0);
+            dialogPage.AddMenuToPage(centerMenu, 0);
+            dialogPage.AddMenuToPage(rightMenu, 0);
 
         }
         
@@ -1347,9 +1346,9 @@ namespace VelsaNix.Controls
         /// </summary>
         public void ShowMenu(int iPos, List<MenuItemPlus> lsMenu)
         {
-            if ((object)TabPages[SelectedIndex] is VelsanixCustomPage)
+            if (TabPages[SelectedIndex] is VelsanixCustomPage)
             {
-                ((VelsanixCustomPage)(object)TabPages[SelectedIndex]).ShowMenu(iPos, lsMenu);
+                ((VelsanixCustomPage)TabPages[SelectedIndex]).ShowMenu(iPos, lsMenu);
             }
         }
         #endregion

@@ -108,7 +108,7 @@ namespace VelsaNix.Controls
 
 			// The checksum comes from slot 0, the main network's slot. Slot 1 is used for the
 			// second network in OnYahooChecksum.
-			VelsanixOutService.Login(VelsanixUtil.HostUser, VelsanixUtil.HostPassword, VelsanixUtil.InvisibleChoice ? BuddyStatus.STATUS_INVISIBLE : BuddyStatus.STATUS_ONLINE, 1, VelsanixUtil.GetBuddyListCheckSum(0, VelsanixUtil.HostUser));
+			VelsanixOutService.Login(VelsanixUtil.HostUser, VelsanixUtil.HostPassword, VelsanixUtil.InvisibleChoice ? BuddyStatus.STATUS_INVISIBLE : BuddyStatus.STATUS_ONLINE, (int)ConnectionType.CONNECTION_TYPE_VELSANIX, VelsanixUtil.GetBuddyListCheckSum(0, VelsanixUtil.HostUser));
 		}
 		private void ConfMessComing(object bdMess, EventArgs e)
 		{
@@ -242,8 +242,7 @@ namespace VelsaNix.Controls
 					VelsanixUtil.AddTabPage(this, chatPage);
 				}
 
-				int indexOfConfPage = this.TabPages.IndexOf(chatPage);
-				this.SelectedIndex = indexOfConfPage;
+				this.SelectedIndex = this.TabPages.IndexOf(chatPage);
 			}
 		}
 
@@ -380,8 +379,8 @@ namespace VelsaNix.Controls
 		/// </summary>
 		private void OnCaroCreateSuccess(object sender, EventArgs e)
 		{
-			string isbCreatedGameId = sender.ToString();
-			VelsanixCaroPage carochatPage = VelsanixCaroPage.GetPage(isbCreatedGameId);
+			string createdGameID = sender.ToString();
+			VelsanixCaroPage carochatPage = VelsanixCaroPage.GetPage(createdGameID);
 			carochatPage.m_bIsView = false;
 		}
 		/// <summary>
@@ -462,8 +461,8 @@ namespace VelsaNix.Controls
 		/// </summary>
 		private void UpdateClient(object info, EventArgs e)
 		{
-			string connInfo = (string)info, sVersion = connInfo.Substring(0, connInfo.IndexOf(("\t"))),
-				sURL = connInfo.Substring(sVersion.Length + 1);
+			string updateInfo = (string)info, sVersion = updateInfo.Substring(0, updateInfo.IndexOf(("\t"))),
+				sURL = updateInfo.Substring(sVersion.Length + 1);
 			string sMess = string.Format(VelsanixUtil.GetResString("General_sUpdateClient"), sVersion);
 			if (MessageBox.Show(sMess, "Velsanix", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.Yes)
 			{
@@ -668,7 +667,7 @@ namespace VelsaNix.Controls
 		{
 			Buddy bdMess = new Buddy(username, string.Empty, string.Empty, string.Empty,
 				(BuddyStatus)status, string.Empty);
-			if (type == 1)
+			if (type == (int)ConnectionType.CONNECTION_TYPE_VELSANIX)
 			{
 				VelsanixBuddyPage bdPage = VelsanixBuddyPage.GetInstance();
 				bdPage.Invoke(new EventHandler(bdPage.OnUpdateBuddyStatus), new object[] { bdMess, null });
@@ -770,7 +769,7 @@ namespace VelsaNix.Controls
 		}
 		public void OnYahooChecksum(int checksum)
 		{
-			VelsanixUtil.SetBuddyListCheckSum(1, VelsanixUtil.YahooHostUser, checksum);
+			VelsanixUtil.SetBuddyListCheckSum(IMNetwork.Yahoo, VelsanixUtil.YahooHostUser, checksum);
 		}
 		public void OnYahooOnlineBuddyListComing(List<OnlineBuddy> onlineBuddyList)
 		{
@@ -818,20 +817,20 @@ namespace VelsaNix.Controls
 		/// Unknown game IDs are filtered on the calling thread before anything is invoked. The
 		/// result travels in OfflineMess.
 		/// </summary>
-		public void OnGameJoinAnswer(string gameID2, bool result, string who)
+		public void OnGameJoinAnswer(string gameID, bool result, string who)
 		{
 
-			if (!VelsanixCaroPage.isCreatedID(gameID2))
+			if (!VelsanixCaroPage.isCreatedID(gameID))
 			{
 				return;
 			}
-			VelsanixCaroPage carochatPage = VelsanixCaroPage.GetPage(gameID2);
+			VelsanixCaroPage carochatPage = VelsanixCaroPage.GetPage(gameID);
 			if (carochatPage == null)
 			{
 				return;
 
 			}
-			BuddyMessage mess = new BuddyMessage(who, gameID2.ToString());
+			BuddyMessage mess = new BuddyMessage(who, gameID.ToString());
 			mess.OfflineMess = result;
 			try
 			{
@@ -844,26 +843,26 @@ namespace VelsaNix.Controls
 		/// <summary>
 		/// The turn timer is passed as a string in Message.
 		/// </summary>
-		public void OnGameCaroTurn(string gameID5, string username2, int timer)
+		public void OnGameCaroTurn(string gameID, string username, int timer)
 		{
-			if (!VelsanixCaroPage.isCreatedID(gameID5))
+			if (!VelsanixCaroPage.isCreatedID(gameID))
 			{
 				return;
 
 			}
-			VelsanixCaroPage carochatPage = VelsanixCaroPage.GetPage(gameID5);
-			BuddyMessage mess = new BuddyMessage(username2, timer.ToString());
+			VelsanixCaroPage carochatPage = VelsanixCaroPage.GetPage(gameID);
+			BuddyMessage mess = new BuddyMessage(username, timer.ToString());
 
 			carochatPage.Invoke(new EventHandler(carochatPage.OnCaroPlayerTurn), new object[] { mess, null });
 
 		}
-		public void OnGameCaroPlayerInCurrentGame(string gameID6, string[] Players)
+		public void OnGameCaroPlayerInCurrentGame(string gameID, string[] Players)
 		{
-			if (!VelsanixCaroPage.isCreatedID(gameID6))
+			if (!VelsanixCaroPage.isCreatedID(gameID))
 			{
 				return;
 			}
-			VelsanixCaroPage carochatPage = VelsanixCaroPage.GetPage(gameID6);
+			VelsanixCaroPage carochatPage = VelsanixCaroPage.GetPage(gameID);
 			if (carochatPage == null)
 			{
 				return;
@@ -872,21 +871,21 @@ namespace VelsaNix.Controls
 			this.Invoke(new EventHandler(carochatPage.OnPlayersInCaroGame), new object[] { Players, null });
 
 		}
-		public void OnGameCaroMove(string gameID4, string whoMove, int x, int y, int typez)
+		public void OnGameCaroMove(string gameID, string whoMove, int x, int y, int moveType)
 		{
-			if (!VelsanixCaroPage.isCreatedID(gameID4))
+			if (!VelsanixCaroPage.isCreatedID(gameID))
 			{
 				return;
 			}
-			VelsanixCaroPage carochatPage = VelsanixCaroPage.GetPage(gameID4);
+			VelsanixCaroPage carochatPage = VelsanixCaroPage.GetPage(gameID);
 			if (carochatPage == null)
 			{
 				return;
 			}
 			BuddyMessage mess = new BuddyMessage(whoMove, x.ToString(), y.ToString());
-			// OfflineMess carries the move type here: true only when typez is 1. Message and the
+			// OfflineMess carries the move type here: true only when moveType is 1. Message and the
 			// third field hold x and y as strings.
-			mess.OfflineMess = (typez == 1);
+			mess.OfflineMess = (moveType == 1);
 			this.Invoke(new EventHandler(carochatPage.OnCaroMove), new object[] { mess, null });
 
 		}
@@ -894,9 +893,9 @@ namespace VelsaNix.Controls
 		/// Asked on the UI thread. Only on Yes is the draw accepted, the page closed and the ID
 		/// removed; on No the game goes on.
 		/// </summary>
-		public void OnGameCaroRequestDraw(string gameID8, string WhoWant)
+		public void OnGameCaroRequestDraw(string gameID, string WhoWant)
 		{
-			if (!VelsanixCaroPage.isCreatedID(gameID8))
+			if (!VelsanixCaroPage.isCreatedID(gameID))
 			{
 				return;
 
@@ -910,11 +909,11 @@ namespace VelsaNix.Controls
 
 				if (result == DialogResult.Yes)
 				{//send to user draw accept draw if one agree
-					VelsanixOutService.GameCaroAcceptDraw(gameID8);
+					VelsanixOutService.GameCaroAcceptDraw(gameID);
 					//when draw come
 					MessageBox.Show(VelsanixUtil.GetResString("Tabmanager_sDraw"));
-					VelsanixCaroPage.GetPage(gameID8).ClosePage();
-					VelsanixCaroPage.GetListCaroID().Remove(gameID8);
+					VelsanixCaroPage.GetPage(gameID).ClosePage();
+					VelsanixCaroPage.GetListCaroID().Remove(gameID);
 				}
 			});
 		}
@@ -922,22 +921,22 @@ namespace VelsaNix.Controls
 		/// isCreatedID is checked again after the modal box returns, because the game ID may have
 		/// been removed while the box was open.
 		/// </summary>
-		public void OnGameCaroFinish(string gameID7, string whoWin)
+		public void OnGameCaroFinish(string gameID, string whoWin)
 		{
-			if (!VelsanixCaroPage.isCreatedID(gameID7))
+			if (!VelsanixCaroPage.isCreatedID(gameID))
 			{
 				return;
 
 			}
-			if (!VelsanixCaroPage.isCreatedID(gameID7))
+			if (!VelsanixCaroPage.isCreatedID(gameID))
 			{
 				return;
 
 			}
 			try
 			{
-				VelsanixCaroPage carochatPage = VelsanixCaroPage.GetPage(gameID7);
-				this.Invoke(new EventHandler(carochatPage.OnGameFinish), new object[] { gameID7, null });
+				VelsanixCaroPage carochatPage = VelsanixCaroPage.GetPage(gameID);
+				this.Invoke(new EventHandler(carochatPage.OnGameFinish), new object[] { gameID, null });
 			}
 			catch
 			{
@@ -952,9 +951,9 @@ namespace VelsaNix.Controls
 			VelsanixCaroRoomPage caroRoomPage = VelsanixCaroRoomPage.GetInstance();
 			this.Invoke(new EventHandler(caroRoomPage.CreateCaroList), new object[] { caroInfo, null });
 		}//receive infor about view game playing
-		public void OnGameCaroJoinViewSuccess(string gameID9)
+		public void OnGameCaroJoinViewSuccess(string gameID)
 		{
-			this.Invoke(new EventHandler(onCaroJoinSuccess), new object[] { gameID9, null });
+			this.Invoke(new EventHandler(onCaroJoinSuccess), new object[] { gameID, null });
 		}
 		public void OnGameCaroJoinViewFail()
 		{
@@ -975,21 +974,21 @@ namespace VelsaNix.Controls
 			this.Invoke(new EventHandler(carochatPage.OnGameCaroBoardCome), new object[] { board, null });
 
 		}
-		public void OnGameCaroChat(string usernamez, string gameID11, string contentz)
+		public void OnGameCaroChat(string username, string gameID, string content)
 		{
-			if (!VelsanixCaroPage.isCreatedID(gameID11))
+			if (!VelsanixCaroPage.isCreatedID(gameID))
 			{
 				return;
 
 			}
 			try
 			{
-				VelsanixCaroPage carochatPage = VelsanixCaroPage.GetPage(gameID11);
+				VelsanixCaroPage carochatPage = VelsanixCaroPage.GetPage(gameID);
 				if (carochatPage == null)
 				{
 					return;
 				}
-				BuddyMessage mess = new BuddyMessage(usernamez, contentz);
+				BuddyMessage mess = new BuddyMessage(username, content);
 				this.Invoke(new EventHandler(carochatPage.OnCaroGameChat), new object[] { mess, null });
 			}
 			catch (Exception)
