@@ -498,8 +498,8 @@ namespace VelsaNix.Controls {
                 // A nick not in the list still gets a chat: a temporary Buddy is built from the
                 // nick alone so a stranger can be messaged.
                 if(m_lsBuddies.getBuddy(resp) == null) {
-                    VelsaNix.Data.Buddy btemp = new VelsaNix.Data.Buddy(resp, "", 0, "", null, 0, 0);
-                    BuddyChat(btemp, Host_Avarta);
+                    VelsaNix.Data.Buddy stranger = new VelsaNix.Data.Buddy(resp, "", 0, "", null, 0, 0);
+                    BuddyChat(stranger, Host_Avarta);
                 } else
                     BuddyChat(m_lsBuddies.getBuddy(resp), Host_Avarta);
             }
@@ -852,8 +852,7 @@ namespace VelsaNix.Controls {
                     BuddyCall(bd);
                     break;
                 case BuddyEventType.Type_BuddyChat:
-                    VelsaNix.Data.Buddy b = m_lsBuddies.getBuddy(bd.NickName);
-                    BuddyChat(b, Host_Avarta);
+                    BuddyChat(m_lsBuddies.getBuddy(bd.NickName), Host_Avarta);
                     break;
                 case BuddyEventType.Type_MoveBuddy:
                     BuddyMove2Group(bd);
@@ -904,14 +903,13 @@ namespace VelsaNix.Controls {
             else VelsanixUtil.MakeCall(bd.PhoneNumber);
         }
 
-        void BuddyChat(VelsaNix.Data.Buddy bdNick, int[] HostAvarta) {
+        void BuddyChat(VelsaNix.Data.Buddy buddy, int[] HostAvarta) {
             TabManager tc = (TabManager)this.Parent;
             // GetPage1 is called twice when no tab exists; the new page is appended, so its index
             // is Count - 1.
-            int idx = tc.TabPages.IndexOf(VelsanixChatPage.GetPage1(bdNick, HostAvarta));
+            int idx = tc.TabPages.IndexOf(VelsanixChatPage.GetPage1(buddy, HostAvarta));
             if(idx < 0) {
-                VelsanixChatPage chatpage = VelsanixChatPage.GetPage1(bdNick, HostAvarta);
-                VelsanixUtil.AddTabPage(this, chatpage);
+                VelsanixUtil.AddTabPage(this, VelsanixChatPage.GetPage1(buddy, HostAvarta));
                 idx = tc.TabPages.Count - 1;
             }
 
@@ -1012,10 +1010,9 @@ namespace VelsaNix.Controls {
         }
 
         public void OnInfoComing(object sender, EventArgs e) {
-            string prefixed = (string)sender;
+            string info = (string)sender;
             // Only the part before the first tab is used as the display name.
-            string nick = prefixed.Substring(0, prefixed.IndexOf("\t"));
-            FullName = nick;
+            FullName = info.Substring(0, info.IndexOf("\t"));
         }
 
         public void OnFullListComing(object sender, EventArgs e) {
@@ -1113,22 +1110,22 @@ namespace VelsaNix.Controls {
 
         private string sAdderNick;
         public void OnSomeOneAddMe(object sender, EventArgs e) {
-            VelsaNix.Data.Buddy sAddNick = (VelsaNix.Data.Buddy)sender;
-            sAdderNick = sAddNick.Nick;
+            VelsaNix.Data.Buddy adder = (VelsaNix.Data.Buddy)sender;
+            sAdderNick = adder.Nick;
             // Someone already on the list is accepted at once into the group that holds them; only
             // strangers are asked about.
             if(m_lsBuddies.IsBuddyExist(sAdderNick)) {
                 foreach(VelsaNix.Data.Group g in m_lsBuddies.Groups) {
-                    if(g.IsBuddyExist(sAddNick.Nick)) {
-                        string sMyNick = string.Format(VelsanixUtil.GetResString("VelsanixBuddyPage_sSomeoneAddMe", Culture), sAdderNick);
-                        MessageBox.Show(sMyNick, VelsanixUtil.GetResString("General_sAnnounce", Culture),
+                    if(g.IsBuddyExist(adder.Nick)) {
+                        string sMess = string.Format(VelsanixUtil.GetResString("VelsanixBuddyPage_sSomeoneAddMe", Culture), sAdderNick);
+                        MessageBox.Show(sMess, VelsanixUtil.GetResString("General_sAnnounce", Culture),
                             MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
-                            VelsanixOutService.RespondAddFriend(true, g.Name, sAddNick.Nick);
+                            VelsanixOutService.RespondAddFriend(true, g.Name, adder.Nick);
                         return;
                     }
                 }
             } else {
-                if (MessageBox.Show(string.Format(VelsanixUtil.GetResString("VelsanixBuddyPage_sSomeoneAddMeQuestion", Culture), sAdderNick, sAddNick.RealName),
+                if (MessageBox.Show(string.Format(VelsanixUtil.GetResString("VelsanixBuddyPage_sSomeoneAddMeQuestion", Culture), sAdderNick, adder.RealName),
                     VelsanixUtil.GetResString("General_sAnnounce", Culture),
                     MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.Yes) {
                         ntfAddMe.Visible = false;

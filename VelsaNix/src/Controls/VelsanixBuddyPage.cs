@@ -533,8 +533,7 @@ namespace VelsaNix.Controls
             int index = tc.TabPages.IndexOf(VelsanixChatPage.GetPage(bdNick));
 			if (index < 0)
 			{
-				VelsanixChatPage p = VelsanixChatPage.GetPage(bdNick);
-                VelsanixUtil.AddTabPage(this, p);
+                VelsanixUtil.AddTabPage(this, VelsanixChatPage.GetPage(bdNick));
 				index = tc.TabPages.Count - 1;
 			}
 			tc.SelectedIndex = index;
@@ -553,11 +552,11 @@ namespace VelsaNix.Controls
 
 				if (f.ShowDialog() == DialogResult.OK)
 				{
-					string	gp = f.NewGroupName;
+					string	newGrpName = f.NewGroupName;
 					// The old group comes from bd.GroupName and is sent before the local list
 					// changes.
-					VelsanixOutService.ChangeGroup(bd.NickName, bd.GroupName, gp);
-					m_lsBuddies.ChangeGroup(bd.NickName, bd.GroupName, gp);
+					VelsanixOutService.ChangeGroup(bd.NickName, bd.GroupName, newGrpName);
+					m_lsBuddies.ChangeGroup(bd.NickName, bd.GroupName, newGrpName);
 					lstBuddies.PopulateBuddyList(m_lsBuddies, mnuContactsShowOffline.Checked);
 				}
 			}
@@ -620,7 +619,7 @@ namespace VelsaNix.Controls
 				m_bInvisible = value;
 				// Status 0 is invisible and 1 is available. UpdateStatusString relies on this
 				// value.
-				lblBuddyStatus.Status	= value ? 0 : 1;
+				lblBuddyStatus.Status	= value ? BuddyStatusPlus.BuddyStatus.BUDDY_INVIS : BuddyStatusPlus.BuddyStatus.BUDDY_ONLINE;
 				SetStatus(value);
 			}
 			get
@@ -680,9 +679,8 @@ namespace VelsaNix.Controls
 		public void OnInfoComing(object sender, EventArgs e)
 		{
 			string	info = (string)sender;
-			// The nick is the text before the first tab, and a tab must be present.
-			string	nick = info.Substring(0, info.IndexOf("\t"));
-			FullName = nick;
+			// The full name is the text before the first tab, and a tab must be present.
+			FullName = info.Substring(0, info.IndexOf("\t"));
 		}
 		public void OnFullListComing(object sender, EventArgs e)
 		{
@@ -1025,9 +1023,9 @@ namespace VelsaNix.Controls
 		{
 			if (!(sender is MenuItem)) return;
 			MenuItem	mnuClick = (MenuItem)sender;
-			string		service = mnuClick.Text.Substring(0, mnuClick.Text.IndexOf(" "));
+			string		sServiceID = mnuClick.Text.Substring(0, mnuClick.Text.IndexOf(" "));
 			int			serID;
-			if (Str2Int(service, out serID))
+			if (Str2Int(sServiceID, out serID))
 			{
 				VServicePage	vp = VServicePage.Instance;
 				// Choosing a new service only requests it and records the id. Choosing the same
@@ -1106,8 +1104,8 @@ namespace VelsaNix.Controls
 				VelsanixUtil.AddTabPage(tc, VelsanixLoginPage.GetInstance());
 				tc.SelectedIndex = 0;
 			}
-            frmNotification	no = new frmNotification("Velsanix for PPC", frmNotification.NotificationType.OfflineBuddy, VelsanixUtil.GetResString("General_sDisconnected", culture), "");
-			no.Show(3000);
+            frmNotification	notification = new frmNotification("Velsanix for PPC", frmNotification.NotificationType.OfflineBuddy, VelsanixUtil.GetResString("General_sDisconnected", culture), "");
+			notification.Show(3000);
 
 			// Both figures are in units of 1000 bytes, rounded up by adding one after integer
 			// division. For example, 2500 bytes sent and 10400 received show as 3 and 11, and
@@ -1129,7 +1127,7 @@ namespace VelsaNix.Controls
 		private void txtStatus_GotFocus(object sender, EventArgs e)
 		{
 			btnStatusOK.Visible = true;
-			// The box shrinks to leave a 5-pixel gap before the OK button. 1062 restores its width
+			// The box shrinks to leave a 5-pixel gap before the OK button. UpdateStatusString restores its width
 			// to the button's right edge.
 			txtStatus.Width	= btnStatusOK.Left - txtStatus.Left - 5;
 			txtStatus.BackColor = BackColor;
@@ -1148,7 +1146,7 @@ namespace VelsaNix.Controls
 			// edit is discarded and the box is cleared.
 			if (txtStatus.Text != sStatus)
 			{
-			    if (lblBuddyStatus.Status == 1)
+			    if (lblBuddyStatus.Status == BuddyStatusPlus.BuddyStatus.BUDDY_ONLINE)
 			    {
 			        sStatus = txtStatus.Text;
 			        VelsanixOutService.SetStatusString(sStatus, 1);
@@ -1184,7 +1182,7 @@ namespace VelsaNix.Controls
 			mnuStatusInvis.Checked	= bInvis;
 
 			lstBuddies.Invisible = bInvis;
-			lblBuddyStatus.Status = bInvis ? 0 : 1;
+			lblBuddyStatus.Status = bInvis ? BuddyStatusPlus.BuddyStatus.BUDDY_INVIS : BuddyStatusPlus.BuddyStatus.BUDDY_ONLINE;
 			lblBuddyStatus.MenuShowed = false;
 			// Going invisible clears any status string on the server as well.
 			if (bInvis && txtStatus.Text != string.Empty)
