@@ -129,11 +129,11 @@ namespace VelsaNix.Controls
         /// bd and HostAvarta are set before InitializeComponent because that method reads them to
         /// decide whether to add the avatar boxes.
         /// </summary>
-        protected ChatPage(VelsaNix.Data.Buddy sBuddyName, int[] _HostAvarta)
+        protected ChatPage(VelsaNix.Data.Buddy buddy, int[] hostAvarta)
         {
-            this.m_sBuddyName = sBuddyName.Nick;
-            this.bd = sBuddyName;
-            this.HostAvarta = _HostAvarta;
+            this.m_sBuddyName = buddy.Nick;
+            this.bd = buddy;
+            this.HostAvarta = hostAvarta;
             this.InitializeComponent();
             this.UpdateLocale();
             this.AddSysMessage(VelsanixAds.GetInlineAds());

@@ -84,8 +84,8 @@ namespace VelsaNix.Controls
             : base(sBuddyName)
         {
         }
-        protected VelsanixChatPage(Buddy sBuddyName,int[] HostAvarta)
-            : base(sBuddyName, HostAvarta)
+        protected VelsanixChatPage(Buddy buddy,int[] HostAvarta)
+            : base(buddy, HostAvarta)
         {
         }
 
@@ -181,14 +181,14 @@ namespace VelsaNix.Controls
                 return;
             }
 
-            frmVelsanixAddFriend vafr = frmVelsanixAddFriend.GetInstance();
-            vafr.IsResponse = false;
-            vafr.SetContactName(BuddyName);
-            vafr.SetGroupList(VelsanixBuddyPage.GetInstance().GetGroupNames());
-            vafr.IsMoving = false;
-            vafr.BonusService = false;
+            frmVelsanixAddFriend frmAddFriend = frmVelsanixAddFriend.GetInstance();
+            frmAddFriend.IsResponse = false;
+            frmAddFriend.SetContactName(BuddyName);
+            frmAddFriend.SetGroupList(VelsanixBuddyPage.GetInstance().GetGroupNames());
+            frmAddFriend.IsMoving = false;
+            frmAddFriend.BonusService = false;
 
-            vafr.Show();
+            frmAddFriend.Show();
         }
 
         /// <summary>

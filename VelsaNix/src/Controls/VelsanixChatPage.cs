@@ -94,10 +94,10 @@ namespace VelsaNix.Controls
 
             if( this.Parent is TabControl)
             {
-                TabControl tabPages = (TabControl)this.Parent;
-                int nSelectedPage = tabPages.TabPages.IndexOf(this);
+                TabControl parTabControl = (TabControl)this.Parent;
+                int i = parTabControl.TabPages.IndexOf(this);
 
-                tabPages.TabPages.RemoveAt(nSelectedPage);
+                parTabControl.TabPages.RemoveAt(i);
             }
 
 			inpPanel.Dispose();
