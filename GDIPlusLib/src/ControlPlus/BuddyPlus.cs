@@ -39,7 +39,7 @@ namespace GDIPlusLib.ControlPlus
 			get{ return this.lblStatus.Text; }
 			// The text is applied only while Status is STATUS_ONLINE; in any other state the value
 			// is dropped.
-			set{ if(this.Status == 1) this.lblStatus.Text = value; }
+			set{ if(this.Status == STATUS_ONLINE) this.lblStatus.Text = value; }
 		}
 
 		
