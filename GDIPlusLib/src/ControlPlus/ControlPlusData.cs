@@ -11,7 +11,7 @@ namespace GDIPlusLib.ControlPlus
 	public static class ControlPlusData
 	{
 		#region Constants
-		private const int WM_CLEAR = 0x0303;
+		internal const int WM_CLEAR = 0x0303;
 		#endregion
 
 		#region Theme Presets

@@ -130,8 +130,7 @@ namespace GDIPlusLib.ControlPlus
 
 		private void mnuContextDelete_Click(object sender, System.EventArgs e)
 		{
-			// WM_CLEAR
-			ControlPlusData.SendMessage(m_textBox.Handle, 0x0303, 0, 0);
+			ControlPlusData.SendMessage(m_textBox.Handle, ControlPlusData.WM_CLEAR, 0, 0);
 		}
 
 		/// <summary>
@@ -165,8 +164,7 @@ namespace GDIPlusLib.ControlPlus
 			if(PasswordChar == 0)
 			{
 				Clipboard.SetDataObject(this.m_textBox.SelectedText);
-				// WM_CLEAR
-				ControlPlusData.SendMessage(m_textBox.Handle, 0x0303, 0, 0);
+				ControlPlusData.SendMessage(m_textBox.Handle, ControlPlusData.WM_CLEAR, 0, 0);
 			}
 		}
 
