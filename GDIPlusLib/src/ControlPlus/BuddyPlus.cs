@@ -275,13 +275,13 @@ namespace GDIPlusLib.ControlPlus
 		/// m_bInitialized is set after InitializeComponent so that OnResize lays out only later
 		/// resizes. The menu texts are localized before UseContextMenu attaches the menu.
 		/// </summary>
-		public BuddyPlus(bool useContextMenu, CultureInfo mCulture)
+		public BuddyPlus(bool useContextMenu, CultureInfo culture)
 		{
 			InitializeComponent();
 			
 			this.m_bInitialized = true;
 
-			this.culture = mCulture;
+			this.culture = culture;
 			UpdateLocale();
 
 			UseContextMenu = useContextMenu;
