@@ -177,8 +177,8 @@ namespace GDIPlusLib.ControlPlus
 
 		public int[] Avarta
 		{
-			get { return this.m_sAvarta; }
-			set { this.m_sAvarta = value; }
+			get { return this.m_arrAvarta; }
+			set { this.m_arrAvarta = value; }
 		}
 
 		public BuddyViewStyle ViewStyle
@@ -576,7 +576,7 @@ namespace GDIPlusLib.ControlPlus
 		private string m_sGroupName;				// GroupName
 		private string m_sEmail;					// eMail
 		private string m_sData;					// Data
-		public int[] m_sAvarta;					// Avarta
+		public int[] m_arrAvarta;					// Avarta
 		private BuddyViewStyle m_ViewStyle;		// View Style
 	
 		private System.Windows.Forms.ContextMenu mnuContext;
