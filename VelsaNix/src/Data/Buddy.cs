@@ -187,25 +187,25 @@ namespace VelsaNix.Data
 		/// </summary>
 		public string ToHTMLString()
 		{
-			StringBuilder notes = new StringBuilder();
-			notes.Append("- Velsanix ID: <b>");
-			notes.Append(HtmlEncode(m_sNick));
-			notes.Append("</b><br />");
-			notes.Append("- Full Name: ");
-			notes.Append(HtmlEncode(m_sRealName));
-			notes.Append("<br />");
-			notes.Append("- Phone Number: ");
-			notes.Append(HtmlEncode(m_sPhoneNumber));
-			notes.Append("<br />");
-			notes.Append("- Email: ");
-			notes.Append(HtmlEncode(m_sEmail));
-			notes.Append("<br />");
-			notes.Append(HtmlEncode(m_sNick));
-			notes.Append(" is now <b>");
-			notes.Append((m_iStatus == BuddyStatus.STATUS_ONLINE) ? "Online" : "Offline");
-			notes.Append("</b><br />");
+			StringBuilder sb = new StringBuilder();
+			sb.Append("- Velsanix ID: <b>");
+			sb.Append(HtmlEncode(m_sNick));
+			sb.Append("</b><br />");
+			sb.Append("- Full Name: ");
+			sb.Append(HtmlEncode(m_sRealName));
+			sb.Append("<br />");
+			sb.Append("- Phone Number: ");
+			sb.Append(HtmlEncode(m_sPhoneNumber));
+			sb.Append("<br />");
+			sb.Append("- Email: ");
+			sb.Append(HtmlEncode(m_sEmail));
+			sb.Append("<br />");
+			sb.Append(HtmlEncode(m_sNick));
+			sb.Append(" is now <b>");
+			sb.Append((m_iStatus == BuddyStatus.STATUS_ONLINE) ? "Online" : "Offline");
+			sb.Append("</b><br />");
 
-			return notes.ToString();
+			return sb.ToString();
 		}
 
 		private static string HtmlEncode(string text)
