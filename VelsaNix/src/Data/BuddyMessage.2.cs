@@ -21,20 +21,20 @@ namespace VelsaNix.Data
             // marks a live message.
             OfflineMess = !string.IsNullOrEmpty(Time);
         }
-        public BuddyMessage(string sNick, string sMess, string sTime, Buddy b)
+        public BuddyMessage(string sNick, string sMess, string sTime, Buddy buddy)
         {
             Nick = sNick;
             Message = sMess;
             Time = sTime;
-            bd = b;
+            bd = buddy;
             OfflineMess = !string.IsNullOrEmpty(Time);
         }
         public BuddyMessage(string sNick, string sMess)
             : this(sNick, sMess, string.Empty)
         {
         }
-        public BuddyMessage(string sNick, string sMess, Buddy a)
-            : this(sNick, sMess, string.Empty, a)
+        public BuddyMessage(string sNick, string sMess, Buddy buddy)
+            : this(sNick, sMess, string.Empty, buddy)
         {
         }
 
