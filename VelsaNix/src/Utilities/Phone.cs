@@ -155,7 +155,7 @@ namespace VelsaNix.Utilities
 
                 // The UTF-16 address runs from just after the type field up to its null
                 // terminator.
-                pa.Address = (string)Marshal.PtrToStringUni((IntPtr)ptr);
+                pa.Address = Marshal.PtrToStringUni((IntPtr)ptr);
             }
             return pa;
         }
@@ -216,9 +216,8 @@ namespace VelsaNix.Utilities
             }
             // disconnect from the SIM
             SimDeinitialize(hSim);
-            System.Text.Encoding enc = System.Text.Encoding.ASCII;
             // Only the pos kept bytes are decoded; the rest of name stays unused.
-            return enc.GetString(name, 0, pos);
+            return System.Text.Encoding.ASCII.GetString(name, 0, pos);
 
         }
     }
