@@ -31,8 +31,7 @@ namespace VelsaNix.Utilities
             // so a leading 9 still fails.
             for (int i = 0; i < 9; i++)
             {
-                string str = i.ToString();
-                if (sNick.StartsWith(str)) return false;
+                if (sNick.StartsWith(i.ToString())) return false;
             }
 
             int i2 = 0;
@@ -55,19 +54,19 @@ namespace VelsaNix.Utilities
         {
             // The lowercase copy is edited in step with the original so that an index found in one
             // stays valid in the other.
-            string temp = sOriginalString.ToLower();
+            string sCompareString = sOriginalString.ToLower();
             for(int i = 0; i < strBadwords.Length; i++)
             {
                 // Only the first match of each word is masked. "sex sex" becomes "*** sex".
-                int index = temp.IndexOf(strBadwords[i]);
+                int index = sCompareString.IndexOf(strBadwords[i]);
                 if (index >= 0)
                 {
                     // The match is replaced by a fixed three stars whatever its length, so the
                     // string can grow or shrink. "fuck" (4 chars) becomes "***".
                     sOriginalString = sOriginalString.Substring(0, index) + "***" +
                         sOriginalString.Substring(index + strBadwords[i].Length);
-                    temp = temp.Substring(0, index) + "***" + 
-                        temp.Substring(index + strBadwords[i].Length);
+                    sCompareString = sCompareString.Substring(0, index) + "***" + 
+                        sCompareString.Substring(index + strBadwords[i].Length);
                 }
             }
             return sOriginalString;
@@ -178,24 +177,24 @@ namespace VelsaNix.Utilities
 
             for (int i = 0; i < sOriginal.Length; i++)
             {
-                char AschOriginal = sOriginal[i];
+                char c = sOriginal[i];
                 // Searches all arrays for every character, and the string is rebuilt one character
                 // at a time, so cost grows with input length.
                 for (int j = 0; j < ListCharMapping.Count; j++)
                 {
                     for(int k = 0; k < ListCharMapping[j].Length; k++)
                     {
-                        if (AschOriginal.Equals(ListCharMapping[j][k]))
+                        if (c.Equals(ListCharMapping[j][k]))
                         {
                             // The break leaves only the inner loop. Later arrays are still
                             // searched, but a plain letter maps to itself, so the result stays the
                             // same.
-                            AschOriginal = ListCharMapping[j][0]; break;
+                            c = ListCharMapping[j][0]; break;
                         }
                     }
                     
                 }
-                resultString += AschOriginal;
+                resultString += c;
             }
 
             return resultString;

@@ -26,8 +26,7 @@ namespace VelsaNix.Utilities
 
             for (int i = 0; i < 9; i++)
             {
-                string strN = i.ToString();
-                if (sNick.StartsWith(strN))
+                if (sNick.StartsWith(i.ToString()))
                     return false;
             }
 
