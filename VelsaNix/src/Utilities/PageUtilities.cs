@@ -201,7 +201,7 @@ namespace VelsaNix.Utilities
 
             using (Graphics pg = Graphics.FromHdc(hdc))
             {
-                String sWord, sConsolidatedWord, sLineAccumulator;
+                String sLastLine, sConsolidatedWord, sLineAccumulator;
                 sLineAccumulator = String.Empty;
                 // Splits on single spaces only, so a word wider than the line still gets a line of
                 // its own rather than being broken.
@@ -228,8 +228,8 @@ namespace VelsaNix.Utilities
 
                 else
                 {
-                    sWord = lines[lines.Count - 1];
-                    if (pg.MeasureString(sWord + " " + sLineAccumulator, label.Font).Width < screenW)
+                    sLastLine = lines[lines.Count - 1];
+                    if (pg.MeasureString(sLastLine + " " + sLineAccumulator, label.Font).Width < screenW)
                         lines[lines.Count - 1] += " " + sLineAccumulator;
                     else
                         lines.Add(sLineAccumulator);
@@ -241,7 +241,7 @@ namespace VelsaNix.Utilities
                 label.Height = lines.Count * (int)(pg.MeasureString(sCaption, label.Font).Height + 5);
             }
             Win32.ReleaseDC(IntPtr.Zero, hdc);
-            String sResell = String.Empty;
+            String sResult = String.Empty;
             Boolean bFirst = true;
 
             // Joins the lines with "\n", with no separator before the first one.
@@ -249,14 +249,14 @@ namespace VelsaNix.Utilities
             {
                 if (bFirst)
                 {
-                    sResell += sCurrent;
+                    sResult += sCurrent;
                     bFirst = false;
                     continue;
                 }
-                sResell += "\n" + sCurrent;
+                sResult += "\n" + sCurrent;
             }
 
-            label.Text = sResell;
+            label.Text = sResult;
 
             // Conclude operations after compute length of string
             label.Location = new Point(page.CurrentAddedX, page.CurrentAddedY);
@@ -361,7 +361,7 @@ namespace VelsaNix.Utilities
             return comboBox;
         }
 
-        public static ImageBox addImageBox(VelsanixCustomPage page, int[] imageItems, int w, int h, int tabBelong2)
+        public static ImageBox addImageBox(VelsanixCustomPage page, int[] imageItems, int w, int h, int iTabBelong)
         {
             page.CurrentAddedY += VelsanixUtil.GetScaledDistance(5, true);
             ImageBox gallery = new ImageBox();
@@ -376,7 +376,7 @@ namespace VelsaNix.Utilities
             page.CurrentAddedY += gallery.Height + VelsanixUtil.GetScaledDistance(5, true);
             gallery.setImageItems(imageItems);
 
-            PlaceInTab(page, gallery, middle, tabBelong2);
+            PlaceInTab(page, gallery, middle, iTabBelong);
 
             page.Controls.Add(gallery);
 
