@@ -15,6 +15,7 @@ using GDIPlusLib.Notification;
 using GDIPlusLib.OpenNetCF;
 using Microsoft.Win32;
 using VelsaNix.Data;
+using VelsaNix.Handlers;
 using System.Windows.Forms;
 using System.Drawing;
 using Timer = System.Windows.Forms.Timer;
@@ -461,7 +462,7 @@ namespace VelsaNix.Utilities
                 // A read error invalidates the checksums of both logged-in accounts, not just the
                 // account that was requested.
                 SetBuddyListCheckSum(0, HostUser, -1);
-                SetBuddyListCheckSum(1, YahooHostUser, -1);
+                SetBuddyListCheckSum(IMNetwork.Yahoo, YahooHostUser, -1);
             }
             finally
             {
@@ -503,8 +504,7 @@ namespace VelsaNix.Utilities
             }
             // The trailing separator is cut off before the split, so it yields no extra empty
             // string as the last element.
-            string[] tmp = data.Substring(0, data.Length - 1).Split('\xFFFF');
-            foreach (string item in tmp)
+            foreach (string item in data.Substring(0, data.Length - 1).Split('\xFFFF'))
             {
                 lst.Add(item);
             }
@@ -515,7 +515,7 @@ namespace VelsaNix.Utilities
             // The recursive call resolves to the TabControl overload. The page is added only when
             // the caller page is already hosted in a TabControl; otherwise nothing happens.
             if (callPage.Parent != null && callPage.Parent is TabControl)
-                AddTabPage((TabControl)(object)callPage.Parent, addPage);
+                AddTabPage((TabControl)callPage.Parent, addPage);
         }
         public static void AddTabPage(TabControl tabCtrl, TabPage addPage)
         {
@@ -540,11 +540,10 @@ namespace VelsaNix.Utilities
         }
         public static SizeF GetScaledSize(SizeF sz)
         {
-            SizeF szRes = new SizeF(
+            return new SizeF(
                 (sz.Width * VelsanixUtil.m_szCurrentScaleDeminsion.Width / 96.0f),
                 (sz.Height * VelsanixUtil.m_szCurrentScaleDeminsion.Height / 96.0f)
             );
-            return szRes;
         }
         public static Size GetScaledSize(Size sz)
         {
@@ -576,7 +575,7 @@ namespace VelsaNix.Utilities
                 // 4.
                 if (destination.StartsWith("+"))
                 {
-                    BitConverter.GetBytes(1).CopyTo(dest, 0);
+                    BitConverter.GetBytes((int)AddressType.International).CopyTo(dest, 0);
                 }
 
                 Encoding.Unicode.GetBytes(destination).CopyTo(dest, 4);

@@ -14,6 +14,7 @@ using System.Net;
 using GDIPlusLib.Notification;
 using Microsoft.Win32;
 using VelsaNix.Data;
+using VelsaNix.Handlers;
 using GDIPlusLib.ControlPlus;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -130,10 +131,9 @@ namespace VelsaNix.Utilities
         {
             get
             {
-                object o = RegVelsanix.GetValue("ConnectingServer", string.Empty);
                 // ToString accepts any stored type. The value is empty when no server has been
                 // saved.
-                return o.ToString();
+                return RegVelsanix.GetValue("ConnectingServer", string.Empty).ToString();
             }
             set
             {
@@ -364,14 +364,14 @@ namespace VelsaNix.Utilities
         {
             get
             {
-                int i = (int)RegVelsanix.GetValue("BuddyListStyle", 0x01);
+                int i = (int)RegVelsanix.GetValue("BuddyListStyle", (int)BuddyViewStyle.NameAsTitleStyle);
                 // Only 0 means the default style. Every other stored value means NameAsTitleStyle,
                 // and the default stored value is 1.
-                return (i == 0x00) ? BuddyViewStyle.DefaultStyle : BuddyViewStyle.NameAsTitleStyle;
+                return (i == (int)BuddyViewStyle.DefaultStyle) ? BuddyViewStyle.DefaultStyle : BuddyViewStyle.NameAsTitleStyle;
             }
             set
             {
-                RegVelsanix.SetValue("BuddyListStyle", (value == BuddyViewStyle.DefaultStyle) ? 0x00 : 0x01);
+                RegVelsanix.SetValue("BuddyListStyle", (value == BuddyViewStyle.DefaultStyle) ? (int)BuddyViewStyle.DefaultStyle : (int)BuddyViewStyle.NameAsTitleStyle);
             }
         }
 
@@ -492,11 +492,11 @@ namespace VelsaNix.Utilities
                 string sFileName = CurrentPath + GetCacheKey(iSrv, sNick, false) + ".dat";
                 // The Unicode encoding must match the one ReadFriendList uses. Passing false
                 // overwrites any previous cache.
-                using (StreamWriter sr = new StreamWriter(sFileName, false, Encoding.Unicode))
+                using (StreamWriter sw = new StreamWriter(sFileName, false, Encoding.Unicode))
                 {
-                    sr.Write(sCache);
-                    sr.Flush();
-                    sr.Close();
+                    sw.Write(sCache);
+                    sw.Flush();
+                    sw.Close();
                 }
             }
             catch (Exception)
@@ -514,7 +514,7 @@ namespace VelsaNix.Utilities
 
         public static BuddyList ReadFriendList(int iSrv, string sNick)
         {
-            BuddyList bud;
+            BuddyList lsBuddies;
             XmlReader reader = null;
             try
             {
@@ -540,26 +540,26 @@ namespace VelsaNix.Utilities
                 {
                     StringReader sReader = new StringReader(sXMLContent);
                     reader = XmlReader.Create(sReader);
-                    bud = new BuddyList();
-                    bud.Deserialize(reader);
+                    lsBuddies = new BuddyList();
+                    lsBuddies.Deserialize(reader);
                 }
                 else
-                    bud = null;
+                    lsBuddies = null;
             }
             catch (Exception)
             {
-                bud = null;
+                lsBuddies = null;
                 // On a read or parse failure, the checksums of both stored host users are reset,
                 // whatever iSrv and sNick were passed in.
                 SetBuddyListCheckSum(0, HostUser, -1);
-                SetBuddyListCheckSum(1, YahooHostUser, -1);
+                SetBuddyListCheckSum(IMNetwork.Yahoo, YahooHostUser, -1);
             }
             finally
             {
                 if (reader != null)
                     reader.Close();
             }
-            return bud;
+            return lsBuddies;
         }
 
         public static int GetBuddyListCheckSum(int iSrv, string sNick)
@@ -592,8 +592,7 @@ namespace VelsaNix.Utilities
             // Every item is followed by the separator, so the last one is cut off before the split
             // and no empty string is added at the end. An item that contains U+FFFF itself comes
             // back as two items.
-            string[] sSplitLst = sLsts.Substring(0, sLsts.Length - 1).Split(Char.ConvertFromUtf32(65535).ToCharArray());
-            foreach (string s in sSplitLst)
+            foreach (string s in sLsts.Substring(0, sLsts.Length - 1).Split(Char.ConvertFromUtf32(65535).ToCharArray()))
             {
                 lst.Add(s);
             }
@@ -627,20 +626,17 @@ namespace VelsaNix.Utilities
         {
             // The factor is computed per axis from the current dimension over 96. At 96 by 96 the
             // size is unchanged.
-            SizeF szScaled = new SizeF(sz.Width * m_szCurrentScaleDeminsion.Width / 96, sz.Height * m_szCurrentScaleDeminsion.Height / 96);
-            return szScaled;
+            return new SizeF(sz.Width * m_szCurrentScaleDeminsion.Width / 96, sz.Height * m_szCurrentScaleDeminsion.Height / 96);
         }
 
         public static Size GetScaledSize(Size sz)
         {
-            SizeF szf = GetScaledSize(new SizeF(sz.Width, sz.Height));
             // ToSize truncates each axis toward zero.
-            return szf.ToSize();
+            return GetScaledSize(new SizeF(sz.Width, sz.Height)).ToSize();
         }
         public static Size GetScaledSize(int width, int height)
         {
-            SizeF szf = GetScaledSize(new SizeF(width, height));
-            return szf.ToSize();
+            return GetScaledSize(new SizeF(width, height)).ToSize();
         }
 
         /// <summary>
@@ -678,13 +674,13 @@ namespace VelsaNix.Utilities
                 byte[] scaDestinationAddress = new byte[516];
                 if (destination.StartsWith("+"))
                 {
-                    BitConverter.GetBytes(1).CopyTo(scaDestinationAddress, 0);
+                    BitConverter.GetBytes((int)AddressType.International).CopyTo(scaDestinationAddress, 0);
                 }
                 Encoding.Unicode.GetBytes(destination).CopyTo(scaDestinationAddress, 4);
 
-                int dataLength = 164;
-                byte[] smsmdPtr = new byte[dataLength];
-                BitConverter.GetBytes(1).CopyTo(smsmdPtr, 4);
+                int providerSpecificDataSize = 164;
+                byte[] providerSpecificData = new byte[providerSpecificDataSize];
+                BitConverter.GetBytes(1).CopyTo(providerSpecificData, 4);
 
                 Int32 msgID;
                 result = (SmsSendMessage(smshHandle,
@@ -693,8 +689,8 @@ namespace VelsaNix.Utilities
                                             null,
                                             message,
                                             message.Length * 2,
-                                            smsmdPtr,
-                                            dataLength,
+                                            providerSpecificData,
+                                            providerSpecificDataSize,
                                             0,
                                             0,
                                             out msgID));
