@@ -94,7 +94,7 @@ namespace VelsaNix.Controls
                 int nCommand = SerializerHelper.ReadInt(msg.Data);
                 switch (nCommand)
                 {
-                    case 36:		/* switch CMD_DISABLE_ENABLE_YAHOO */
+                    case CMD_DISABLE_ENABLE_YAHOO:
                         {
                             bool vislocal = SerializerHelper.ReadBoolean(msg.Data);
                             if (vislocal == true)
@@ -103,7 +103,7 @@ namespace VelsaNix.Controls
                             }
                             break;
                         }
-                    case 34:		/* switch CMD_OPEN_CAROTAB */
+                    case CMD_OPEN_CAROTAB:
                         {
                             string cwebID = SerializerHelper.ReadString(msg.Data);
                             VelsanixCaroPage cpg = VelsanixCaroPage.GetPage(cwebID);
@@ -111,7 +111,7 @@ namespace VelsaNix.Controls
                             TabParent.SwichToLastPage();
                             break;
                         }
-                    case 29:		// CMD_START_DLG
+                    case CMD_START_DLG:
                         {
                             string title = SerializerHelper.ReadString(msg.Data);
                             string question = SerializerHelper.ReadString(msg.Data);
@@ -123,7 +123,7 @@ namespace VelsaNix.Controls
                             TabParent.StartDialog(title, question, okCmd, noText, noCmd, cancelText, cancelCmd);
                             break;
                         }
-                    case 28:		// CMD_STARTOK_DLG
+                    case CMD_STARTOK_DLG:
                         {
                             /*
                              * Read command from server
@@ -135,7 +135,7 @@ namespace VelsaNix.Controls
                             TabParent.StartOKDialog(m_sMessage);
                             break;
                         }
-                    case 27:		// CMD_START_CAROTO
+                    case CMD_START_CAROTO:
                         {
                             /*
                              * Read command from server
@@ -147,7 +147,7 @@ namespace VelsaNix.Controls
                             VelsanixOutService.GameCaroRequestInfo(m_sWeb_ID);
                             break;
                         }
-                    case 26:		// CMD_START_CHATTO
+                    case CMD_START_CHATTO:
                         {
                             /*
                              * Read command from server
@@ -159,7 +159,7 @@ namespace VelsaNix.Controls
                             TabParent.SwichToLastPage();
                             break;
                         }
-                    case 25:		// CMD_ADD_FRIEND
+                    case CMD_ADD_FRIEND:
                         {
                             /*
                              * Read command from server
@@ -169,7 +169,7 @@ namespace VelsaNix.Controls
                             TabParent.DoAddFriend(m_sUsrName);
                             break;
                         }
-                    case 24:		// CMD_SET_TEXT_TO_TFIELD
+                    case CMD_SET_TEXT_TO_TFIELD:
                         {
                             /*
                              * Read command from server
@@ -189,18 +189,18 @@ namespace VelsaNix.Controls
                                 }
                             break;
                         }
-                    case 23:		// CMD_END_DLG
+                    case CMD_END_DLG:
                         {
                             break;
                         }
-                    case 22:		// CMD_CLOSE_ANY_TAB
+                    case CMD_CLOSE_ANY_TAB:
                         {
                             string m_webID = ReadStringFilteredSign(msg);
                             TabParent.RemovePageFromTitle(m_webID);
                             break;
 
                         }
-                    case 21:		// CMD_UPLOAD_URL
+                    case CMD_UPLOAD_URL:
                         {
                             /*
                              * Read command from server
@@ -212,7 +212,7 @@ namespace VelsaNix.Controls
                             VelsanixOutService.UpLoadCustomPages(m_message.Data.ToArray());
                             break;
                         }
-                    case 16:		// CMD_SET_X_FIX
+                    case CMD_SET_X_FIX:
                         {
                             /*
                              * Read command from server
@@ -229,7 +229,7 @@ namespace VelsaNix.Controls
 
                             break;
                         }
-                    case 18:		//CMD_SET_Y_FIX
+                    case CMD_SET_Y_FIX:
                         {
                             /*
                              * Read command from server
@@ -245,7 +245,7 @@ namespace VelsaNix.Controls
                             m_control.Location = new System.Drawing.Point(m_control.Location.X, nLocationY);
                             break;
                         }
-                    case 17:		//CMD_SET_X_NEXTTO
+                    case CMD_SET_X_NEXTTO:
                         {
                             /*
                              * Read command from server
@@ -262,7 +262,7 @@ namespace VelsaNix.Controls
                             m_NTo_control.Location = new System.Drawing.Point(m_AtLeft_control.Location.X + m_AtLeft_control.Width + 10, m_NTo_control.Location.Y);
                             break;
                         }
-                    case 20:		// CMD_SET_Y_EQUAL
+                    case CMD_SET_Y_EQUAL:
                         {
                             /*
                              * Read command from server
@@ -279,7 +279,7 @@ namespace VelsaNix.Controls
                             m_YToModel_control.Location = new System.Drawing.Point(m_YToModel_control.Location.X, m_YModel_control.Location.Y);
                             break;
                         }
-                    case 19:		// CMD_SET_Y_NEXTTO
+                    case CMD_SET_Y_NEXTTO:
                         {
                             /*
                              * Read command from server
@@ -296,13 +296,13 @@ namespace VelsaNix.Controls
                             m_YNextToControl.Location = new System.Drawing.Point(m_YNextToControl.Location.X, m_YMaster_control.Location.Y + m_YMaster_control.Height + 2);
                             break;
                         }
-                    case 15:		// CMD_PLATFORMREQUEST
+                    case CMD_PLATFORMREQUEST:
                         {
                             /* read and run code */
                             string m_sPlatform = ReadStringFilteredSign(msg);
                             break;
                         }
-                    case CMD_SEND_SMS:		// CMD_SEND_SMS
+                    case CMD_SEND_SMS:
                         {
                             /* read and run code */
                             byte nSMSContentType = SerializerHelper.ReadByte(msg.Data);
@@ -341,13 +341,13 @@ namespace VelsaNix.Controls
                             TabParent.RemovePageFromWebID(nWebID);
                             break;
                         }
-                    case CMD_STARTCANCEL_DLG:		// CMD_STARTCANCEL_DLG
+                    case CMD_STARTCANCEL_DLG:
                         {
                             bool isHaveCallBack = SerializerHelper.ReadBoolean(msg.Data);
                             string dlgMessage = SerializerHelper.ReadString(msg.Data);
                             break;
                         }
-                    case CMD_UPLOAD_DATA:		// CMD_UPLOAD_DATA
+                    case CMD_UPLOAD_DATA:
                         {
                             int nWebID = SerializerHelper.ReadInt(msg.Data);
                             Message msg_upload = new Message(0, 0);
@@ -453,7 +453,7 @@ namespace VelsaNix.Controls
                             VelsanixOutService.UpLoadCustomPages(msg_upload.Data.ToArray());
                             break;
                         }
-                    case CMD_SEND_A_BEAN:		// CMD_SEND_A_BEAN
+                    case CMD_SEND_A_BEAN:
                         {
                             /* read websv_command: main command - sub command*/
                             int main_cmd = SerializerHelper.ReadInt(msg.Data);
@@ -566,7 +566,7 @@ namespace VelsaNix.Controls
                             RunCreatePageCode(msg);
                             break;
                         }
-                    case CMD_SET_PAGE_CMD:		// CMD_SET_PAGECMD
+                    case CMD_SET_PAGE_CMD:
                         {
                             /* read and run code */
                             int nWebID = SerializerHelper.ReadInt(msg.Data);
@@ -577,7 +577,7 @@ namespace VelsaNix.Controls
 
                             break;
                         }
-                    case CMD_SET_PAGE_TAB:		// CMD_SET_PAGE_TAB
+                    case CMD_SET_PAGE_TAB:
                         {
                             /* read and run code */
                             int nWebID = SerializerHelper.ReadInt(msg.Data);
@@ -589,7 +589,7 @@ namespace VelsaNix.Controls
                             m_page.SetPageTabs(tabs.ToArray());
                             break;
                         }
-                    case CMD_ADD_COMPONENT:		// CMD_ADDCOMPONENT
+                    case CMD_ADD_COMPONENT:
                         {
 
                             int nWebID = SerializerHelper.ReadInt(msg.Data);
@@ -634,7 +634,7 @@ namespace VelsaNix.Controls
                                         m_componenet = PageUtilities.AddText(m_page, m_sText, x);
                                         break;
                                     }
-                                case COMPONENT_IMAGE:		// COMPONENT_IMAGE
+                                case COMPONENT_IMAGE:
                                     {
                                         int y = SerializerHelper.ReadInt(msg.Data);
                                         byte[] imgData = SerializerHelper.ReadBytes(msg.Data);
@@ -645,7 +645,7 @@ namespace VelsaNix.Controls
                                         m_componenet = PageUtilities.AddImage(m_page, img, y);
                                         break;
                                     }
-                                case COMPONENT_CHOICE:		// COMPONENT_CHOICE
+                                case COMPONENT_CHOICE:
                                     {
                                         string st_text = ReadStringFilteredSign(msg);
                                         int locationY = SerializerHelper.ReadInt(msg.Data);
@@ -659,7 +659,7 @@ namespace VelsaNix.Controls
                                         m_componenet = PageUtilities.AddComboBox(m_page, st_text, data.ToArray(), locationY, chosenData);
                                         break;
                                     }
-                                case COMPONENT_IMAGE_LIST:		//COMPONENT_IMAGE_LIST
+                                case COMPONENT_IMAGE_LIST:
                                     {
                                         int locY = SerializerHelper.ReadInt(msg.Data);
                                         byte iSize = SerializerHelper.ReadByte(msg.Data);
@@ -692,7 +692,7 @@ namespace VelsaNix.Controls
                             m_page.RequesComponentFocus(nComponentID);
                             break;
                         }
-                    case CMD_REQUEST_TAB_OPEN:		// CMD_REQUEST_TAB_OPEN
+                    case CMD_REQUEST_TAB_OPEN:
                         {
                             int nWebID = SerializerHelper.ReadInt(msg.Data);
                             VelsanixCustomPage m_page = VelsanixCustomPage.GetCustomPageFromWebID(nWebID);
@@ -700,7 +700,7 @@ namespace VelsaNix.Controls
                             m_page.RequestOpenTab(nTabID);
                             break;
                         }
-                    case CMD_SHOW_MENU:		// CMD_SHOWMENU
+                    case CMD_SHOW_MENU:
                         {
                             byte gravity = SerializerHelper.ReadByte(msg.Data);
                             List<MenuItemPlus> vctControl = new List<MenuItemPlus>();
@@ -718,15 +718,15 @@ namespace VelsaNix.Controls
                             TabParent.ShowMenu(gravity, vctControl);
                             break;
                         }
-                    case CMD_EXIT:		// CMD_EXIT
+                    case CMD_EXIT:
                         {
                             return;
                         }
-                    case CMD_EXIT_IMAGELIST:		// CMD_EXIT_IMAGELIST
+                    case CMD_EXIT_IMAGELIST:
                         {
                             return;
                         }
-                    case CMD_OPENMENU:		// CMD_OPENMENU
+                    case CMD_OPENMENU:
                     case 10:		// CMD_CLOSEMENU
                     case 30:		// CMD_STARTPLAYING_MUSIC
                     case 31:		// CMD_STOPPLAYING_MUSIC
