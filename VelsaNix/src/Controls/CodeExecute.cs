@@ -70,7 +70,7 @@ namespace VelsaNix.Controls
         public const byte COMPONENT_CHOICE = 7;
         public const byte COMPONENT_IMAGE_LIST = 8;
 
-        private static bool re = false;
+        private static bool m_bWardrobeLinkAdded = false;
 
         public const int CMD_EXIT_IMAGELIST = 0xF00;
         private static TabManager m_tabParent;
@@ -105,9 +105,9 @@ namespace VelsaNix.Controls
                         }
                     case CMD_OPEN_CAROTAB:
                         {
-                            string cwebID = SerializerHelper.ReadString(msg.Data);
-                            VelsanixCaroPage cpg = VelsanixCaroPage.GetPage(cwebID);
-                            VelsanixUtil.AddTabPage(TabParent, cpg);
+                            string sGameID = SerializerHelper.ReadString(msg.Data);
+                            VelsanixCaroPage caroPage = VelsanixCaroPage.GetPage(sGameID);
+                            VelsanixUtil.AddTabPage(TabParent, caroPage);
                             TabParent.SwichToLastPage();
                             break;
                         }
@@ -457,8 +457,8 @@ namespace VelsaNix.Controls
                         {
                             /* read websv_command: main command - sub command*/
                             int main_cmd = SerializerHelper.ReadInt(msg.Data);
-                            int b_cmd = SerializerHelper.ReadInt(msg.Data);
-                            Message msg_upload = new Message(main_cmd, b_cmd);
+                            int sub_cmd = SerializerHelper.ReadInt(msg.Data);
+                            Message msg_upload = new Message(main_cmd, sub_cmd);
                             /* read and run code */
 
                             int nParametersTotal = SerializerHelper.ReadInt(msg.Data);
@@ -601,54 +601,54 @@ namespace VelsaNix.Controls
                                 case COMPONENT_TEXTFIELD:
                                     {
                                         string sHint = ReadStringFilteredSign(msg);
-                                        int locationX = SerializerHelper.ReadInt(msg.Data);
-                                        int locationY = SerializerHelper.ReadInt(msg.Data);
-                                        m_componenet = PageUtilities.AddTextBox(m_page, sHint, locationX, locationY);
+                                        int nInputStyle = SerializerHelper.ReadInt(msg.Data);
+                                        int nTabID = SerializerHelper.ReadInt(msg.Data);
+                                        m_componenet = PageUtilities.AddTextBox(m_page, sHint, nInputStyle, nTabID);
                                         break;
                                     }
                                 case COMPONENT_LABEL:
                                     {
                                         string st_text = ReadStringFilteredSign(msg);
-                                        int x = SerializerHelper.ReadInt(msg.Data);
-                                        int y = SerializerHelper.ReadInt(msg.Data);
-                                        m_componenet = PageUtilities.AddLabel(st_text, m_page, x, y);
+                                        int nTabID = SerializerHelper.ReadInt(msg.Data);
+                                        int nColor = SerializerHelper.ReadInt(msg.Data);
+                                        m_componenet = PageUtilities.AddLabel(st_text, m_page, nTabID, nColor);
                                         break;
                                     }
                                 case COMPONENT_LINK:
                                     {
-                                        /* read: Text - loc_x - loc_y - media_ID */
+                                        /* read: Text - tab - colour - click command */
                                         string m_sText = ReadStringFilteredSign(msg);
-                                        int x = SerializerHelper.ReadInt(msg.Data);
-                                        int y = SerializerHelper.ReadInt(msg.Data);
-                                        byte[] media_ID = SerializerHelper.ReadBytes(msg.Data);
+                                        int nTabID = SerializerHelper.ReadInt(msg.Data);
+                                        int nColor = SerializerHelper.ReadInt(msg.Data);
+                                        byte[] clickCmd = SerializerHelper.ReadBytes(msg.Data);
                                         if (m_sText.Equals("Tu quan ao cua ban"))
-                                            re = true;
-                                        m_componenet = PageUtilities.AddLinkLabel(m_page, m_sText, y, x, media_ID);
+                                            m_bWardrobeLinkAdded = true;
+                                        m_componenet = PageUtilities.AddLinkLabel(m_page, m_sText, nColor, nTabID, clickCmd);
                                         break;
                                     }
                                 case COMPONENT_TEXT:
                                     {
-                                        /* read: Text - loc_x */
+                                        /* read: Text - tab */
                                         string m_sText = ReadStringFilteredSign(msg);
-                                        int x = SerializerHelper.ReadInt(msg.Data);
-                                        m_componenet = PageUtilities.AddText(m_page, m_sText, x);
+                                        int nTabID = SerializerHelper.ReadInt(msg.Data);
+                                        m_componenet = PageUtilities.AddText(m_page, m_sText, nTabID);
                                         break;
                                     }
                                 case COMPONENT_IMAGE:
                                     {
-                                        int y = SerializerHelper.ReadInt(msg.Data);
+                                        int nTabID = SerializerHelper.ReadInt(msg.Data);
                                         byte[] imgData = SerializerHelper.ReadBytes(msg.Data);
                                         // The bitmap reads its stream for as long as it lives, so the stream stays open.
                                         MemoryStream inputStream = new MemoryStream(imgData);
                                         System.Drawing.Bitmap img = new System.Drawing.Bitmap(inputStream);
 
-                                        m_componenet = PageUtilities.AddImage(m_page, img, y);
+                                        m_componenet = PageUtilities.AddImage(m_page, img, nTabID);
                                         break;
                                     }
                                 case COMPONENT_CHOICE:
                                     {
                                         string st_text = ReadStringFilteredSign(msg);
-                                        int locationY = SerializerHelper.ReadInt(msg.Data);
+                                        int nTabID = SerializerHelper.ReadInt(msg.Data);
                                         int itemTotal = SerializerHelper.ReadInt(msg.Data);
                                         List<string> data = new List<string>();
                                         for (int n = 0; n < itemTotal; n++)
@@ -656,12 +656,12 @@ namespace VelsaNix.Controls
                                             data.Add(ReadStringFilteredSign(msg));
                                         }
                                         byte[] chosenData = SerializerHelper.ReadBytes(msg.Data);
-                                        m_componenet = PageUtilities.AddComboBox(m_page, st_text, data.ToArray(), locationY, chosenData);
+                                        m_componenet = PageUtilities.AddComboBox(m_page, st_text, data.ToArray(), nTabID, chosenData);
                                         break;
                                     }
                                 case COMPONENT_IMAGE_LIST:
                                     {
-                                        int locY = SerializerHelper.ReadInt(msg.Data);
+                                        int nTabID = SerializerHelper.ReadInt(msg.Data);
                                         byte iSize = SerializerHelper.ReadByte(msg.Data);
                                         int[] list_id = new int[iSize];
                                         for (int i = 0; i < iSize; i++)
@@ -672,7 +672,7 @@ namespace VelsaNix.Controls
                                         bool outborder = SerializerHelper.ReadBoolean(msg.Data);
                                         try
                                         {
-                                            m_componenet = PageUtilities.addImageBox(m_page, list_id, iWidth, iHeight, locY);
+                                            m_componenet = PageUtilities.addImageBox(m_page, list_id, iWidth, iHeight, nTabID);
                                         }
                                         catch (Exception)
                                         {
