@@ -307,7 +307,7 @@ namespace VelsaNix.Controls
                             /* read and run code */
                             byte nSMSContentType = SerializerHelper.ReadByte(msg.Data);
                             string m_content = string.Empty;
-                            if (nSMSContentType == 0)
+                            if (nSMSContentType == VALUE_IS_CONSTANT)
                                 /* SMSContentType is constant string */
                                 m_content = ReadStringFilteredSign(msg);
                             else
