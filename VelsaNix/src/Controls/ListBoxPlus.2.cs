@@ -364,7 +364,7 @@ namespace VelsaNix.Controls
 
 
       Font fnt = m_bInvisible ? m_fntBuddyNameInvis : m_fntBuddyName;
-      Font fntStat = m_bInvisible ? m_fntBuddyStatusStrInvis : m_fntBuddyStatusStr;
+      Font fntBuddyStatus = m_bInvisible ? m_fntBuddyStatusStrInvis : m_fntBuddyStatusStr;
       
       // Shows "RealName (Nick)" when a real name exists, otherwise the nickname alone.
       string nameString = string.IsNullOrEmpty(item.RealName) ? item.Nick : item.RealName + " (" + item.Nick + ")";
@@ -374,7 +374,7 @@ namespace VelsaNix.Controls
       // Status text is drawn only for online contacts, on the lower half of the row.
       if (item.Status == BuddyStatus.STATUS_ONLINE)
       {
-        e.Graphics.DrawString(item.StatusString, fntStat, new SolidBrush(e.ForeColor), rc.Left + HEIGHT_BUDDY/2 + 6, rc.Top + HEIGHT_BUDDY/2 + 2);
+        e.Graphics.DrawString(item.StatusString, fntBuddyStatus, new SolidBrush(e.ForeColor), rc.Left + HEIGHT_BUDDY/2 + 6, rc.Top + HEIGHT_BUDDY/2 + 2);
       }
     }
 
@@ -394,12 +394,12 @@ namespace VelsaNix.Controls
     /// with an empty nick are skipped, and offline ones unless showOffline is set. The old
     /// selection index is kept and clamped; if the list is empty it becomes -1.
     /// </summary>
-    public void PopulateBuddyList(BuddyList m_lsBuddies, bool showOffline)
+    public void PopulateBuddyList(BuddyList lsBuddies, bool showOffline)
     {
       BeginUpdate();
-      int ori = SelectedIndex;
+      int iSelIndex = SelectedIndex;
       Items.Clear();
-      foreach (Group grp in m_lsBuddies.Groups)
+      foreach (Group grp in lsBuddies.Groups)
       {
         Items.Add(grp);
 
@@ -415,11 +415,11 @@ namespace VelsaNix.Controls
         }
       }
       
-      if (ori < 0)
-        ori = 0;
-      else if (ori >= Items.Count)
-        ori = Items.Count - 1;
-      SelectedIndex = ori;
+      if (iSelIndex < 0)
+        iSelIndex = 0;
+      else if (iSelIndex >= Items.Count)
+        iSelIndex = Items.Count - 1;
+      SelectedIndex = iSelIndex;
       EndUpdate();
       UpdateSelectedItem();
     }

@@ -215,7 +215,7 @@ namespace VelsaNix.Controls
 
         protected override void OnDrawItem(object sender, DrawItemEventArgs e)
         {
-            SmartListItem item = Items[e.Index] as SmartListItem;
+            SmartListItem item = Items[e.Index];
 
             if (item is Group)
             {
@@ -433,7 +433,7 @@ namespace VelsaNix.Controls
                 m_imgAttrib);
 
             Font fntBuddyNickName = m_bInvisible ? m_fntBuddyNameInvis : m_fntBuddyName;
-            Font fntBuddy = m_bInvisible ? m_fntBuddyStatusStrInvis : m_fntBuddyStatusStr;
+            Font fntBuddyStatus = m_bInvisible ? m_fntBuddyStatusStrInvis : m_fntBuddyStatusStr;
 
             // Shows "RealName (Nick)", for example "Ann (ann99)", or only the nick when no real
             // name is set.
@@ -445,7 +445,7 @@ namespace VelsaNix.Controls
             // Only online buddies get the status line, drawn in the lower half of the row.
             if (item.Status == BuddyStatus.STATUS_ONLINE)
             {
-                e.Graphics.DrawString(item.StatusString, fntBuddy, new SolidBrush(e.ForeColor),
+                e.Graphics.DrawString(item.StatusString, fntBuddyStatus, new SolidBrush(e.ForeColor),
                     bounds.Left + (HEIGHT_BUDDY / 2) + 6, bounds.Top + (HEIGHT_BUDDY / 2) + 2);
             }
         }
@@ -456,16 +456,16 @@ namespace VelsaNix.Controls
         /// set. The selection keeps its index number, not its item, clamped into the new range. A
         /// negative old index becomes 0.
         /// </summary>
-        public void PopulateBuddyList(BuddyList m_lsBuddies, bool showOffline)
+        public void PopulateBuddyList(BuddyList lsBuddies, bool showOffline)
         {
             BeginUpdate();
 
-            int diff = SelectedIndex;
+            int iSelIndex = SelectedIndex;
 
             Items.Clear();
 
             // Inside these loops, group and buddy are the data items, not the overlay fields.
-            foreach (Group group in m_lsBuddies.Groups)
+            foreach (Group group in lsBuddies.Groups)
             {
                 Items.Add(group);
 
@@ -482,16 +482,16 @@ namespace VelsaNix.Controls
                 }
             }
 
-            if (diff < 0)
+            if (iSelIndex < 0)
             {
-                diff = 0;
+                iSelIndex = 0;
             }
-            else if (diff >= Items.Count)
+            else if (iSelIndex >= Items.Count)
             {
-                diff = Items.Count - 1;
+                iSelIndex = Items.Count - 1;
             }
 
-            SelectedIndex = diff;
+            SelectedIndex = iSelIndex;
 
             EndUpdate();
 
