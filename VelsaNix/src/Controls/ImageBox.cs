@@ -121,27 +121,27 @@ namespace VelsaNix.Controls
 					int addY = (imgItems[i] << 8)>>(8+16);
 					short imageId = (short)((imgItems[i] << 16)>>16);
 
-					Image temp1 = ImageManager.getImage(imageId);
-					Bitmap temp = new Bitmap(temp1);
-					if(temp1 != null)
+					Image itemImage = ImageManager.getImage(imageId);
+					Bitmap temp = new Bitmap(itemImage);
+					if(itemImage != null)
 					{
-						if(temp1.Equals(ImageManager.defaultImage))
+						if(itemImage.Equals(ImageManager.defaultImage))
 							continue;
 						ImageAttributes am = new ImageAttributes();
 						Color key = temp.GetPixel(0, 0);
 					        
 						Rectangle r = new Rectangle(((image.Width - 1) >> 1) + addX, 
 							((image.Height - 1) >> 1) + addY, 
-							temp1.Width, 
-							temp1.Height);
+							itemImage.Width, 
+							itemImage.Height);
 					        
 						am.SetColorKey(key, key);
 						g.DrawImage(
-							temp1, 
+							itemImage, 
 							r, 
 							0, 0, 
-							temp1.Width, 
-							temp1.Height, 
+							itemImage.Width, 
+							itemImage.Height, 
 							GraphicsUnit.Pixel, 
 							am);
 					}
