@@ -75,8 +75,8 @@ namespace VelsaNix.Controls
         {
             if (m_arrDict.ContainsKey(sEmo))
             {
-                string gifEx = m_sSmileyPath + m_arrDict[sEmo];
-                return gifEx.Substring(0, gifEx.Length - 3) + "gif";
+                string path = m_sSmileyPath + m_arrDict[sEmo];
+                return path.Substring(0, path.Length - 3) + "gif";
             }
             else 
                 return "";
