@@ -582,9 +582,9 @@ namespace VelsaNix.Controls
                             /* read and run code */
                             int nWebID = SerializerHelper.ReadInt(msg.Data);
                             VelsanixCustomPage m_page = VelsanixCustomPage.GetCustomPageFromWebID(nWebID);
-                            int nComponentTotal = SerializerHelper.ReadInt(msg.Data);
+                            int nTabTotal = SerializerHelper.ReadInt(msg.Data);
                             List<string> tabs = new List<string>();
-                            for (int n = 0; n < nComponentTotal; n++)
+                            for (int n = 0; n < nTabTotal; n++)
                                 tabs.Add(SerializerHelper.ReadString(msg.Data));
                             m_page.SetPageTabs(tabs.ToArray());
                             break;
