@@ -33,7 +33,7 @@ namespace VelsaNix.Controls {
         private Bitmap m_bmp;
         private static Dictionary<string, VelsanixCaroPage> m_CaroPages = new Dictionary<string, VelsanixCaroPage>();
         public static int CARO_CELL_SIZE = VelsanixUtil.GetScaledDistance(12, false);
-        private string[] m_sPlayers = null;
+        private string[] m_sViewers = null;
         private int m_timer = 0;
         private int m_iCurrentTurn = 0;
         private bool m_isTurn = false;
@@ -97,7 +97,7 @@ namespace VelsaNix.Controls {
             resources.ApplyResources(this.mnWhoView, "mnWhoView");
             this.mnWhoView.Click += new EventHandler(this.mnWhoView_Click);
             resources.ApplyResources(this.mnClose, "mnClose");
-            this.mnClose.Click += new EventHandler(this.menuItem4_Click);
+            this.mnClose.Click += new EventHandler(this.mnClose_Click);
             resources.ApplyResources(this.pnCaroTable, "pnCaroTable");
             this.pnCaroTable.Controls.Add(this.pbCaroTable);
             this.pnCaroTable.Name = "pnCaroTable";
@@ -324,26 +324,26 @@ namespace VelsaNix.Controls {
         /// <param name="e"></param>
         public void OnCaroMove(object sender, EventArgs e) {
             try {
-                BuddyMessage sMove = (BuddyMessage)sender;
+                BuddyMessage msg = (BuddyMessage)sender;
                 // OfflineMess selects the mark: true plays as 1, false as 2.
-                int iTypex = ((sMove.OfflineMess) ? 1 : 2);
-                String userName = sMove.Nick;
+                int iMoverType = ((msg.OfflineMess) ? 1 : 2);
+                String userName = msg.Nick;
                 // The first move seen from the host user fixes iTypez, the mark this client draws
                 // for its own local moves. After that, echoes of the host's moves are dropped
                 // because the local key or tap handler already drew them.
                 if (iTypez == -1) {
-                    if (userName == VelsanixUtil.HostUser) iTypez = iTypex;
+                    if (userName == VelsanixUtil.HostUser) iTypez = iMoverType;
                 } else {
                     if (userName == VelsanixUtil.HostUser) return;
                 }
-                short x = short.Parse(sMove.Message);
-                short y = short.Parse(sMove.Time);
+                short x = short.Parse(msg.Message);
+                short y = short.Parse(msg.Time);
                 // The incoming coordinates are 0-based board cells; the table array is offset by 2
                 // on each axis, so cell (0,0) is iCaroTable[2,2]. An occupied cell means the move
                 // was already applied (for example a local move echoed back), so it is ignored.
                 if (this.m_ctCaroTable.iCaroTable[(int)x + 2, (int)y + 2] != 0)
                     return;
-                m_bmp = new Bitmap(m_ctCaroTable.PlayerHit(iTypex, x, y, userName));
+                m_bmp = new Bitmap(m_ctCaroTable.PlayerHit(iMoverType, x, y, userName));
                 if (m_ctCaroTable.isFinish) {
                     // The win start point is converted back from table indices to board cells by
                     // subtracting the 2-cell offset, matching the coordinates sent in
@@ -382,7 +382,7 @@ namespace VelsaNix.Controls {
 
             string message = string.Format(VelsanixUtil.GetResString("VelsanixCaroPage_sIsViewing"), sView.Length);
             lbChat.Text = message;
-            m_sPlayers = sView;
+            m_sViewers = sView;
         }
 
         /// <summary>
@@ -416,7 +416,7 @@ namespace VelsaNix.Controls {
         /// <param name="e"></param>
         public void OnCaroPlayerTurn(object sender, EventArgs e) {
             if (this.m_bEndGame == true) return;
-            System.Threading.AutoResetEvent objTimer = new System.Threading.AutoResetEvent(false);
+            System.Threading.AutoResetEvent autoEvent = new System.Threading.AutoResetEvent(false);
             BuddyMessage bm = (BuddyMessage)sender;
             String userName = bm.Nick;
             short timer = short.Parse(bm.Message);
@@ -435,7 +435,7 @@ namespace VelsaNix.Controls {
                 tPlayerTimer.Dispose();
             // The timer fires immediately and then every 1000 ms; any previous turn timer is
             // disposed first so that only one countdown runs at a time.
-            tPlayerTimer = new System.Threading.Timer(this.timerDelegate, objTimer, 0, 1000);
+            tPlayerTimer = new System.Threading.Timer(this.timerDelegate, autoEvent, 0, 1000);
         }
 
 
@@ -546,7 +546,7 @@ namespace VelsaNix.Controls {
 
         #endregion
 
-        private void menuItem4_Click(object sender, EventArgs e) {
+        private void mnClose_Click(object sender, EventArgs e) {
             this.ClosePage();
         }
 
@@ -560,7 +560,7 @@ namespace VelsaNix.Controls {
         /// invite entry; both handlers read the name from the parent item's text.
         /// </summary>
         private void mnMenu_Popup(object sender, EventArgs e) {
-            if (this.m_sPlayers == null) return;
+            if (this.m_sViewers == null) return;
             if (mnWhoView == null) {
                 mnWhoView = new MenuItem();
                 mnWhoView.Text = VelsanixUtil.GetResString("VelsanixCaroRoomPage_sWhoIsView");
@@ -568,18 +568,18 @@ namespace VelsaNix.Controls {
             }
             mnWhoView.MenuItems.Clear();
 
-            for (int i = 0; i < m_sPlayers.Length; i++) {
-                MenuItem mi = new MenuItem(); ;
-                mi.Text = m_sPlayers[i].ToString();
-                MenuItem mii = new MenuItem();
-                mii.Text = "Chat";
-                mii.Click += new EventHandler(this.OnBuddyChat);
-                MenuItem m = new MenuItem();
-                m.Text = VelsanixUtil.GetResString("VelsanixCaroPage_sInviteCaro"); ;
-                m.Click += new EventHandler(this.OnCreateNewCaroGame);
-                mi.MenuItems.Add(mii);
-                mi.MenuItems.Add(m);
-                mnWhoView.MenuItems.Add(mi);
+            for (int i = 0; i < m_sViewers.Length; i++) {
+                MenuItem miViewer = new MenuItem(); ;
+                miViewer.Text = m_sViewers[i].ToString();
+                MenuItem miChat = new MenuItem();
+                miChat.Text = "Chat";
+                miChat.Click += new EventHandler(this.OnBuddyChat);
+                MenuItem miInvite = new MenuItem();
+                miInvite.Text = VelsanixUtil.GetResString("VelsanixCaroPage_sInviteCaro"); ;
+                miInvite.Click += new EventHandler(this.OnCreateNewCaroGame);
+                miViewer.MenuItems.Add(miChat);
+                miViewer.MenuItems.Add(miInvite);
+                mnWhoView.MenuItems.Add(miViewer);
             }
         }
 
@@ -687,14 +687,14 @@ namespace VelsaNix.Controls {
             // Converts a tap to a board cell by subtracting the 2-cell offset. For example, with a
             // 12-pixel cell and a 0 start offset, x = 150 gives 150/12 = 12, minus 2 = 10. Taps
             // outside 0..19 are ignored.
-            int m_iXtemp = m_ctCaroTable.CellAt(e.X, e.Y).X;
-            int m_iYtemp = m_ctCaroTable.CellAt(e.X, e.Y).Y;
-            m_iXtemp -= 2;
-            m_iYtemp -= 2;
-            if (m_iXtemp > 19 || m_iYtemp > 19 || m_iXtemp < 0 || m_iYtemp < 0)
+            int x = m_ctCaroTable.CellAt(e.X, e.Y).X;
+            int y = m_ctCaroTable.CellAt(e.X, e.Y).Y;
+            x -= 2;
+            y -= 2;
+            if (x > 19 || y > 19 || x < 0 || y < 0)
                 return;
-            m_iCurrentX = m_iXtemp;
-            m_iCurrentY = m_iYtemp;
+            m_iCurrentX = x;
+            m_iCurrentY = y;
             if (this.m_ctCaroTable.iCaroTable[m_iCurrentX + 2, m_iCurrentY + 2] != 0)
                 return;
             VelsanixOutService.GameCaroMove(m_iCurrentX, m_iCurrentY, m_iGameID);

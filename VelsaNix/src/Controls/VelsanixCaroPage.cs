@@ -117,7 +117,7 @@ namespace VelsaNix.Controls
             // mnClose
             // 
             resources.ApplyResources(this.mnClose, "mnClose");
-            this.mnClose.Click += new System.EventHandler(this.menuItem4_Click);
+            this.mnClose.Click += new System.EventHandler(this.mnClose_Click);
             // 
             // pnCaroTable
             // 
@@ -243,9 +243,9 @@ namespace VelsaNix.Controls
         /// </summary>
         private Bitmap m_bmp;
         /// <summary>
-        /// Array of player got from the server 
+        /// Array of viewers got from the server 
         /// </summary>
-        private String[] m_sPlayers = null;
+        private String[] m_sViewers = null;
         #endregion
 
         #region -- Init Caro Playing Objects --
@@ -600,8 +600,8 @@ namespace VelsaNix.Controls
                 BuddyMessage msg = (BuddyMessage)sender;
                 // The sign drawn for a move depends only on the OfflineMess flag: 1 when set, 2
                 // otherwise.
-                int tempType = (msg.OfflineMess) ? 1 : 2;
-                string tempNick = msg.Nick;
+                int iMoverType = (msg.OfflineMess) ? 1 : 2;
+                string userName = msg.Nick;
 
                 /*
                  * Check to see two players have got the type for the
@@ -609,13 +609,13 @@ namespace VelsaNix.Controls
                  */
                 if (iTypez != -1)
                 {
-                    if (tempNick == VelsanixUtil.HostUser)
+                    if (userName == VelsanixUtil.HostUser)
                         return;
                 }
                 else
                 {
-                    if (tempNick == VelsanixUtil.HostUser)
-                        iTypez = tempType;
+                    if (userName == VelsanixUtil.HostUser)
+                        iTypez = iMoverType;
                 }
 
                 // Message and Time carry the column and row as text. A non-numeric value, or one
@@ -632,7 +632,7 @@ namespace VelsaNix.Controls
                 /*
                  * Ve lai ban co 
                  */
-                m_bmp = new Bitmap(m_ctCaroTable.PlayerHit(tempType, iCurrentX, iCurrentY, tempNick));
+                m_bmp = new Bitmap(m_ctCaroTable.PlayerHit(iMoverType, iCurrentX, iCurrentY, userName));
 
                 /*
                  * Neu danh truoc day la dat long 
@@ -671,13 +671,13 @@ namespace VelsaNix.Controls
             // Viewer updates that arrive after the game ends are ignored.
             if (m_bEndGame)
                 return;
-            string[] msg = (string[])sender;
-            string tempString = String.Format(VelsanixUtil.GetResString("VelsanixCaroPage_sIsViewing"), msg.Length);
+            string[] sViewers = (string[])sender;
+            string tempString = String.Format(VelsanixUtil.GetResString("VelsanixCaroPage_sIsViewing"), sViewers.Length);
             lbChat.Text = tempString;
 
             // This list is stored for mnMenu_Popup, which builds a chat and invite entry for each
             // viewer.
-            m_sPlayers = msg;
+            m_sViewers = sViewers;
         }
 
         /// <summary>
@@ -990,7 +990,7 @@ namespace VelsaNix.Controls
         #endregion
 
         #region -- Control Events --
-        private void menuItem4_Click(object sender, EventArgs e)
+        private void mnClose_Click(object sender, EventArgs e)
 		{
 			ClosePage();
 		}
@@ -1010,7 +1010,7 @@ namespace VelsaNix.Controls
         private void mnMenu_Popup(object sender, EventArgs e)
         {
             // There is nothing to show until the server has sent the viewer list.
-            if (m_sPlayers == null)
+            if (m_sViewers == null)
                 return;
 
             if (mnWhoView == null)
@@ -1023,22 +1023,22 @@ namespace VelsaNix.Controls
             // The submenu is rebuilt on every popup, so it is cleared first to avoid duplicate
             // entries.
             mnWhoView.MenuItems.Clear();
-            for (int k = 0; k < m_sPlayers.Length; k++)
+            for (int k = 0; k < m_sViewers.Length; k++)
             {
-                MenuItem op = new MenuItem();
-                op.Text = m_sPlayers[k].ToString();
+                MenuItem miViewer = new MenuItem();
+                miViewer.Text = m_sViewers[k].ToString();
 
-                MenuItem child = new MenuItem();
-                child.Text = "Chat";
-                child.Click += new System.EventHandler(this.OnBuddyChat);
+                MenuItem miChat = new MenuItem();
+                miChat.Text = "Chat";
+                miChat.Click += new System.EventHandler(this.OnBuddyChat);
 
-                MenuItem anotherChild = new MenuItem();
-                anotherChild.Text = VelsanixUtil.GetResString("VelsanixCaroPage_sInviteCaro");
-                anotherChild.Click += new System.EventHandler(this.OnCreateNewCaroGame);
+                MenuItem miInvite = new MenuItem();
+                miInvite.Text = VelsanixUtil.GetResString("VelsanixCaroPage_sInviteCaro");
+                miInvite.Click += new System.EventHandler(this.OnCreateNewCaroGame);
                 
-                op.MenuItems.Add(child);
-                op.MenuItems.Add(anotherChild);
-                mnWhoView.MenuItems.Add(op);
+                miViewer.MenuItems.Add(miChat);
+                miViewer.MenuItems.Add(miInvite);
+                mnWhoView.MenuItems.Add(miViewer);
             }
         }
 
