@@ -189,7 +189,7 @@ namespace VelsaNix.Controls {
             int cellsize = CARO_CELL_SIZE;
             // The bitmap spans 23 cells per side: the 20 playable cells plus the 2-cell offset
             // used throughout and spare border cells. With a 12-pixel cell this gives 276 pixels.
-            int caroTableSize = cellsize * 23;
+            int caroTableSize = cellsize * CaroTable.PICTURE_CELLS;
             int pnlWidth = this.pnCaroTable.Size.Width;
             int pnlHeight = this.pnCaroTable.Size.Height;
             // The board is centred only when the panel is larger than the board; otherwise the
@@ -341,14 +341,14 @@ namespace VelsaNix.Controls {
                 // The incoming coordinates are 0-based board cells; the table array is offset by 2
                 // on each axis, so cell (0,0) is iCaroTable[2,2]. An occupied cell means the move
                 // was already applied (for example a local move echoed back), so it is ignored.
-                if (this.m_ctCaroTable.iCaroTable[(int)x + 2, (int)y + 2] != 0)
+                if (this.m_ctCaroTable.iCaroTable[(int)x + CaroTable.MARGIN, (int)y + CaroTable.MARGIN] != 0)
                     return;
                 m_bmp = new Bitmap(m_ctCaroTable.PlayerHit(iMoverType, x, y, userName));
                 if (m_ctCaroTable.isFinish) {
                     // The win start point is converted back from table indices to board cells by
                     // subtracting the 2-cell offset, matching the coordinates sent in
                     // GameCaroMove.
-                    VelsanixOutService.GameCaroMoveAndWin(m_iGameID, m_ctCaroTable.pStartWin.X - 2, m_ctCaroTable.pStartWin.Y - 2, m_ctCaroTable.windx, m_ctCaroTable.windy, x, y);
+                    VelsanixOutService.GameCaroMoveAndWin(m_iGameID, m_ctCaroTable.pStartWin.X - CaroTable.MARGIN, m_ctCaroTable.pStartWin.Y - CaroTable.MARGIN, m_ctCaroTable.windx, m_ctCaroTable.windy, x, y);
                     // The page leaves the registry only if the game was already marked ended by
                     // OnGameFinish.
                     if (m_bEndGame) m_CaroPages.Remove(m_iGameID);
@@ -607,8 +607,8 @@ namespace VelsaNix.Controls {
                 using (Graphics gph = Graphics.FromImage(m_bmp)) {
                     // Converts the cursor cell to pixels. For example, cell 10 with a 12-pixel
                     // cell and a 0 offset gives (10+2)*12 = 144.
-                    int x = (m_iCurrentX + 2) * CARO_CELL_SIZE + m_iStartLocateX;
-                    int y = (m_iCurrentY + 2) * CARO_CELL_SIZE + m_iStartLocateY;
+                    int x = (m_iCurrentX + CaroTable.MARGIN) * CARO_CELL_SIZE + m_iStartLocateX;
+                    int y = (m_iCurrentY + CaroTable.MARGIN) * CARO_CELL_SIZE + m_iStartLocateY;
                     Rectangle ractx = new Rectangle(x, y, CARO_CELL_SIZE, CARO_CELL_SIZE);
                     gph.DrawRectangle(new Pen(Color.Blue, 2), ractx);
                 }
@@ -660,7 +660,7 @@ namespace VelsaNix.Controls {
             if (e.KeyCode == Keys.Return) {
                 if (!m_isTurn)
                     return;
-                if (this.m_ctCaroTable.iCaroTable[m_iCurrentX + 2, m_iCurrentY + 2] != 0)
+                if (this.m_ctCaroTable.iCaroTable[m_iCurrentX + CaroTable.MARGIN, m_iCurrentY + CaroTable.MARGIN] != 0)
                     return;
                 // The move is always sent to the server. It is drawn locally only once iTypez is
                 // known; until then the board waits for the echoed move in OnCaroMove.
@@ -668,7 +668,7 @@ namespace VelsaNix.Controls {
                 if (iTypez != -1) {
                     m_bmp = (Bitmap)m_ctCaroTable.PlayerHit(iTypez, m_iCurrentX, m_iCurrentY, VelsanixUtil.HostUser).Clone();
                     if (m_ctCaroTable.isFinish) {
-                        VelsanixOutService.GameCaroMoveAndWin(m_iGameID, m_ctCaroTable.pStartWin.X - 2, m_ctCaroTable.pStartWin.Y - 2, m_ctCaroTable.windx, m_ctCaroTable.windy, m_iCurrentX, m_iCurrentY);
+                        VelsanixOutService.GameCaroMoveAndWin(m_iGameID, m_ctCaroTable.pStartWin.X - CaroTable.MARGIN, m_ctCaroTable.pStartWin.Y - CaroTable.MARGIN, m_ctCaroTable.windx, m_ctCaroTable.windy, m_iCurrentX, m_iCurrentY);
                         if (m_bEndGame) m_CaroPages.Remove(m_iGameID);
                     } else {
                         if (!m_bIsView) DrawRectangle();
@@ -689,19 +689,19 @@ namespace VelsaNix.Controls {
             // outside 0..19 are ignored.
             int x = m_ctCaroTable.CellAt(e.X, e.Y).X;
             int y = m_ctCaroTable.CellAt(e.X, e.Y).Y;
-            x -= 2;
-            y -= 2;
+            x -= CaroTable.MARGIN;
+            y -= CaroTable.MARGIN;
             if (x > 19 || y > 19 || x < 0 || y < 0)
                 return;
             m_iCurrentX = x;
             m_iCurrentY = y;
-            if (this.m_ctCaroTable.iCaroTable[m_iCurrentX + 2, m_iCurrentY + 2] != 0)
+            if (this.m_ctCaroTable.iCaroTable[m_iCurrentX + CaroTable.MARGIN, m_iCurrentY + CaroTable.MARGIN] != 0)
                 return;
             VelsanixOutService.GameCaroMove(m_iCurrentX, m_iCurrentY, m_iGameID);
             if (iTypez != -1) {
                 m_bmp = (Bitmap)m_ctCaroTable.PlayerHit(iTypez, m_iCurrentX, m_iCurrentY, VelsanixUtil.HostUser).Clone();
                 if (m_ctCaroTable.isFinish) {
-                    VelsanixOutService.GameCaroMoveAndWin(m_iGameID, m_ctCaroTable.pStartWin.X - 2, m_ctCaroTable.pStartWin.Y - 2, m_ctCaroTable.windx, m_ctCaroTable.windy, m_iCurrentX, m_iCurrentY);
+                    VelsanixOutService.GameCaroMoveAndWin(m_iGameID, m_ctCaroTable.pStartWin.X - CaroTable.MARGIN, m_ctCaroTable.pStartWin.Y - CaroTable.MARGIN, m_ctCaroTable.windx, m_ctCaroTable.windy, m_iCurrentX, m_iCurrentY);
                     if (m_bEndGame) m_CaroPages.Remove(m_iGameID);
                 } else {
                     if (!m_bIsView) DrawRectangle();

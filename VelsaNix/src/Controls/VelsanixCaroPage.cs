@@ -396,7 +396,7 @@ namespace VelsaNix.Controls
             int cellSize = CARO_CELL_SIZE;
             // The bitmap spans 23 cells: the 20 playable cells plus the margin. With a 12 px cell
             // that is 276 px, so a 300 px wide panel gives an X offset of (300 - 276) / 2 = 12.
-            int picSize = cellSize * 23; 
+            int picSize = cellSize * CaroTable.PICTURE_CELLS; 
 
             // When the panel is not larger than the board, the offset keeps its previous value.
             if (pnCaroTable.Size.Width > picSize) 
@@ -627,7 +627,7 @@ namespace VelsaNix.Controls
                 // Board cells are stored with a two-cell margin, so logical move (x, y) in 0..19
                 // lives at iCaroTable[x + 2, y + 2]. A nonzero entry means the cell is taken, and
                 // a repeated move for it is dropped.
-                if (m_ctCaroTable.iCaroTable[iCurrentX + 2, iCurrentY + 2] != 0)
+                if (m_ctCaroTable.iCaroTable[iCurrentX + CaroTable.MARGIN, iCurrentY + CaroTable.MARGIN] != 0)
                     return;
                 /*
                  * Ve lai ban co 
@@ -641,7 +641,7 @@ namespace VelsaNix.Controls
                 {
                     // pStartWin is in margin coordinates, so 2 is subtracted to report the win
                     // start in 0..19 board coordinates, the same space as m_iCurrentX/Y.
-                    VelsanixOutService.GameCaroMoveAndWin(m_iGameID, m_ctCaroTable.pStartWin.X - 2, m_ctCaroTable.pStartWin.Y - 2
+                    VelsanixOutService.GameCaroMoveAndWin(m_iGameID, m_ctCaroTable.pStartWin.X - CaroTable.MARGIN, m_ctCaroTable.pStartWin.Y - CaroTable.MARGIN
                        , m_ctCaroTable.windx, m_ctCaroTable.windy, iCurrentX, iCurrentY);
                     // The page is unregistered here only if the finish notice has already set
                     // m_bEndGame.
@@ -720,10 +720,10 @@ namespace VelsaNix.Controls
             // 150 gives 150 / 12 = 12, then 10 after the margin is removed below.
             int y = (e.Y - m_iStartLocateY) / CARO_CELL_SIZE;
             /*x - 2, y - 2*/
-            x -= 2;
+            x -= CaroTable.MARGIN;
             // Removes the two-cell margin the table draws above and to the left of the playable
             // area.
-            y -= 2;
+            y -= CaroTable.MARGIN;
 
             // Only the 20x20 playable area (0..19) accepts moves. Taps on the margin or beyond do
             // nothing.
@@ -735,7 +735,7 @@ namespace VelsaNix.Controls
             m_iCurrentY = y;
 
             /*===================Gui thong tin==================*/
-            if (m_ctCaroTable.iCaroTable[m_iCurrentX + 2, m_iCurrentY + 2] != 0)
+            if (m_ctCaroTable.iCaroTable[m_iCurrentX + CaroTable.MARGIN, m_iCurrentY + CaroTable.MARGIN] != 0)
                 return;
 
             VelsanixOutService.GameCaroMove(m_iCurrentX, m_iCurrentY, m_iGameID);
@@ -751,7 +751,7 @@ namespace VelsaNix.Controls
 
 				if (m_ctCaroTable.isFinish)
 				{
-					VelsanixOutService.GameCaroMoveAndWin(m_iGameID, m_ctCaroTable.pStartWin.X - 2, m_ctCaroTable.pStartWin.Y - 2
+					VelsanixOutService.GameCaroMoveAndWin(m_iGameID, m_ctCaroTable.pStartWin.X - CaroTable.MARGIN, m_ctCaroTable.pStartWin.Y - CaroTable.MARGIN
 					   , m_ctCaroTable.windx, m_ctCaroTable.windy, m_iCurrentX, m_iCurrentY);
 					if (m_bEndGame == true)
 						m_CaroPages.Remove(m_iGameID);
@@ -1082,10 +1082,10 @@ namespace VelsaNix.Controls
                     /*
                      * Skip 2  o cua ban co ( phu tren, trai )
                      */
-                    int x = ((m_iCurrentX + 2) * CARO_CELL_SIZE) + m_iStartLocateX;
+                    int x = ((m_iCurrentX + CaroTable.MARGIN) * CARO_CELL_SIZE) + m_iStartLocateX;
                     // Pixel position of the cursor cell. For cell 10 with a 12 px cell and a 12 px
                     // offset: (10 + 2) * 12 + 12 = 156.
-                    int y = ((m_iCurrentY + 2) * CARO_CELL_SIZE) + m_iStartLocateY;
+                    int y = ((m_iCurrentY + CaroTable.MARGIN) * CARO_CELL_SIZE) + m_iStartLocateY;
 
                     Rectangle re = new Rectangle(x, y, CARO_CELL_SIZE, CARO_CELL_SIZE);
                     g.DrawRectangle(new Pen(Color.Blue, 2), re);
@@ -1167,7 +1167,7 @@ namespace VelsaNix.Controls
 				if (!m_isTurn)
 					return;
 
-				if (m_ctCaroTable.iCaroTable[m_iCurrentX + 2, m_iCurrentY + 2] != 0)
+				if (m_ctCaroTable.iCaroTable[m_iCurrentX + CaroTable.MARGIN, m_iCurrentY + CaroTable.MARGIN] != 0)
 					return;
 
 				/*
@@ -1181,7 +1181,7 @@ namespace VelsaNix.Controls
                     if (m_ctCaroTable.isFinish)
                     {
                         /* truyen kem x,y: vi sao ? do pStartWin la so 2*/
-                        VelsanixOutService.GameCaroMoveAndWin(m_iGameID, m_ctCaroTable.pStartWin.X - 2, m_ctCaroTable.pStartWin.Y - 2
+                        VelsanixOutService.GameCaroMoveAndWin(m_iGameID, m_ctCaroTable.pStartWin.X - CaroTable.MARGIN, m_ctCaroTable.pStartWin.Y - CaroTable.MARGIN
                             , m_ctCaroTable.windx, m_ctCaroTable.windy, m_iCurrentX, m_iCurrentY);
                         if (m_bEndGame == true)
                             m_CaroPages.Remove(m_iGameID);
