@@ -341,7 +341,7 @@ namespace VelsaNix.Controls {
                 // The incoming coordinates are 0-based board cells; the table array is offset by 2
                 // on each axis, so cell (0,0) is iCaroTable[2,2]. An occupied cell means the move
                 // was already applied (for example a local move echoed back), so it is ignored.
-                if (this.m_ctCaroTable.iCaroTable[(int)x + CaroTable.MARGIN, (int)y + CaroTable.MARGIN] != 0)
+                if (this.m_ctCaroTable.iCaroTable[x + CaroTable.MARGIN, y + CaroTable.MARGIN] != 0)
                     return;
                 m_bmp = new Bitmap(m_ctCaroTable.PlayerHit(iMoverType, x, y, userName));
                 if (m_ctCaroTable.isFinish) {
@@ -380,8 +380,7 @@ namespace VelsaNix.Controls {
 				sView[i - 2] = sPlayers[i];
 			}
 
-            string message = string.Format(VelsanixUtil.GetResString("VelsanixCaroPage_sIsViewing"), sView.Length);
-            lbChat.Text = message;
+            lbChat.Text = string.Format(VelsanixUtil.GetResString("VelsanixCaroPage_sIsViewing"), sView.Length);
             m_sViewers = sView;
         }
 
@@ -419,10 +418,9 @@ namespace VelsaNix.Controls {
             System.Threading.AutoResetEvent autoEvent = new System.Threading.AutoResetEvent(false);
             BuddyMessage bm = (BuddyMessage)sender;
             String userName = bm.Nick;
-            short timer = short.Parse(bm.Message);
             // m_timer holds the remaining seconds for the current turn and is decremented once per
             // tick by OnDecreaceTimer.
-            m_timer = timer;
+            m_timer = short.Parse(bm.Message);
             if (userName == m_sPlayer1) {
                 m_iCurrentTurn = 1;
             } else {
@@ -626,8 +624,7 @@ namespace VelsaNix.Controls {
                     return;
                 m_iCurrentX--;
                 DrawRectangle();
-                Point pLeft = new Point(m_iCurrentX * CARO_CELL_SIZE, m_iCurrentY * CARO_CELL_SIZE);
-                pnCaroTable.AutoScrollPosition = pLeft;
+                pnCaroTable.AutoScrollPosition = new Point(m_iCurrentX * CARO_CELL_SIZE, m_iCurrentY * CARO_CELL_SIZE);
                 UpdateCaroTable();
             }
             if (e.KeyCode == Keys.Right) {
@@ -635,8 +632,7 @@ namespace VelsaNix.Controls {
                     return;
                 m_iCurrentX++;
                 DrawRectangle();
-                Point pRight = new Point(m_iCurrentX * CARO_CELL_SIZE, m_iCurrentY * CARO_CELL_SIZE);
-                pnCaroTable.AutoScrollPosition = pRight;
+                pnCaroTable.AutoScrollPosition = new Point(m_iCurrentX * CARO_CELL_SIZE, m_iCurrentY * CARO_CELL_SIZE);
                 UpdateCaroTable();
             }
             if (e.KeyCode == Keys.Up) {
@@ -644,8 +640,7 @@ namespace VelsaNix.Controls {
                     return;
                 m_iCurrentY--;
                 DrawRectangle();
-                Point pUp = new Point(m_iCurrentX * CARO_CELL_SIZE, m_iCurrentY * CARO_CELL_SIZE);
-                pnCaroTable.AutoScrollPosition = pUp;
+                pnCaroTable.AutoScrollPosition = new Point(m_iCurrentX * CARO_CELL_SIZE, m_iCurrentY * CARO_CELL_SIZE);
                 UpdateCaroTable();
             }
             if (e.KeyCode == Keys.Down) {
@@ -653,8 +648,7 @@ namespace VelsaNix.Controls {
                     return;
                 m_iCurrentY++;
                 DrawRectangle();
-                Point pDown = new Point(m_iCurrentX * CARO_CELL_SIZE, m_iCurrentY * CARO_CELL_SIZE);
-                pnCaroTable.AutoScrollPosition = pDown;
+                pnCaroTable.AutoScrollPosition = new Point(m_iCurrentX * CARO_CELL_SIZE, m_iCurrentY * CARO_CELL_SIZE);
                 UpdateCaroTable();
             }
             if (e.KeyCode == Keys.Return) {
@@ -721,9 +715,7 @@ namespace VelsaNix.Controls {
 
         private void mnRequesDraw_Click(object sender, EventArgs e) {
             String question = VelsanixUtil.GetResString("ViltalkCaroPageQuestion_sRequestDraw");
-            DialogResult dlrResult = MessageBox.Show(question, "Requesting Draw", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
-
-            if (dlrResult == DialogResult.Yes) {
+            if (MessageBox.Show(question, "Requesting Draw", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.Yes) {
                 VelsanixOutService.GameCaroRequestDraw(m_iGameID);
                 MessageBox.Show(VelsanixUtil.GetResString("VelsanixCaroPage_sRequestDrawSent"));
             }

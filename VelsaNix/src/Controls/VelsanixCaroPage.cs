@@ -542,8 +542,7 @@ namespace VelsaNix.Controls
             
             mnRequesDraw.Dispose();
 
-            string tempMatchName = VelsanixCaroRoomPage.GetInstance().GetBuddyName(matchID);
-            this.Init(tempMatchName);
+            this.Init(VelsanixCaroRoomPage.GetInstance().GetBuddyName(matchID));
         }
 
         /// <summary>
@@ -672,8 +671,7 @@ namespace VelsaNix.Controls
             if (m_bEndGame)
                 return;
             string[] sViewers = (string[])sender;
-            string tempString = String.Format(VelsanixUtil.GetResString("VelsanixCaroPage_sIsViewing"), sViewers.Length);
-            lbChat.Text = tempString;
+            lbChat.Text = String.Format(VelsanixUtil.GetResString("VelsanixCaroPage_sIsViewing"), sViewers.Length);
 
             // This list is stored for mnMenu_Popup, which builds a chat and invite entry for each
             // viewer.
@@ -787,8 +785,7 @@ namespace VelsaNix.Controls
             /* 
              * Lay gia tri m_timer tu thong diep
              */
-            int tempTimer = short.Parse(msg.Message);
-            this.m_timer = tempTimer;
+            this.m_timer = short.Parse(msg.Message);
 
             // Any nick other than m_sPlayer1, including a viewer, is treated as player 2's turn.
             if (nick == m_sPlayer1)
@@ -865,11 +862,9 @@ namespace VelsaNix.Controls
                  * Change the text of the player's name which has his turn
                  * Make a call to the Event Handler to deal with this job 
                  */
-                EventHandler rT = new EventHandler(this.DecreaseTime);
-                object[] args = { null, null};
                 // If Invoke fails, for example after the page is disposed, the tick ends without
                 // checking for timeout, so no skip is sent.
-                this.Invoke(rT, args);
+                this.Invoke(new EventHandler(this.DecreaseTime), new object[] { null, null });
                 
             }
             catch (Exception)
@@ -1117,8 +1112,7 @@ namespace VelsaNix.Controls
 				--m_iCurrentX;
 				DrawRectangle();
 
-				Point mypoint = new Point(m_iCurrentX * CARO_CELL_SIZE, m_iCurrentY * CARO_CELL_SIZE);
-				pnCaroTable.AutoScrollPosition = mypoint;
+				pnCaroTable.AutoScrollPosition = new Point(m_iCurrentX * CARO_CELL_SIZE, m_iCurrentY * CARO_CELL_SIZE);
 				UpdateCaroTable();
 			}
 
@@ -1129,8 +1123,7 @@ namespace VelsaNix.Controls
 
 				++m_iCurrentX;
 				DrawRectangle();
-				Point mypoint = new Point(m_iCurrentX * CARO_CELL_SIZE, m_iCurrentY * CARO_CELL_SIZE);
-				pnCaroTable.AutoScrollPosition = mypoint;
+				pnCaroTable.AutoScrollPosition = new Point(m_iCurrentX * CARO_CELL_SIZE, m_iCurrentY * CARO_CELL_SIZE);
 				UpdateCaroTable();
 			}
 
@@ -1141,8 +1134,7 @@ namespace VelsaNix.Controls
 
 				--m_iCurrentY;
 				DrawRectangle();
-				Point mypoint = new Point(m_iCurrentX * CARO_CELL_SIZE, m_iCurrentY * CARO_CELL_SIZE);
-				pnCaroTable.AutoScrollPosition = mypoint;
+				pnCaroTable.AutoScrollPosition = new Point(m_iCurrentX * CARO_CELL_SIZE, m_iCurrentY * CARO_CELL_SIZE);
 
 				UpdateCaroTable();
 			}
@@ -1154,8 +1146,7 @@ namespace VelsaNix.Controls
 
 				++m_iCurrentY;
 				DrawRectangle();
-				Point mypoint = new Point(m_iCurrentX * CARO_CELL_SIZE, m_iCurrentY * CARO_CELL_SIZE);
-				pnCaroTable.AutoScrollPosition = mypoint;
+				pnCaroTable.AutoScrollPosition = new Point(m_iCurrentX * CARO_CELL_SIZE, m_iCurrentY * CARO_CELL_SIZE);
 
 				UpdateCaroTable();
 			}
