@@ -123,7 +123,7 @@ namespace VelsaNix.Controls
       m_lsBuddies = new BuddyList();
       lsCaroMatchs.UseContextMenu = false;
       lsCaroMatchs.BonusService = false;
-      lsCaroMatchs.OnGroupStatusChanged += new GroupStatusChanged(lstBuddies_OnGroupStatusChanged);
+      lsCaroMatchs.OnGroupStatusChanged += new GroupStatusChanged(lsCaroMatchs_OnGroupStatusChanged);
       m_lsViewList = new List<BuddyPlus>();
       UpdateLocale();
     }
@@ -216,7 +216,7 @@ namespace VelsaNix.Controls
       lsCaroMatchs.PopulateBuddyList(m_lsBuddies, true);
     }
 
-    private void lstBuddies_OnGroupStatusChanged(object sender, bool isCollapsed)
+    private void lsCaroMatchs_OnGroupStatusChanged(object sender, bool isCollapsed)
     {
       string groupName = ((GroupPlus)sender).GroupName;
       foreach (Group g in m_lsBuddies.Groups)
@@ -250,8 +250,7 @@ namespace VelsaNix.Controls
       for (int i = 0; i < m_lsViewList.Count; i++)
       {
         BuddyPlus rBuddy = m_lsViewList[i];
-        string sTmp = rBuddy.RealName;
-        if (sTmp.Equals(GameID))
+        if (rBuddy.RealName.Equals(GameID))
         {
           m_lsViewList.Remove(rBuddy);
           return rBuddy.NickName;
@@ -263,21 +262,21 @@ namespace VelsaNix.Controls
     private void mnView_Click(object sender, EventArgs e)
     {
       // Parent must be a TabControl.
-      TabControl TabControl1 = (TabControl)Parent;
+      TabControl tabControl = (TabControl)Parent;
       BuddyPlus rBuddy = lsCaroMatchs.GetSelBuddy();
       if (null == rBuddy)
         return;
-      string sIndex = rBuddy.RealName;
+      string sGameID = rBuddy.RealName;
       // Recorded before the request so GetBuddyName can find it later. It is added even when the
       // tab already exists.
       m_lsViewList.Add(rBuddy);
-      int nIndex = TabControl1.TabPages.IndexOf(VelsanixCaroPage.GetPage(sIndex));
+      int nIndex = tabControl.TabPages.IndexOf(VelsanixCaroPage.GetPage(sGameID));
       // Only asks the service when no tab is open for this game; otherwise the existing tab is
       // selected.
       if (nIndex < 0)
-        Services.VelsanixOutService.GameCaroRequestViewGame(sIndex);
+        Services.VelsanixOutService.GameCaroRequestViewGame(sGameID);
       else
-        TabControl1.SelectedIndex = nIndex;
+        tabControl.SelectedIndex = nIndex;
     }
   }
 }
