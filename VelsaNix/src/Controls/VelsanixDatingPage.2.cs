@@ -271,7 +271,7 @@ namespace VelsaNix.Controls
 			int index = tc.TabPages.IndexOf(newPage);
 			if (index < 0)
 			{
-				VelsanixUtil.AddTabPage((TabControl)tc, newPage);
+				VelsanixUtil.AddTabPage(tc, newPage);
 				index = tc.TabPages.Count - 1;
 			}
 			tc.SelectedIndex = index;
