@@ -15,7 +15,7 @@ namespace VelsaNix.Controls
     /// </summary>
     public class VelsanixConfChatPage : ChatPage
     {
-        private string m_lConfID;
+        private string m_sConfID;
         private string m_sConfTitle;
         /// <summary>
         /// Nicks of invited or joined members; it is used to skip duplicate invites and to filter
@@ -52,21 +52,21 @@ namespace VelsaNix.Controls
         #endregion
         private System.ComponentModel.IContainer components = null;
 
-        protected VelsanixConfChatPage(string lConfID)
+        protected VelsanixConfChatPage(string sConfID)
             : base("")
         {
-            this.m_lConfID = lConfID;
+            this.m_sConfID = sConfID;
         }
 
         public string ConferenceID
         {
             get
             {
-                return m_lConfID;
+                return m_sConfID;
             }
             set
             {
-                m_lConfID = value;
+                m_sConfID = value;
             }
         }
 
@@ -80,7 +80,7 @@ namespace VelsaNix.Controls
             {
                 m_sConfTitle = value;
                 // The title shows as "<title> - CF<id>".
-                Text = m_sConfTitle + " - CF" + m_lConfID;
+                Text = m_sConfTitle + " - CF" + m_sConfID;
             }
         }
 
@@ -92,9 +92,9 @@ namespace VelsaNix.Controls
             }
         }
 
-        public static bool HasConference(string lConfID)
+        public static bool HasConference(string sConfID)
         {
-            return m_ChatPages.ContainsKey(lConfID);
+            return m_ChatPages.ContainsKey(sConfID);
         }
 
         /// <summary>
@@ -130,7 +130,7 @@ namespace VelsaNix.Controls
             }
             if (arrFriends.Count > 0)
             {
-                VelsanixOutService.ConfInviteMany(m_lConfID, arrFriends.ToArray());
+                VelsanixOutService.ConfInviteMany(m_sConfID, arrFriends.ToArray());
                 this.m_arrConfList.AddRange(arrFriends);
             }
         }
@@ -159,11 +159,11 @@ namespace VelsaNix.Controls
         /// Creates the page on first request, so every caller with the same ID gets the same
         /// instance.
         /// </summary>
-        public static VelsanixConfChatPage GetPage(string lConfID)
+        public static VelsanixConfChatPage GetPage(string sConfID)
         {
-            if (!m_ChatPages.ContainsKey(lConfID))
-                m_ChatPages.Add(lConfID, new VelsanixConfChatPage(lConfID));
-            return m_ChatPages[lConfID];
+            if (!m_ChatPages.ContainsKey(sConfID))
+                m_ChatPages.Add(sConfID, new VelsanixConfChatPage(sConfID));
+            return m_ChatPages[sConfID];
         }
 
         public override void UpdateLocale()
@@ -181,7 +181,7 @@ namespace VelsaNix.Controls
             // Empty input sends nothing and leaves the box unchanged.
             if (mess != string.Empty)
             {
-                VelsanixOutService.ConfChat(m_lConfID, mess);
+                VelsanixOutService.ConfChat(m_sConfID, mess);
                 chatBox.AddChatContent(VelsanixUtil.HostUser, mess, 1);
                 txtChat.Text = string.Empty;
                 txtChat.Focus();
@@ -198,14 +198,14 @@ namespace VelsaNix.Controls
         {
             // Removed from the registry first, so GetPage for this ID builds a new page even if
             // the steps below throw.
-            m_ChatPages.Remove(m_lConfID);
+            m_ChatPages.Remove(m_sConfID);
             if (Parent is TabControl)
             {
                 TabControl parent = (TabControl)Parent;
                 int index = parent.TabPages.IndexOf(this);
                 parent.TabPages.RemoveAt(index);
             }
-            VelsanixOutService.LeaveConf(m_lConfID);
+            VelsanixOutService.LeaveConf(m_sConfID);
             this.inpPanel.Dispose();
             this.Dispose();
         }

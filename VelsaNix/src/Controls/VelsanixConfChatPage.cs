@@ -13,7 +13,7 @@ namespace VelsaNix.Controls
     public class VelsanixConfChatPage : ChatPage
     {
         IContainer components;
-        private string m_lConfID;
+        private string m_sConfID;
         
         #region Abstract Methods
         protected override void Dispose( bool disposing )
@@ -41,20 +41,20 @@ namespace VelsaNix.Controls
         }
         #endregion        
 
-        protected VelsanixConfChatPage(string lConfID) : base("")
+        protected VelsanixConfChatPage(string sConfID) : base("")
         {
-            m_lConfID = lConfID;
+            m_sConfID = sConfID;
         }
         
         public string ConferenceID
         {
             get
             {
-                return m_lConfID;
+                return m_sConfID;
             }
             set
             {                
-                m_lConfID = value;
+                m_sConfID = value;
             }
         }
 
@@ -70,7 +70,7 @@ namespace VelsaNix.Controls
                 this.m_sConfTitle = value;
                 // The conference ID is appended to the title. For example, title "Team" and ID
                 // "42" show "Team - CF42".
-                this.Text = this.m_sConfTitle + " - CF" + m_lConfID;
+                this.Text = this.m_sConfTitle + " - CF" + m_sConfID;
             }
         }
         
@@ -91,9 +91,9 @@ namespace VelsaNix.Controls
         private static readonly Dictionary<string, VelsanixConfChatPage> m_ChatPages
             = new Dictionary<string, VelsanixConfChatPage>();
 
-        public static bool HasConference(string lConfID)
+        public static bool HasConference(string sConfID)
         {
-            return VelsanixConfChatPage.m_ChatPages.ContainsKey(lConfID);
+            return VelsanixConfChatPage.m_ChatPages.ContainsKey(sConfID);
         }
 
 
@@ -140,7 +140,7 @@ namespace VelsaNix.Controls
             if (arrNewList.Count > 0)
             {
                 //Send command to Velsanix Server to invite more buddies
-                VelsanixOutService.ConfInviteMany(this.m_lConfID, arrNewList.ToArray());
+                VelsanixOutService.ConfInviteMany(this.m_sConfID, arrNewList.ToArray());
                 this.m_arrConfList.AddRange(arrNewList);
             }
         }
@@ -166,13 +166,13 @@ namespace VelsaNix.Controls
                 AddSysMessage(notification);
             }
         }
-        public static VelsanixConfChatPage GetPage(string lConfID)
+        public static VelsanixConfChatPage GetPage(string sConfID)
         {
-            if (!m_ChatPages.ContainsKey(lConfID))
+            if (!m_ChatPages.ContainsKey(sConfID))
             {
-                m_ChatPages.Add(lConfID, new VelsanixConfChatPage(lConfID));
+                m_ChatPages.Add(sConfID, new VelsanixConfChatPage(sConfID));
             }
-            return m_ChatPages[lConfID];
+            return m_ChatPages[sConfID];
         }
         #endregion
         #region Abstract Methods
@@ -202,7 +202,7 @@ namespace VelsaNix.Controls
                 return;
             }
 
-            VelsanixOutService.ConfChat(this.m_lConfID, content);
+            VelsanixOutService.ConfChat(this.m_sConfID, content);
             
             this.chatBox.AddChatContent(VelsanixUtil.HostUser, content, 1);
             //Rest textbox and set focus.
@@ -218,7 +218,7 @@ namespace VelsaNix.Controls
         {
             // The page is unregistered first, so HasConference returns false and GetPage builds a
             // new page for this ID afterwards.
-            VelsanixConfChatPage.m_ChatPages.Remove(this.m_lConfID);
+            VelsanixConfChatPage.m_ChatPages.Remove(this.m_sConfID);
             if (this.Parent is TabControl)
             {
                 // Remove this tab from its parent tab control
@@ -226,7 +226,7 @@ namespace VelsaNix.Controls
                 int iIndex = tabControl.TabPages.IndexOf(this);
                 tabControl.TabPages.RemoveAt(iIndex);
             }
-            VelsanixOutService.LeaveConf(this.m_lConfID);
+            VelsanixOutService.LeaveConf(this.m_sConfID);
             this.inpPanel.Dispose();
             base.Dispose();
         }

@@ -50,7 +50,7 @@ namespace VelsaNix.Controls
 		/// Conference ID as a string, taken from the part of the server reply before the tab
 		/// character.
 		/// </summary>
-		private string		m_lConfID;
+		private string		m_sConfID;
 		private string		m_sConfTitle;
 
 		/// <summary>
@@ -332,7 +332,7 @@ namespace VelsaNix.Controls
                 MessageBox.Show(VelsanixUtil.GetResString("VelsanixConfInvitePage_sEmptyList", culture));
             else
             {
-    			VelsanixConfChatPage confPage = VelsanixConfChatPage.GetPage(m_lConfID);
+    			VelsanixConfChatPage confPage = VelsanixConfChatPage.GetPage(m_sConfID);
         		confPage.ConferenceTitle = m_sConfTitle;
     			confPage.InviteFriends(m_arrInviteFriends);
                 VelsanixUtil.AddTabPage(this, confPage);
@@ -419,7 +419,7 @@ namespace VelsaNix.Controls
 		{
 			string sConfInfo = (string)confInfo;
 			// The reply has the form "ID\ttitle", e.g. "42\tTeam" gives ID "42" and title "Team".
-			m_lConfID = sConfInfo.Substring(0, sConfInfo.IndexOf("\t"));
+			m_sConfID = sConfInfo.Substring(0, sConfInfo.IndexOf("\t"));
 			m_sConfTitle = sConfInfo.Substring(sConfInfo.IndexOf("\t") + 1);
 
 			PopularBuddyTree();
