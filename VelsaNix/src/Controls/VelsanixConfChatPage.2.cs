@@ -119,11 +119,11 @@ namespace VelsaNix.Controls
         {
             List<string> arrFriends = new List<string>();
             string newFriend;
-            foreach (string previousFriend in aFriends)
+            foreach (string sFriend in aFriends)
             {
-                if (!m_arrConfList.Contains(previousFriend))
+                if (!m_arrConfList.Contains(sFriend))
                 {
-                    newFriend = previousFriend;
+                    newFriend = sFriend;
                     arrFriends.Add(newFriend);
                     AddSysMessage(string.Format(VelsanixUtil.GetResString("VelsanixConfChatPage_sInviteFriend", Culture), newFriend));
                 }
@@ -283,8 +283,7 @@ namespace VelsaNix.Controls
             ConferenceList.AddRange(sUsers);
             foreach (string user in sUsers)
             {
-                string sMessage = string.Format(VelsanixUtil.GetResString("VelsanixConfChatPage_sAcceptString"), user);
-                AddSysMessage(sMessage);
+                AddSysMessage(string.Format(VelsanixUtil.GetResString("VelsanixConfChatPage_sAcceptString"), user));
             }
         }
         #endregion

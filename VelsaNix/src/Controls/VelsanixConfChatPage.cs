@@ -113,8 +113,7 @@ namespace VelsaNix.Controls
             //Write information on Invitation Successful
             foreach (string friend in arrFriends)
             {
-                string info = String.Format(VelsanixUtil.GetResString("VelsanixConfChatPage_sInviteFriend", this.Culture), friend);
-                AddSysMessage(info);
+                AddSysMessage(String.Format(VelsanixUtil.GetResString("VelsanixConfChatPage_sInviteFriend", this.Culture), friend));
             }
         }
 
@@ -336,8 +335,7 @@ namespace VelsaNix.Controls
 
             foreach(string user in sUsers)
             {
-                string str = String.Format(VelsanixUtil.GetResString("VelsanixConfChatPage_sAcceptString"), user);
-                this.AddSysMessage(str);
+                this.AddSysMessage(String.Format(VelsanixUtil.GetResString("VelsanixConfChatPage_sAcceptString"), user));
             }
         }
 
