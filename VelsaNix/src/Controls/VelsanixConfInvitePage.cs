@@ -403,13 +403,13 @@ namespace VelsaNix.Controls
 			TreeNode groupNode;
 			TreeNode buddyNode;
 			
-			foreach (Group Gr in buddyList.Groups)
+			foreach (Group group in buddyList.Groups)
 			{
-				groupNode = new TreeNode(Gr.Name);
+				groupNode = new TreeNode(group.Name);
 				tvInvite.Nodes.Add(groupNode);
-				foreach (Buddy Bu in Gr.Buddies)
+				foreach (Buddy buddy in group.Buddies)
 				{
-					buddyNode = new TreeNode(Bu.Nick);
+					buddyNode = new TreeNode(buddy.Nick);
 					groupNode.Nodes.Add(buddyNode);
 				}
 			}
