@@ -146,11 +146,11 @@ namespace VelsaNix.Controls {
             this.ResumeLayout(false);
         }
 
-        public VelsanixCaroPage(string iGameID) {
+        public VelsanixCaroPage(string sGameID) {
             this.InitializeComponent();
             this.lbChat.Text = "";
             this.animateCtl1.Image = Resources.busy;
-            m_iGameID = iGameID;
+            m_iGameID = sGameID;
             tbChatBox.Visible = false;
             lbChat.Visible = true;
             timerDelegate = new System.Threading.TimerCallback(this.OnDecreaceTimer);

@@ -326,13 +326,13 @@ namespace VelsaNix.Controls
         /// <summary>
         /// Initialize the VelsanixCaroPage
         /// </summary>
-        /// <param name="iGameID">Id of the game</param>
-        public VelsanixCaroPage(string iGameID)
+        /// <param name="sGameID">Id of the game</param>
+        public VelsanixCaroPage(string sGameID)
         {
             InitializeComponent();
             lbChat.Text = "";
             animateCtl1.Image = Properties.Resources.busy;
-            m_iGameID = iGameID;
+            m_iGameID = sGameID;
 
 			// The chat starts in label mode. mnChat_Click uses lbChat.Visible to decide whether to
 			// open the box or send.
