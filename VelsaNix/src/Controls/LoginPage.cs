@@ -397,8 +397,8 @@ namespace VelsaNix.Controls
 			string id = this.txtID.Text;
 			string pass = this.txtPassword.Text;
 			// With an empty ID or password nothing connects and focus returns to the ID box.
-			if (id!=(string)string.Empty && 
-				pass!=(string)string.Empty)
+			if (id!=string.Empty && 
+				pass!=string.Empty)
 			{
 				this.SwitchState(true);
 				if (this.ConnectServer())
