@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using GDIPlusLib.Notification;
 using VelsaNix.Utilities;
 using VelsaNix.Services;
+using VelsaNix.Handlers;
 using Microsoft.WindowsCE.Forms;
 using SoftKeyType = GDIPlusLib.Notification.SoftKeyType;
 using NotificationSoftKey = GDIPlusLib.Notification.NotificationSoftKey;
@@ -192,7 +193,7 @@ namespace VelsaNix.Controls
             // The sender is the complete list. It is cached under network key 1 for this user
             // before it is shown.
             this.m_lsBuddies = (BuddyList)sender;
-            VelsanixUtil.CacheFriendList(1, VelsanixUtil.YahooHostUser, m_lsBuddies);
+            VelsanixUtil.CacheFriendList(IMNetwork.Yahoo, VelsanixUtil.YahooHostUser, m_lsBuddies);
             lstBuddies.PopulateBuddyList(m_lsBuddies, mnuContactsShowOffline.Checked);
             SwitchState(false);
         }
@@ -201,10 +202,10 @@ namespace VelsaNix.Controls
         {
             // Presence updates are applied to the cached full list. If the cache cannot be read,
             // the stored checksum is set to -1, an error is shown and the account is logged out.
-            m_lsBuddies = VelsanixUtil.ReadFriendList(1,VelsanixUtil.YahooHostUser);
+            m_lsBuddies = VelsanixUtil.ReadFriendList(IMNetwork.Yahoo,VelsanixUtil.YahooHostUser);
             if(m_lsBuddies == null)
             {
-                VelsanixUtil.SetBuddyListCheckSum(1, VelsanixUtil.YahooHostUser, -1);
+                VelsanixUtil.SetBuddyListCheckSum(IMNetwork.Yahoo, VelsanixUtil.YahooHostUser, -1);
                 MessageBox.Show(VelsanixUtil.GetResString("General_sReadDataError",Culture),"Velsanix",MessageBoxButtons.OK,MessageBoxIcon.Hand,MessageBoxDefaultButton.Button1);
                 LogOutYahoo();
             }

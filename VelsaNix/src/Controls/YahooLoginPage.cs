@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using VelsaNix.Utilities;
 using VelsaNix.Services;
 using VelsaNix.Data;
+using VelsaNix.Handlers;
 
 namespace VelsaNix.Controls
 {
@@ -71,16 +72,16 @@ namespace VelsaNix.Controls
 					//Connect the server
 					if (ConnectServer())
 					{
-						using (BuddyList buddylist = VelsanixUtil.ReadFriendList(1, sID))
+						using (BuddyList buddylist = VelsanixUtil.ReadFriendList(IMNetwork.Yahoo, sID))
 						{
 							// With no stored friend list, the checksum is reset to -1 so the
 							// server sends the whole list again.
 							if (buddylist == null)
-								VelsanixUtil.SetBuddyListCheckSum(1, sID, -1);
+								VelsanixUtil.SetBuddyListCheckSum(IMNetwork.Yahoo, sID, -1);
 						}
 						VelsanixOutService.Login(txtID.Text, txtPassword.Text, (chkInvisible.Checked) ? BuddyStatus.INVISIBLE : BuddyStatus.ON_LINE,
 									//Get chechsum of the current friend list
-											   0, VelsanixUtil.GetBuddyListCheckSum(1, sID));
+											   0, VelsanixUtil.GetBuddyListCheckSum(IMNetwork.Yahoo, sID));
 					}
 				}
 				else
