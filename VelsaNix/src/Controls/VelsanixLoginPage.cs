@@ -532,7 +532,7 @@ namespace VelsaNix.Controls
               // On an open connection, the invisible choice comes from the setting saved above.
               VelsanixOutService.Login(VelsanixUtil.HostUser, VelsanixUtil.HostPassword,
                     VelsanixUtil.InvisibleChoice ? BuddyStatus.Invisible : BuddyStatus.Online,
-                    1, VelsanixUtil.GetBuddyListCheckSum(0, VelsanixUtil.HostUser));
+                    (int)ConnectionType.CONNECTION_TYPE_VELSANIX, VelsanixUtil.GetBuddyListCheckSum(0, VelsanixUtil.HostUser));
             }
         }
 
