@@ -472,10 +472,7 @@ namespace VelsaNix.Controls
             // same normalised form.
             this.txtVelsanixID.Text = this.txtVelsanixID.Text.ToLower().Trim();
 
-            String hostuser;
-            hostuser = VelsanixUtil.HostUser = this.txtVelsanixID.Text;
-
-            String owner = hostuser;
+            String owner = VelsanixUtil.HostUser = this.txtVelsanixID.Text;
             VelsanixUtil.HostPassword = this.txtPassword.Text;
             // Read by the Login that TabManager sends after the server IP comes back.
             VelsanixUtil.InvisibleChoice = this.chkInvisible.Checked;
@@ -621,11 +618,11 @@ namespace VelsaNix.Controls
         /// </summary>
         private static void m_ntfForgetPass_ResponseSubmitted(object sender, ResponseSubmittedEventArgs e)
         {
-            String ctxt = e.Response;
-            if (!ctxt.EndsWith("="))
+            String response = e.Response;
+            if (!response.EndsWith("="))
             {
-                ctxt = ctxt.Substring(ctxt.IndexOf("=") + 1);
-                VelsanixUtil.SendSMS("8013", "VELSANIX PASS " + ctxt);
+                response = response.Substring(response.IndexOf("=") + 1);
+                VelsanixUtil.SendSMS("8013", "VELSANIX PASS " + response);
             }
         }
 
@@ -656,11 +653,11 @@ namespace VelsaNix.Controls
         /// </summary>
         private static void m_ntfInviteFriend_ResponseSubmitted(object sender, ResponseSubmittedEventArgs e)
         {
-            String ctxt = e.Response;
-            if (!ctxt.EndsWith("="))
+            String response = e.Response;
+            if (!response.EndsWith("="))
             {
-                ctxt = ctxt.Substring(ctxt.IndexOf("=") + 1);
-                VelsanixUtil.SendSMS("8013", "VELSANIX MOI " + ctxt);
+                response = response.Substring(response.IndexOf("=") + 1);
+                VelsanixUtil.SendSMS("8013", "VELSANIX MOI " + response);
             }
         }
         /// <summary>
