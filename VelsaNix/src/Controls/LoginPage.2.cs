@@ -281,8 +281,8 @@ namespace VelsaNix.Controls
         protected bool ConnectServer()
         {
             // Connect to VTS
-            CNetwork vitalkn = CNetwork.GetInstance(NetworkInstance.Velsanix);
-            if (!vitalkn.IsConnected)
+            CNetwork connection = CNetwork.GetInstance(NetworkInstance.Velsanix);
+            if (!connection.IsConnected)
             {
                 try
                 {
@@ -297,8 +297,8 @@ namespace VelsaNix.Controls
                     AddFriendHandler.GetInstance().Listener = (TabManager)Parent;
                     AddFriendHandler.GetInstance().SetMessageHandlers();
                     YahooHandler.Instance.Listener = (TabManager)Parent;
-                    vitalkn.InitConnection(VelsanixUtil.ServerIP, VelsanixUtil.ServerPort, false);
-                    vitalkn.Connect();
+                    connection.InitConnection(VelsanixUtil.ServerIP, VelsanixUtil.ServerPort, false);
+                    connection.Connect();
                 }
                 catch(Exception)
                 {
