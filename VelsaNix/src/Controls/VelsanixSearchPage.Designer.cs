@@ -84,7 +84,7 @@ namespace VelsaNix.Controls
         // -- end of singleton patten.--- //
 
         private CultureInfo culture;
-        private int m_iTotalResult;
+        private int m_iTotalPages;
         private int m_iViewingPage;
         private const string PAGEFMT_EN = "-- Page {0}/{1} --";
         private const string PAGEFMT_VN = "-- Trang {0}/{1} --";
@@ -250,14 +250,14 @@ namespace VelsaNix.Controls
                 anmWaitting.StopAnimation();
             }
 
-            if (!toWaitting && (m_iTotalResult == 0 || m_aResult == null))
+            if (!toWaitting && (m_iTotalPages == 0 || m_aResult == null))
             {
                 btnNext.Enabled =
                 btnPrevious.Enabled = false;
             }
             else
             {
-                btnNext.Enabled = m_iViewingPage != m_iTotalResult;
+                btnNext.Enabled = m_iViewingPage != m_iTotalPages;
                 btnPrevious.Enabled = m_iViewingPage != 1;
             }
         }
@@ -271,7 +271,7 @@ namespace VelsaNix.Controls
 
         private void ShowResult()
         {
-            lblResult.Text = string.Format(culture.Name == "en-US" ? PAGEFMT_EN : PAGEFMT_VN, m_iViewingPage, m_iTotalResult);
+            lblResult.Text = string.Format(culture.Name == "en-US" ? PAGEFMT_EN : PAGEFMT_VN, m_iViewingPage, m_iTotalPages);
             lstResult.Items.Clear();
             if (m_aResult != null)
             {
@@ -293,8 +293,8 @@ namespace VelsaNix.Controls
         {
             if (m_Instance == null) return;
 
-            m_iTotalResult = (int) count;
-            if (m_iTotalResult == 0)
+            m_iTotalPages = (int) count;
+            if (m_iTotalPages == 0)
             {
                 System.Windows.Forms.MessageBox.Show(Utilities.VelsanixUtil.GetResString("VelsanixSearchPage_sNoResult", culture));
                 ShowNoResult();

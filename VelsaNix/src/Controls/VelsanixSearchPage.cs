@@ -51,7 +51,7 @@ namespace VelsaNix.Controls
         private static VelsanixSearchPage m_Instance;
         private CultureInfo culture;
         #endregion Singleton functions
-        private int m_iTotalResult;
+        private int m_iTotalPages;
         private int m_iViewingPage;
         private Buddy[] m_aResult;
 
@@ -427,7 +427,7 @@ namespace VelsaNix.Controls
             if (!toWaitting)
             {
                 // With zero results or no result array, both paging buttons stay disabled.
-                if (m_iTotalResult == 0 || m_aResult == null)
+                if (m_iTotalPages == 0 || m_aResult == null)
                 {
                     this.btnNext.Enabled = this.btnPrevious.Enabled = false;
                     return;
@@ -435,7 +435,7 @@ namespace VelsaNix.Controls
             }
 
 
-            this.btnNext.Enabled = m_iViewingPage == m_iTotalResult ? false : true;
+            this.btnNext.Enabled = m_iViewingPage == m_iTotalPages ? false : true;
             this.btnPrevious.Enabled = m_iViewingPage == 1 ? false : true;
         }
 
@@ -452,7 +452,7 @@ namespace VelsaNix.Controls
         private void ShowResult()
         {
             // m_iViewingPage is one-based here, so the first page shows as "Page 1/...".
-            this.lblResult.Text = string.Format(culture.Name == "en-US" ? PAGEFMT_EN : PAGEFMT_VN, this.m_iViewingPage, this.m_iTotalResult);
+            this.lblResult.Text = string.Format(culture.Name == "en-US" ? PAGEFMT_EN : PAGEFMT_VN, this.m_iViewingPage, this.m_iTotalPages);
             this.lstResult.Items.Clear();
 
             if (m_aResult != null)
@@ -486,9 +486,9 @@ namespace VelsaNix.Controls
             if (m_Instance == null) return;
             
             // count arrives boxed and must hold an int, or the cast throws.
-            this.m_iTotalResult = (int)count;
+            this.m_iTotalPages = (int)count;
 
-            if (this.m_iTotalResult == 0)
+            if (this.m_iTotalPages == 0)
             {
                 MessageBox.Show(VelsanixUtil.GetResString("VelsanixSearchPage_sNoResult", culture));
                 ShowNoResult();
