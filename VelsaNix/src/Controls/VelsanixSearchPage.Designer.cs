@@ -236,7 +236,7 @@ namespace VelsaNix.Controls
             pnlWaitting.Visible = toWaitting;
             pnlResult.Visible = !toWaitting;
 
-            bool f = mnuMenu.Enabled =
+            mnuMenu.Enabled =
                      lblSearch.Enabled =
                      txtSearch.Enabled =
                      btnSearch.Enabled = !toWaitting;
