@@ -376,7 +376,7 @@ namespace VelsaNix.Controls
 		/// </summary>
 		private void ChangeProfile()
 		{
-			string fName=txtFullName.Text;
+			string fullName=txtFullName.Text;
 			string oldPass=string.Empty;
 			string newPass=string.Empty;
 			string phoneNum=this.txtPhoneNum.Text;
@@ -402,10 +402,10 @@ namespace VelsaNix.Controls
 			this.m_iRequestSent=0;
 			// The name is sent only if it differs from the buddy page's stored name. The empty
 			// password arguments mark this as a name-only change.
-			if (VelsanixBuddyPage.GetInstance().FullName!=fName)
+			if (VelsanixBuddyPage.GetInstance().FullName!=fullName)
 			{
 				this.m_iRequestSent++;
-				VelsanixOutService.SendChangeInfo(fName,"","");
+				VelsanixOutService.SendChangeInfo(fullName,"","");
 			}
 			if (pnlPass.Visible)
 			{
