@@ -212,12 +212,12 @@ namespace VelsaNix.Controls
             else
             {
                 List<OnlineBuddy> buddyList = (List<OnlineBuddy>)buddies;
-                foreach (OnlineBuddy ruf in buddyList)
+                foreach (OnlineBuddy buddy in buddyList)
                 {
                     // Buddies are matched by index. An empty status string leaves the existing one
                     // unchanged.
-                    m_lsBuddies.ChangeBuddyStatus(ruf.Index, Data.BuddyStatus.STATUS_ONLINE);
-                    if (ruf.StatusString != string.Empty) m_lsBuddies.ChangeBuddyStatusString(ruf.Index, ruf.StatusString);
+                    m_lsBuddies.ChangeBuddyStatus(buddy.Index, Data.BuddyStatus.STATUS_ONLINE);
+                    if (buddy.StatusString != string.Empty) m_lsBuddies.ChangeBuddyStatusString(buddy.Index, buddy.StatusString);
                 }
                 lstBuddies.PopulateBuddyList(m_lsBuddies, mnuContactsShowOffline.Checked);
                 SwitchState(false);
