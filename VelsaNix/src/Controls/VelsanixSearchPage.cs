@@ -457,9 +457,9 @@ namespace VelsaNix.Controls
 
             if (m_aResult != null)
             {
-                foreach (Buddy aBuddy in m_aResult)
+                foreach (Buddy buddy in m_aResult)
                 {
-                    this.lstResult.Items.Add(aBuddy);
+                    this.lstResult.Items.Add(buddy);
                 }
             }
 
