@@ -137,11 +137,11 @@ namespace VelsaNix.Controls
 
             if (buddyMess.bd == null)
             {
-                currentPage = VelsanixChatPage.GetPage2(buddyMess.Nick, HostAvarta);
+                currentPage = VelsanixChatPage.GetPage(buddyMess.Nick, HostAvarta);
             }
             else
             {
-                currentPage = VelsanixChatPage.GetPage1(buddyMess.bd, HostAvarta);
+                currentPage = VelsanixChatPage.GetPage(buddyMess.bd, HostAvarta);
             }
 
 

@@ -905,11 +905,11 @@ namespace VelsaNix.Controls {
 
         void BuddyChat(VelsaNix.Data.Buddy buddy, int[] HostAvarta) {
             TabManager tc = (TabManager)this.Parent;
-            // GetPage1 is called twice when no tab exists; the new page is appended, so its index
+            // GetPage is called twice when no tab exists; the new page is appended, so its index
             // is Count - 1.
-            int idx = tc.TabPages.IndexOf(VelsanixChatPage.GetPage1(buddy, HostAvarta));
+            int idx = tc.TabPages.IndexOf(VelsanixChatPage.GetPage(buddy, HostAvarta));
             if(idx < 0) {
-                VelsanixUtil.AddTabPage(this, VelsanixChatPage.GetPage1(buddy, HostAvarta));
+                VelsanixUtil.AddTabPage(this, VelsanixChatPage.GetPage(buddy, HostAvarta));
                 idx = tc.TabPages.Count - 1;
             }
 

@@ -58,7 +58,7 @@ namespace VelsaNix.Controls
                 m_ChatPages.Add(sBuddyName, new VelsanixChatPage(sBuddyName));
             return m_ChatPages[sBuddyName];
         }
-        public static VelsanixChatPage GetPage1(Buddy bd,int[] HostAvarta)
+        public static VelsanixChatPage GetPage(Buddy bd,int[] HostAvarta)
         {
             // Keyed by bd.Nick, so this shares entries with the name-based overloads, and
             // HostAvarta is ignored for an existing page.
@@ -67,7 +67,7 @@ namespace VelsaNix.Controls
             return m_ChatPages[bd.Nick];
         }
 
-        public static VelsanixChatPage GetPage2(string sBuddyName, int[] HostAvarta)
+        public static VelsanixChatPage GetPage(string sBuddyName, int[] HostAvarta)
         {
             if (!m_ChatPages.ContainsKey(sBuddyName))
                 m_ChatPages.Add(sBuddyName, new VelsanixChatPage(sBuddyName,HostAvarta));

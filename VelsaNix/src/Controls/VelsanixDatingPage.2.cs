@@ -264,7 +264,7 @@ namespace VelsaNix.Controls
 		private void BuddyChat(string bdNick, int[] HostAvarta)
 		{
 			TabManager tc = (TabManager)this.Parent;
-            VelsanixChatPage newPage = VelsanixChatPage.GetPage1(m_lsBuddies.getBuddy(bdNick), HostAvarta);
+            VelsanixChatPage newPage = VelsanixChatPage.GetPage(m_lsBuddies.getBuddy(bdNick), HostAvarta);
 			// A nick not found among the user's own buddies marks the chat as being with a new
 			// buddy.
 			newPage.NewBuddy = !VelsanixBuddyPage.GetInstance().FindBuddy(bdNick);
