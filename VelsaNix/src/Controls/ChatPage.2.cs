@@ -200,7 +200,7 @@ namespace VelsaNix.Controls
         /// </summary>
         private void mnuMenuInviAvatar_Click(object sender, EventArgs e)
         {
-            avarta2.Visible = !avarta2.Visible;
+            BuddyAvarta.Visible = !BuddyAvarta.Visible;
             MyAvarta.Visible = !MyAvarta.Visible;
         }
 
@@ -357,7 +357,7 @@ namespace VelsaNix.Controls
             this.smileysPlus = new VelsaNix.Controls.SmileysPlus();
             this.avartaFrame = new System.Windows.Forms.Panel();
             this.avarta = new System.Windows.Forms.PictureBox();
-            this.avarta2 = new Controls.ImageBox();
+            this.BuddyAvarta = new Controls.ImageBox();
             this.MyAvarta = new Controls.ImageBox();
             this.pnlChatFrame.SuspendLayout();
             this.SuspendLayout();
@@ -451,7 +451,7 @@ namespace VelsaNix.Controls
             this.smileysPlus.CloseButtonClicked+=new System.EventHandler(this.smileysPlus_CloseButtonClicked);
             this.smileysPlus.SmileyChoosen+=new VelsaNix.Controls.SmileyChoosenEventHandler(this.smileysPlus_SmileyChoosen);
             this.avarta.Image = global::VelsaNix.Properties.Resources.logo;
-            this.avarta2.Size = new Size(50, 105);
+            this.BuddyAvarta.Size = new Size(50, 105);
             this.MyAvarta.Size = new Size(50, 105);
             this.avartaFrame.Size = new System.Drawing.Size(50, 100);
             this.avartaFrame.Name = "avartaFrame";
@@ -459,9 +459,9 @@ namespace VelsaNix.Controls
             {
                 if (bd.avatar != null && bd.Avarta.Length >= 2)
                 {
-                    this.avarta2.setImageItems(bd.Avarta);
-                    avarta2.Location = new System.Drawing.Point(this.Width - avarta2.Width + 25, this.Top + 2);
-                    this.Controls.Add(avarta2);
+                    this.BuddyAvarta.setImageItems(bd.Avarta);
+                    BuddyAvarta.Location = new System.Drawing.Point(this.Width - BuddyAvarta.Width + 25, this.Top + 2);
+                    this.Controls.Add(BuddyAvarta);
                 }
             }
             if (HostAvarta != null)
@@ -560,7 +560,7 @@ namespace VelsaNix.Controls
 
         protected System.Windows.Forms.Panel avartaFrame;
         protected System.Windows.Forms.PictureBox avarta;
-        protected ImageBox avarta2;
+        protected ImageBox BuddyAvarta;
         protected ImageBox MyAvarta;
     }
 }
