@@ -151,7 +151,7 @@ namespace VelsaNix.Controls
 			return image;
 		}
 
-		public void setImage2(Image i)
+		public void setImage(Image i)
 		{
 			image = i;
 		}
