@@ -235,7 +235,7 @@ namespace VelsaNix.Controls
           buddy.PhoneNumber = ((Buddy)item).PhoneNumber;
           buddy.RealName = ((Buddy)item).RealName;
           // The overlay takes 1 for online and 0 for any other status.
-          buddy.Status = ((Buddy)item).Status == BuddyStatus.STATUS_ONLINE ? 1 : 0;
+          buddy.Status = ((Buddy)item).Status == BuddyStatus.STATUS_ONLINE ? BuddyPlus.STATUS_ONLINE : BuddyPlus.STATUS_OFFLINE;
           buddy.StatusString = ((Buddy)item).StatusString;
           buddy.Data = ((Buddy)item).Data;
 
@@ -486,7 +486,7 @@ namespace VelsaNix.Controls
 
           if (!buddy.Visible)
           {
-            buddy.Status = ((Buddy)item).Status == BuddyStatus.STATUS_ONLINE ? 1 : 0;
+            buddy.Status = ((Buddy)item).Status == BuddyStatus.STATUS_ONLINE ? BuddyPlus.STATUS_ONLINE : BuddyPlus.STATUS_OFFLINE;
 
             buddy.SelectedChanged(true);
             buddy.Visible = true;

@@ -265,7 +265,7 @@ namespace VelsaNix.Controls
                     buddy.PhoneNumber = ((Buddy)item).PhoneNumber;
                     buddy.RealName = ((Buddy)item).RealName;
                     // The overlay takes 1 for online and 0 for every other status.
-                    buddy.Status = ((Buddy)item).Status == BuddyStatus.STATUS_ONLINE ? 1 : 0;
+                    buddy.Status = ((Buddy)item).Status == BuddyStatus.STATUS_ONLINE ? BuddyPlus.STATUS_ONLINE : BuddyPlus.STATUS_OFFLINE;
                     buddy.StatusString = ((Buddy)item).StatusString;
                     buddy.SelectedChanged(true);
 
@@ -564,7 +564,7 @@ namespace VelsaNix.Controls
 
                     if (!buddy.Visible)
                     {
-                        buddy.Status = ((Buddy)item).Status == BuddyStatus.STATUS_ONLINE ? 1 : 0;
+                        buddy.Status = ((Buddy)item).Status == BuddyStatus.STATUS_ONLINE ? BuddyPlus.STATUS_ONLINE : BuddyPlus.STATUS_OFFLINE;
                         buddy.SelectedChanged(true);
                         buddy.Visible = true;
                     }
