@@ -46,7 +46,7 @@ namespace VelsaNix.Controls {
         public bool m_bEndGame = false;
         public string m_iGameID;
         public bool m_bIsView = false;
-        public int iTypez = -1;
+        public int m_iMyType = -1;
         private System.ComponentModel.IContainer components = null;
         private System.Windows.Forms.MainMenu mMainMenu = null;
 
@@ -166,7 +166,7 @@ namespace VelsaNix.Controls {
             this.lbChat.AutoScroll = true;
             this.lbChat.Font = new Font("Tahoma", 9, FontStyle.Bold);
             this.tbChatBox.Font = new Font("Tahoma", 9, FontStyle.Bold);
-            iTypez = -1;
+            m_iMyType = -1;
             StartAnimate();
             UpdateLocale();
         }
@@ -328,11 +328,11 @@ namespace VelsaNix.Controls {
                 // OfflineMess selects the mark: true plays as 1, false as 2.
                 int iMoverType = ((msg.OfflineMess) ? 1 : 2);
                 String userName = msg.Nick;
-                // The first move seen from the host user fixes iTypez, the mark this client draws
+                // The first move seen from the host user fixes m_iMyType, the mark this client draws
                 // for its own local moves. After that, echoes of the host's moves are dropped
                 // because the local key or tap handler already drew them.
-                if (iTypez == -1) {
-                    if (userName == VelsanixUtil.HostUser) iTypez = iMoverType;
+                if (m_iMyType == -1) {
+                    if (userName == VelsanixUtil.HostUser) m_iMyType = iMoverType;
                 } else {
                     if (userName == VelsanixUtil.HostUser) return;
                 }
@@ -656,11 +656,11 @@ namespace VelsaNix.Controls {
                     return;
                 if (this.m_ctCaroTable.iCaroTable[m_iCurrentX + CaroTable.MARGIN, m_iCurrentY + CaroTable.MARGIN] != 0)
                     return;
-                // The move is always sent to the server. It is drawn locally only once iTypez is
+                // The move is always sent to the server. It is drawn locally only once m_iMyType is
                 // known; until then the board waits for the echoed move in OnCaroMove.
                 VelsanixOutService.GameCaroMove(m_iCurrentX, m_iCurrentY, m_iGameID);
-                if (iTypez != -1) {
-                    m_bmp = (Bitmap)m_ctCaroTable.PlayerHit(iTypez, m_iCurrentX, m_iCurrentY, VelsanixUtil.HostUser).Clone();
+                if (m_iMyType != -1) {
+                    m_bmp = (Bitmap)m_ctCaroTable.PlayerHit(m_iMyType, m_iCurrentX, m_iCurrentY, VelsanixUtil.HostUser).Clone();
                     if (m_ctCaroTable.isFinish) {
                         VelsanixOutService.GameCaroMoveAndWin(m_iGameID, m_ctCaroTable.pStartWin.X - CaroTable.MARGIN, m_ctCaroTable.pStartWin.Y - CaroTable.MARGIN, m_ctCaroTable.windx, m_ctCaroTable.windy, m_iCurrentX, m_iCurrentY);
                         if (m_bEndGame) m_CaroPages.Remove(m_iGameID);
@@ -692,8 +692,8 @@ namespace VelsaNix.Controls {
             if (this.m_ctCaroTable.iCaroTable[m_iCurrentX + CaroTable.MARGIN, m_iCurrentY + CaroTable.MARGIN] != 0)
                 return;
             VelsanixOutService.GameCaroMove(m_iCurrentX, m_iCurrentY, m_iGameID);
-            if (iTypez != -1) {
-                m_bmp = (Bitmap)m_ctCaroTable.PlayerHit(iTypez, m_iCurrentX, m_iCurrentY, VelsanixUtil.HostUser).Clone();
+            if (m_iMyType != -1) {
+                m_bmp = (Bitmap)m_ctCaroTable.PlayerHit(m_iMyType, m_iCurrentX, m_iCurrentY, VelsanixUtil.HostUser).Clone();
                 if (m_ctCaroTable.isFinish) {
                     VelsanixOutService.GameCaroMoveAndWin(m_iGameID, m_ctCaroTable.pStartWin.X - CaroTable.MARGIN, m_ctCaroTable.pStartWin.Y - CaroTable.MARGIN, m_ctCaroTable.windx, m_ctCaroTable.windy, m_iCurrentX, m_iCurrentY);
                     if (m_bEndGame) m_CaroPages.Remove(m_iGameID);

@@ -300,7 +300,7 @@ namespace VelsaNix.Controls
         /// Move flagged as offline message : 1
         /// Otherwise : 2
         /// </summary>
-        public int iTypez = -1;
+        public int m_iMyType = -1;
         #endregion
 
         #region -- Init Objects for End Game --
@@ -606,7 +606,7 @@ namespace VelsaNix.Controls
                  * Check to see two players have got the type for the
                  * caro table 
                  */
-                if (iTypez != -1)
+                if (m_iMyType != -1)
                 {
                     if (userName == VelsanixUtil.HostUser)
                         return;
@@ -614,7 +614,7 @@ namespace VelsaNix.Controls
                 else
                 {
                     if (userName == VelsanixUtil.HostUser)
-                        iTypez = iMoverType;
+                        m_iMyType = iMoverType;
                 }
 
                 // Message and Time carry the column and row as text. A non-numeric value, or one
@@ -740,12 +740,12 @@ namespace VelsaNix.Controls
 
             /* Check neu != -1, ve lai bang -> Check finish 
              */
-			if (iTypez != -1)
+			if (m_iMyType != -1)
 			{
 
 				// Cloned so m_bmp is separate from the table's bitmap, since DrawRectangle
 				// disposes m_bmp before replacing it.
-				m_bmp = (Bitmap)m_ctCaroTable.PlayerHit(iTypez, m_iCurrentX, m_iCurrentY, VelsanixUtil.HostUser).Clone();
+				m_bmp = (Bitmap)m_ctCaroTable.PlayerHit(m_iMyType, m_iCurrentX, m_iCurrentY, VelsanixUtil.HostUser).Clone();
 
 				if (m_ctCaroTable.isFinish)
 				{
@@ -1166,9 +1166,9 @@ namespace VelsaNix.Controls
 				 */
 				VelsanixOutService.GameCaroMove(m_iCurrentX, m_iCurrentY, m_iGameID);
 
-				if (iTypez != -1)
+				if (m_iMyType != -1)
 				{
-                    m_bmp = (Bitmap)m_ctCaroTable.PlayerHit(iTypez, m_iCurrentX, m_iCurrentY, VelsanixUtil.HostUser).Clone();
+                    m_bmp = (Bitmap)m_ctCaroTable.PlayerHit(m_iMyType, m_iCurrentX, m_iCurrentY, VelsanixUtil.HostUser).Clone();
                     if (m_ctCaroTable.isFinish)
                     {
                         /* truyen kem x,y: vi sao ? do pStartWin la so 2*/
