@@ -196,7 +196,7 @@ namespace VelsaNix.Tests
                 using (Peer bob = Peer.LoggedIn(server.Port, "bob", "bob"))
                 {
                     VelsanixCaroPage page = Game(bob, server);
-                    string id = page.m_iGameID;
+                    string id = page.m_sGameID;
                     Assert.True(MyTurn(page));
                     Assert.True(App.WaitFor(() => App.Field<Control>(page, "lbPlayer1").Text.StartsWith("X :alice("), 3000));
 
@@ -257,7 +257,7 @@ namespace VelsaNix.Tests
                 using (Peer bob = Peer.LoggedIn(server.Port, "bob", "bob"))
                 {
                     VelsanixCaroPage page = Game(bob, server);
-                    string id = page.m_iGameID;
+                    string id = page.m_sGameID;
 
                     ChatLine(page, "good luck");
                     Message line = Got(bob, 1112, 1, server);
@@ -281,7 +281,7 @@ namespace VelsaNix.Tests
                     // bob asks alice for a draw: she answers, both see the draw.
                     App.Dialogs.Clear();
                     page = Game(bob, server);
-                    id = page.m_iGameID;
+                    id = page.m_sGameID;
                     // She answers No first: no draw, the game goes on.
                     App.Answers.Enqueue(DialogResult.No);
                     bob.Send(1103, 25, id);
@@ -296,7 +296,7 @@ namespace VelsaNix.Tests
 
                     // Close quits: bob wins.
                     page = Game(bob, server);
-                    id = page.m_iGameID;
+                    id = page.m_sGameID;
                     App.Field<MenuItem>(page, "mnClose").PerformClick();
                     Message finish = Got(bob, 1100, 1, server);
                     Assert.Equal(new[] { id, "bob" }, new[] { Str(finish), Str(finish) });
@@ -304,7 +304,7 @@ namespace VelsaNix.Tests
 
                     // bob closes his page: alice is told she won.
                     page = Game(bob, server);
-                    bob.Send(1102, 25, page.m_iGameID);
+                    bob.Send(1102, 25, page.m_sGameID);
                     Assert.True(App.WaitFor(() => App.Dialogs.Contains("|" + string.Format(Res("Tabmanager_sWin"), "alice")) && page.m_bEndGame, 5000));
                 }
             });

@@ -44,7 +44,7 @@ namespace VelsaNix.Controls {
         private int m_iStartLocateX;
         private int m_iStartLocateY;
         public bool m_bEndGame = false;
-        public string m_iGameID;
+        public string m_sGameID;
         public bool m_bIsView = false;
         public int m_iMyType = -1;
         private System.ComponentModel.IContainer components = null;
@@ -150,7 +150,7 @@ namespace VelsaNix.Controls {
             this.InitializeComponent();
             this.lbChat.Text = "";
             this.animateCtl1.Image = Resources.busy;
-            m_iGameID = sGameID;
+            m_sGameID = sGameID;
             tbChatBox.Visible = false;
             lbChat.Visible = true;
             timerDelegate = new System.Threading.TimerCallback(this.OnDecreaceTimer);
@@ -348,10 +348,10 @@ namespace VelsaNix.Controls {
                     // The win start point is converted back from table indices to board cells by
                     // subtracting the 2-cell offset, matching the coordinates sent in
                     // GameCaroMove.
-                    VelsanixOutService.GameCaroMoveAndWin(m_iGameID, m_ctCaroTable.pStartWin.X - CaroTable.MARGIN, m_ctCaroTable.pStartWin.Y - CaroTable.MARGIN, m_ctCaroTable.windx, m_ctCaroTable.windy, x, y);
+                    VelsanixOutService.GameCaroMoveAndWin(m_sGameID, m_ctCaroTable.pStartWin.X - CaroTable.MARGIN, m_ctCaroTable.pStartWin.Y - CaroTable.MARGIN, m_ctCaroTable.windx, m_ctCaroTable.windy, x, y);
                     // The page leaves the registry only if the game was already marked ended by
                     // OnGameFinish.
-                    if (m_bEndGame) m_CaroPages.Remove(m_iGameID);
+                    if (m_bEndGame) m_CaroPages.Remove(m_sGameID);
                 } else {
                     if (!m_bIsView) DrawRectangle();
                 }
@@ -473,7 +473,7 @@ namespace VelsaNix.Controls {
             if (m_timer == 0) {
                 this.tPlayerTimer.Dispose();
                 autoEvent.Reset();
-                VelsanixOutService.GameCaroSkip(m_iGameID);
+                VelsanixOutService.GameCaroSkip(m_sGameID);
                 m_iCurrentTurn = 3 - m_iCurrentTurn;
             }
         }
@@ -496,7 +496,7 @@ namespace VelsaNix.Controls {
             // Spectators and players both lose chat, draw and viewer items after a game ends; the
             // page leaves the registry only when the board itself detected the finish.
             if (m_ctCaroTable != null && m_ctCaroTable.isFinish)
-                m_CaroPages.Remove(m_iGameID);
+                m_CaroPages.Remove(m_sGameID);
         }
 
         public void UpdateLocale() {
@@ -534,9 +534,9 @@ namespace VelsaNix.Controls {
         /// spectators have no seat to leave.
         /// </summary>
         public void ClosePage() {
-            m_CaroPages.Remove(m_iGameID);
+            m_CaroPages.Remove(m_sGameID);
             if (!m_bIsView)
-                VelsanixOutService.GameCaroQuit(m_iGameID);
+                VelsanixOutService.GameCaroQuit(m_sGameID);
             if (tPlayerTimer != null)
                 tPlayerTimer.Dispose();
             base.Dispose();
@@ -658,12 +658,12 @@ namespace VelsaNix.Controls {
                     return;
                 // The move is always sent to the server. It is drawn locally only once m_iMyType is
                 // known; until then the board waits for the echoed move in OnCaroMove.
-                VelsanixOutService.GameCaroMove(m_iCurrentX, m_iCurrentY, m_iGameID);
+                VelsanixOutService.GameCaroMove(m_iCurrentX, m_iCurrentY, m_sGameID);
                 if (m_iMyType != -1) {
                     m_bmp = (Bitmap)m_ctCaroTable.PlayerHit(m_iMyType, m_iCurrentX, m_iCurrentY, VelsanixUtil.HostUser).Clone();
                     if (m_ctCaroTable.isFinish) {
-                        VelsanixOutService.GameCaroMoveAndWin(m_iGameID, m_ctCaroTable.pStartWin.X - CaroTable.MARGIN, m_ctCaroTable.pStartWin.Y - CaroTable.MARGIN, m_ctCaroTable.windx, m_ctCaroTable.windy, m_iCurrentX, m_iCurrentY);
-                        if (m_bEndGame) m_CaroPages.Remove(m_iGameID);
+                        VelsanixOutService.GameCaroMoveAndWin(m_sGameID, m_ctCaroTable.pStartWin.X - CaroTable.MARGIN, m_ctCaroTable.pStartWin.Y - CaroTable.MARGIN, m_ctCaroTable.windx, m_ctCaroTable.windy, m_iCurrentX, m_iCurrentY);
+                        if (m_bEndGame) m_CaroPages.Remove(m_sGameID);
                     } else {
                         if (!m_bIsView) DrawRectangle();
                     }
@@ -691,12 +691,12 @@ namespace VelsaNix.Controls {
             m_iCurrentY = y;
             if (this.m_ctCaroTable.iCaroTable[m_iCurrentX + CaroTable.MARGIN, m_iCurrentY + CaroTable.MARGIN] != 0)
                 return;
-            VelsanixOutService.GameCaroMove(m_iCurrentX, m_iCurrentY, m_iGameID);
+            VelsanixOutService.GameCaroMove(m_iCurrentX, m_iCurrentY, m_sGameID);
             if (m_iMyType != -1) {
                 m_bmp = (Bitmap)m_ctCaroTable.PlayerHit(m_iMyType, m_iCurrentX, m_iCurrentY, VelsanixUtil.HostUser).Clone();
                 if (m_ctCaroTable.isFinish) {
-                    VelsanixOutService.GameCaroMoveAndWin(m_iGameID, m_ctCaroTable.pStartWin.X - CaroTable.MARGIN, m_ctCaroTable.pStartWin.Y - CaroTable.MARGIN, m_ctCaroTable.windx, m_ctCaroTable.windy, m_iCurrentX, m_iCurrentY);
-                    if (m_bEndGame) m_CaroPages.Remove(m_iGameID);
+                    VelsanixOutService.GameCaroMoveAndWin(m_sGameID, m_ctCaroTable.pStartWin.X - CaroTable.MARGIN, m_ctCaroTable.pStartWin.Y - CaroTable.MARGIN, m_ctCaroTable.windx, m_ctCaroTable.windy, m_iCurrentX, m_iCurrentY);
+                    if (m_bEndGame) m_CaroPages.Remove(m_sGameID);
                 } else {
                     if (!m_bIsView) DrawRectangle();
                 }
@@ -716,7 +716,7 @@ namespace VelsaNix.Controls {
         private void mnRequesDraw_Click(object sender, EventArgs e) {
             String question = VelsanixUtil.GetResString("ViltalkCaroPageQuestion_sRequestDraw");
             if (MessageBox.Show(question, "Requesting Draw", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.Yes) {
-                VelsanixOutService.GameCaroRequestDraw(m_iGameID);
+                VelsanixOutService.GameCaroRequestDraw(m_sGameID);
                 MessageBox.Show(VelsanixUtil.GetResString("VelsanixCaroPage_sRequestDrawSent"));
             }
         }
@@ -736,7 +736,7 @@ namespace VelsaNix.Controls {
         private void mnChat_Click(object sender, EventArgs e) {
             if (lbChat.Visible == false) {
                 String nick = VelsanixUtil.HostUser;
-                VelsanixOutService.GameCaroChat(nick, this.tbChatBox.Text, m_iGameID);
+                VelsanixOutService.GameCaroChat(nick, this.tbChatBox.Text, m_sGameID);
                 this.lbChat.Text = nick + ": " + tbChatBox.Text;
                 this.lbChat.Font = new Font("Tahoma", 9, FontStyle.Regular);
                 this.tbChatBox.Text = "";

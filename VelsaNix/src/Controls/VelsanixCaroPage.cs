@@ -315,7 +315,7 @@ namespace VelsaNix.Controls
         /// <summary>
         /// The identification of this game 
         /// </summary>
-        public string m_iGameID;
+        public string m_sGameID;
 
         /// <summary>
         /// The identify to see by the caro viewer or caro player 
@@ -332,7 +332,7 @@ namespace VelsaNix.Controls
             InitializeComponent();
             lbChat.Text = "";
             animateCtl1.Image = Properties.Resources.busy;
-            m_iGameID = sGameID;
+            m_sGameID = sGameID;
 
 			// The chat starts in label mode. mnChat_Click uses lbChat.Visible to decide whether to
 			// open the box or send.
@@ -640,12 +640,12 @@ namespace VelsaNix.Controls
                 {
                     // pStartWin is in margin coordinates, so 2 is subtracted to report the win
                     // start in 0..19 board coordinates, the same space as m_iCurrentX/Y.
-                    VelsanixOutService.GameCaroMoveAndWin(m_iGameID, m_ctCaroTable.pStartWin.X - CaroTable.MARGIN, m_ctCaroTable.pStartWin.Y - CaroTable.MARGIN
+                    VelsanixOutService.GameCaroMoveAndWin(m_sGameID, m_ctCaroTable.pStartWin.X - CaroTable.MARGIN, m_ctCaroTable.pStartWin.Y - CaroTable.MARGIN
                        , m_ctCaroTable.windx, m_ctCaroTable.windy, iCurrentX, iCurrentY);
                     // The page is unregistered here only if the finish notice has already set
                     // m_bEndGame.
                     if (m_bEndGame == true)
-                        m_CaroPages.Remove(m_iGameID);
+                        m_CaroPages.Remove(m_sGameID);
                 }
                 else if (!m_bIsView)
                 {
@@ -736,7 +736,7 @@ namespace VelsaNix.Controls
             if (m_ctCaroTable.iCaroTable[m_iCurrentX + CaroTable.MARGIN, m_iCurrentY + CaroTable.MARGIN] != 0)
                 return;
 
-            VelsanixOutService.GameCaroMove(m_iCurrentX, m_iCurrentY, m_iGameID);
+            VelsanixOutService.GameCaroMove(m_iCurrentX, m_iCurrentY, m_sGameID);
 
             /* Check neu != -1, ve lai bang -> Check finish 
              */
@@ -749,10 +749,10 @@ namespace VelsaNix.Controls
 
 				if (m_ctCaroTable.isFinish)
 				{
-					VelsanixOutService.GameCaroMoveAndWin(m_iGameID, m_ctCaroTable.pStartWin.X - CaroTable.MARGIN, m_ctCaroTable.pStartWin.Y - CaroTable.MARGIN
+					VelsanixOutService.GameCaroMoveAndWin(m_sGameID, m_ctCaroTable.pStartWin.X - CaroTable.MARGIN, m_ctCaroTable.pStartWin.Y - CaroTable.MARGIN
 					   , m_ctCaroTable.windx, m_ctCaroTable.windy, m_iCurrentX, m_iCurrentY);
 					if (m_bEndGame == true)
-						m_CaroPages.Remove(m_iGameID);
+						m_CaroPages.Remove(m_sGameID);
 				}
 				else if (!m_bIsView)
 				{
@@ -883,7 +883,7 @@ namespace VelsaNix.Controls
                 tPlayerTimer.Dispose();
                 myAutoResetEvent.Reset();
 
-                VelsanixOutService.GameCaroSkip(m_iGameID);
+                VelsanixOutService.GameCaroSkip(m_sGameID);
                 // Flips between players 1 and 2: 3 - 1 = 2 and 3 - 2 = 1.
                 m_iCurrentTurn = 3 - m_iCurrentTurn;
             }
@@ -931,7 +931,7 @@ namespace VelsaNix.Controls
             // The page is dropped from the registry only when the local board detected the win
             // itself. Otherwise it stays until ClosePage.
             if (m_ctCaroTable != null && m_ctCaroTable.isFinish)
-                m_CaroPages.Remove(m_iGameID);
+                m_CaroPages.Remove(m_sGameID);
         }
         #endregion
 
@@ -941,7 +941,7 @@ namespace VelsaNix.Controls
             ResourceManager resources = new ResourceManager(typeof(VelsanixCaroPage));
             culture = VelsanixUtil.CurrentCulture;
             
-            this.Text = "Caro game :" + m_iGameID.ToString();
+            this.Text = "Caro game :" + m_sGameID.ToString();
 
             // Menu
             mnClose.Text = resources.GetString("mnClose.Text", culture);
@@ -975,8 +975,8 @@ namespace VelsaNix.Controls
         {
             // The page is unregistered before quitting, so GetPage creates a fresh page for this
             // id afterwards.
-            m_CaroPages.Remove(m_iGameID);
-            VelsanixOutService.GameCaroQuit(m_iGameID);
+            m_CaroPages.Remove(m_sGameID);
+            VelsanixOutService.GameCaroQuit(m_sGameID);
             // Disposed so that no timer tick calls Invoke on the disposed page.
             if (tPlayerTimer != null)
                 tPlayerTimer.Dispose();
@@ -1164,7 +1164,7 @@ namespace VelsaNix.Controls
 				/*
 				 * Send gui thong tin den server
 				 */
-				VelsanixOutService.GameCaroMove(m_iCurrentX, m_iCurrentY, m_iGameID);
+				VelsanixOutService.GameCaroMove(m_iCurrentX, m_iCurrentY, m_sGameID);
 
 				if (m_iMyType != -1)
 				{
@@ -1172,10 +1172,10 @@ namespace VelsaNix.Controls
                     if (m_ctCaroTable.isFinish)
                     {
                         /* truyen kem x,y: vi sao ? do pStartWin la so 2*/
-                        VelsanixOutService.GameCaroMoveAndWin(m_iGameID, m_ctCaroTable.pStartWin.X - CaroTable.MARGIN, m_ctCaroTable.pStartWin.Y - CaroTable.MARGIN
+                        VelsanixOutService.GameCaroMoveAndWin(m_sGameID, m_ctCaroTable.pStartWin.X - CaroTable.MARGIN, m_ctCaroTable.pStartWin.Y - CaroTable.MARGIN
                             , m_ctCaroTable.windx, m_ctCaroTable.windy, m_iCurrentX, m_iCurrentY);
                         if (m_bEndGame == true)
-                            m_CaroPages.Remove(m_iGameID);
+                            m_CaroPages.Remove(m_sGameID);
                     }
                     else if(!m_bIsView)
                     {
@@ -1209,7 +1209,7 @@ namespace VelsaNix.Controls
             if (MessageBox.Show(message, "Requesting Draw", MessageBoxButtons.YesNo, MessageBoxIcon.Question,
                 MessageBoxDefaultButton.Button1) == DialogResult.Yes)
             {
-                VelsanixOutService.GameCaroRequestDraw(m_iGameID);
+                VelsanixOutService.GameCaroRequestDraw(m_sGameID);
                 MessageBox.Show(VelsanixUtil.GetResString("VelsanixCaroPage_sRequestDrawSent"));
             }
         }
@@ -1233,7 +1233,7 @@ namespace VelsaNix.Controls
                     
                     // The text is sent even when empty, and it is echoed locally because the
                     // host's own chat line is not shown otherwise.
-                    VelsanixOutService.GameCaroChat(nick, tbChatBox.Text, m_iGameID);
+                    VelsanixOutService.GameCaroChat(nick, tbChatBox.Text, m_sGameID);
                     lbChat.Text = (nick + ": " + tbChatBox.Text);
                     lbChat.Font = new Font("Tahoma", 9, FontStyle.Regular);
                     tbChatBox.Text = "";
