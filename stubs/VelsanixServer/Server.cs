@@ -154,7 +154,7 @@ namespace VelsanixServer
 
 		/// <summary>
 		/// On exit ("quit" or Ctrl+C): every connection is reset (linger 0) as when the server goes down; the
-		/// client notices a reset, not an orderly close (notes/protocol.md 1.1).
+		/// client notices a reset, not an orderly close.
 		/// </summary>
 		public void Stop()
 		{
