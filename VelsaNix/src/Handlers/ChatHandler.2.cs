@@ -139,13 +139,13 @@ namespace VelsaNix.Handlers
             // Claimed up front. The default case clears the flag so an unknown type stays open to
             // other subscribers.
             e.IsSolved = true;
-            Message a = e.Message;
+            Message msg = e.Message;
 
-            Debug.WriteLine(a.Type);
+            Debug.WriteLine(msg.Type);
 
-            // Each case reads a.Data field by field in wire order. The number, order and types of
+            // Each case reads msg.Data field by field in wire order. The number, order and types of
             // reads must match the server's layout, or every later field is misread.
-            switch (a.Type)
+            switch (msg.Type)
             {
                 case (int)ChatMsgTypes.LOGIN_OK:
                     Listener.OnLoginSuccess();
@@ -165,19 +165,19 @@ namespace VelsaNix.Handlers
 
                 case (int)ChatMsgTypes.CHAT_MESSAGE:
                     {
-                        string messageFrom = SerializerHelper.ReadString(a.Data);
+                        string messageFrom = SerializerHelper.ReadString(msg.Data);
                         // This field is unused, but it must still be read to reach the message
                         // text.
-                        SerializerHelper.ReadString(a.Data);
-                        string message = SerializerHelper.ReadString(a.Data);        // Parse chat data  
+                        SerializerHelper.ReadString(msg.Data);
+                        string message = SerializerHelper.ReadString(msg.Data);        // Parse chat data  
                         Listener.OnMessageComing(messageFrom, message);
                     }
                     break;
 
                 case (int)ChatMsgTypes.BUDDY_STATUS:
                     {
-                        string buddyName = SerializerHelper.ReadString(a.Data);
-                        int nStatus = SerializerHelper.ReadInt(a.Data);             // Parse status data  
+                        string buddyName = SerializerHelper.ReadString(msg.Data);
+                        int nStatus = SerializerHelper.ReadInt(msg.Data);             // Parse status data  
 
                         // Live updates from the server always carry the CONTINUED phase.
                         Listener.OnUpdateBuddyStatus(buddyName, nStatus, (int) STATUS_PHASE.CONTINUED);
@@ -186,8 +186,8 @@ namespace VelsaNix.Handlers
 
                 case (int)ChatMsgTypes.BUDDY_STATUS_STRING:
                     {
-                        string buddyName = SerializerHelper.ReadString(a.Data);
-                        string sMsg = SerializerHelper.ReadString(a.Data);        // Parse status data  
+                        string buddyName = SerializerHelper.ReadString(msg.Data);
+                        string sMsg = SerializerHelper.ReadString(msg.Data);        // Parse status data  
 
                         Listener.OnUpdateBuddyStatusString(buddyName, sMsg, (int)STATUS_PHASE.CONTINUED);
                     }
@@ -197,12 +197,12 @@ namespace VelsaNix.Handlers
                     {
                         // A count of zero makes no listener calls. Otherwise the listener gets one
                         // call per stored message, in the order received.
-                        int count = SerializerHelper.ReadInt(a.Data);
+                        int count = SerializerHelper.ReadInt(msg.Data);
                         for (int i = 0; i < count; i++)
                         {
-                            string strSender = SerializerHelper.ReadString(a.Data);
-                            string strMsg = SerializerHelper.ReadString(a.Data);
-                            string strTime = SerializerHelper.ReadString(a.Data);
+                            string strSender = SerializerHelper.ReadString(msg.Data);
+                            string strMsg = SerializerHelper.ReadString(msg.Data);
+                            string strTime = SerializerHelper.ReadString(msg.Data);
 
                             Listener.OnOfflineMessageComing(strSender, strMsg, strTime);
                         }
@@ -212,77 +212,77 @@ namespace VelsaNix.Handlers
                 case (int)ChatMsgTypes.NTSERVEREXTEND_BEAN_SEARCH_SEARCHRESULTBEAN_NTSERVEREXTEND:
                     {
 
-                        // The wire order of fields (postfix, status, comment, ID, name, URL)
+                        // The wire order of fields (nick, status, status string, phone, name, email)
                         // differs from the Buddy constructor's argument order, so the reads and
                         // the constructor call must be changed together.
-                        long totalPage = SerializerHelper.ReadLong(a.Data);
-                        int nNum = SerializerHelper.ReadInt(a.Data);
+                        long lPage = SerializerHelper.ReadLong(msg.Data);
+                        int nNum = SerializerHelper.ReadInt(msg.Data);
                         List<Buddy> newBuddies = new List<Buddy>();
 
                         for (int i = 0; i < nNum; i++)
                         {
-                            string aPhotoPostfix;
-                            string bName;
-                            int cStatus;
-                            string eComment;
-                            string fID;
-                            string nPhotoUrl;
+                            string sNick;
+                            string sRealName;
+                            int nStatus;
+                            string sStatusString;
+                            string sPhoneNumber;
+                            string sEmail;
                             
-                            aPhotoPostfix = SerializerHelper.ReadString(a.Data);
-                            cStatus = SerializerHelper.ReadInt(a.Data);
-                            eComment = SerializerHelper.ReadString(a.Data);
-                            fID = SerializerHelper.ReadString(a.Data);
-                            bName = SerializerHelper.ReadString(a.Data);
-                            nPhotoUrl = SerializerHelper.ReadString(a.Data);
+                            sNick = SerializerHelper.ReadString(msg.Data);
+                            nStatus = SerializerHelper.ReadInt(msg.Data);
+                            sStatusString = SerializerHelper.ReadString(msg.Data);
+                            sPhoneNumber = SerializerHelper.ReadString(msg.Data);
+                            sRealName = SerializerHelper.ReadString(msg.Data);
+                            sEmail = SerializerHelper.ReadString(msg.Data);
 
-                            newBuddies.Add(new Buddy(aPhotoPostfix, bName, fID, nPhotoUrl, (BuddyStatus)cStatus, eComment));
+                            newBuddies.Add(new Buddy(sNick, sRealName, sPhoneNumber, sEmail, (BuddyStatus)nStatus, sStatusString));
                         }
 
-                        // The page count arrives as a long but is narrowed to int for the
+                        // The page number arrives as a long but is narrowed to int for the
                         // listener.
-                        Listener.OnGetSearchResult((int)totalPage, newBuddies.ToArray());
+                        Listener.OnGetSearchResult((int)lPage, newBuddies.ToArray());
                         
                     }
                     break;
 
                 case 27: //Receive eager Message
                     {
-                        string a1, b;
+                        string sSender, sRecipient;
 
-                        a1 = SerializerHelper.ReadString(a.Data);
-                        b = SerializerHelper.ReadString(a.Data);
+                        sSender = SerializerHelper.ReadString(msg.Data);
+                        sRecipient = SerializerHelper.ReadString(msg.Data);
                        
-                        Listener.OnViskyBuzz(a1, b);
+                        Listener.OnViskyBuzz(sSender, sRecipient);
                         break;
                     }
 
                 case 37: //Receive pick Message
                     {
-                        string a1, b;
+                        string sVersion, sUrl;
 
-                        a1 = SerializerHelper.ReadString(a.Data);
-                        b = SerializerHelper.ReadString(a.Data);
+                        sVersion = SerializerHelper.ReadString(msg.Data);
+                        sUrl = SerializerHelper.ReadString(msg.Data);
                        
-                        Listener.OnUpdateClient(a1,b);
+                        Listener.OnUpdateClient(sVersion,sUrl);
                         break;
                     }
                 case 39: // SystemMsgParser.SELECTED
                     {
-                        string a1;
-                        int b;
+                        string content;
+                        int type;
 
-                        a1 = SerializerHelper.ReadString(a.Data);
-                        b = SerializerHelper.ReadInt(a.Data);
+                        content = SerializerHelper.ReadString(msg.Data);
+                        type = SerializerHelper.ReadInt(msg.Data);
                         // Flag 0 shows the text as an ad of type 0 with no image and fixed values
                         // of 20. Flag 1 shows it as a system notice. Any other flag is read and
                         // dropped, yet the message still counts as handled.
-                        if (b == 0)
+                        if (type == 0)
                         {
-                            Listener.OnAdsComing(0, a1, null, 20, 20);
+                            Listener.OnAdsComing(0, content, null, 20, 20);
                         }
-                        else if ( b == 1)
+                        else if ( type == 1)
                         {
-                            Listener.OnSystemMessageComing(a1);
+                            Listener.OnSystemMessageComing(content);
                         }
                         break;
                     }
@@ -291,19 +291,19 @@ namespace VelsaNix.Handlers
                     {
                         // Stored for the static SessionID property only; the listener is not
                         // notified.
-                        m_sSessionID = SerializerHelper.ReadString(a.Data);
+                        m_sSessionID = SerializerHelper.ReadString(msg.Data);
                         
                         break;
                     }
 
                 case 45: //ACTIVE_INFORMATION
                     {
-                        string aNick, bValue;
+                        string sPhoneNumber, sSmsMessage;
 
-                        aNick = SerializerHelper.ReadString(a.Data);
-                        bValue = SerializerHelper.ReadString(a.Data);
+                        sPhoneNumber = SerializerHelper.ReadString(msg.Data);
+                        sSmsMessage = SerializerHelper.ReadString(msg.Data);
 
-                        Listener.OnActiveInformation(aNick, bValue);
+                        Listener.OnActiveInformation(sPhoneNumber, sSmsMessage);
 
                         break;
                     }
@@ -312,8 +312,8 @@ namespace VelsaNix.Handlers
                     {
                         string sNick;
                         int nInfo;
-                        sNick = SerializerHelper.ReadString(a.Data);
-                        nInfo = SerializerHelper.ReadInt(a.Data);
+                        sNick = SerializerHelper.ReadString(msg.Data);
+                        nInfo = SerializerHelper.ReadInt(msg.Data);
 
                         Listener.OnInfoComing(sNick, nInfo);
 
@@ -322,12 +322,12 @@ namespace VelsaNix.Handlers
 
                 case 55: // ONLINE BUDDY LIST
                     {
-                        int nCount = SerializerHelper.ReadInt(a.Data);
+                        int nCount = SerializerHelper.ReadInt(msg.Data);
                         List<OnlineBuddy> onlineBuddies = new List<OnlineBuddy>();
                         for (int i = 0; i < nCount; i++)
                         {
-                            int nValue = SerializerHelper.ReadInt(a.Data);
-                            string sName = SerializerHelper.ReadString(a.Data);
+                            int nValue = SerializerHelper.ReadInt(msg.Data);
+                            string sName = SerializerHelper.ReadString(msg.Data);
                             onlineBuddies.Add(new OnlineBuddy(nValue, sName));
                         }
 
@@ -338,7 +338,7 @@ namespace VelsaNix.Handlers
 
                 case 56: // BUDDY LIST CHECKSUM
                         {
-                            int checksum = SerializerHelper.ReadInt(a.Data);
+                            int checksum = SerializerHelper.ReadInt(msg.Data);
 
                             Listener.OnBuddyListChecksumComing(checksum);
                             break;
@@ -347,9 +347,9 @@ namespace VelsaNix.Handlers
                 case 1: // SERVER IP
                     {
                         // Get server IP & port
-                        string sIP = SerializerHelper.ReadString(a.Data);
+                        string sIP = SerializerHelper.ReadString(msg.Data);
                         // The address and port are passed on as received, with no validation.
-                        int nPort = SerializerHelper.ReadInt(a.Data);
+                        int nPort = SerializerHelper.ReadInt(msg.Data);
 
                         Debug.WriteLine("IP: " + sIP + ":" + nPort);
 
@@ -359,17 +359,17 @@ namespace VelsaNix.Handlers
 
                 case 117: // ADS
                     {
-                        int nCount = SerializerHelper.ReadInt(a.Data);
+                        int nCount = SerializerHelper.ReadInt(msg.Data);
                         for (int i = 0; i < nCount; i++)
                         {
-                            int nAdType = SerializerHelper.ReadInt(a.Data);
-                            string sAdText = SerializerHelper.ReadString(a.Data);
-                            byte[] arrImage = SerializerHelper.ReadBytes(a.Data);
+                            int nAdType = SerializerHelper.ReadInt(msg.Data);
+                            string sAdText = SerializerHelper.ReadString(msg.Data);
+                            byte[] arrImage = SerializerHelper.ReadBytes(msg.Data);
                             // The two date fields are read only to skip past them.
-                            SerializerHelper.ReadDateTime(a.Data);
-                            SerializerHelper.ReadDateTime(a.Data);
-                            long nValueA = SerializerHelper.ReadLong(a.Data);
-                            long nValueB = SerializerHelper.ReadLong(a.Data);
+                            SerializerHelper.ReadDateTime(msg.Data);
+                            SerializerHelper.ReadDateTime(msg.Data);
+                            long nValueA = SerializerHelper.ReadLong(msg.Data);
+                            long nValueB = SerializerHelper.ReadLong(msg.Data);
                             // The two long values are passed in reverse of their read order: the
                             // second one read comes first.
                             Listener.OnAdsComing(nAdType, sAdText, arrImage, nValueB, nValueA);
@@ -379,11 +379,11 @@ namespace VelsaNix.Handlers
 
                 case 63: // BLACKLIST
                     {
-                        int nCount = SerializerHelper.ReadInt(a.Data);
+                        int nCount = SerializerHelper.ReadInt(msg.Data);
                         List<string> blacklist = new List<string>();
                         for (int i = 0; i < nCount; i++)
                         {
-                            string sName = SerializerHelper.ReadString(a.Data);
+                            string sName = SerializerHelper.ReadString(msg.Data);
                             blacklist.Add(sName);
                         }
                         Listener.OnBlacklist(blacklist);
@@ -392,20 +392,20 @@ namespace VelsaNix.Handlers
 
                 case 64: // CHANGE INFO
                     {
-                        bool bChanged = SerializerHelper.ReadBoolean(a.Data);
+                        bool bChanged = SerializerHelper.ReadBoolean(msg.Data);
                         Listener.OnChangeInfo(bChanged);
                         break;
                     }
 
                 case 68: // SERVICE LIST
                     {
-                        int nCount = SerializerHelper.ReadInt(a.Data);
+                        int nCount = SerializerHelper.ReadInt(msg.Data);
                         Debug.WriteLine("Service Count: " + nCount);
                         List<VService> services = new List<VService>();
                         for (int i = 0; i < nCount; i++)
                         {
-                            int nServiceID = SerializerHelper.ReadInt(a.Data);
-                            string sServiceName = SerializerHelper.ReadString(a.Data);
+                            int nServiceID = SerializerHelper.ReadInt(msg.Data);
+                            string sServiceName = SerializerHelper.ReadString(msg.Data);
                             Debug.WriteLine("ALL SERVICE: " + nServiceID + " " + sServiceName);
                             services.Add(new VService(nServiceID, sServiceName));
                         }
@@ -415,8 +415,8 @@ namespace VelsaNix.Handlers
 
                 case 69: // SERVICE MESSAGE
                     {
-                        string sFirst = SerializerHelper.ReadString(a.Data);
-                        string sSecond = SerializerHelper.ReadString(a.Data);
+                        string sFirst = SerializerHelper.ReadString(msg.Data);
+                        string sSecond = SerializerHelper.ReadString(msg.Data);
                         Debug.WriteLine("WELCOME: " + sFirst + " " + sSecond);
                         // The two strings are passed in reverse of their read order.
                         Listener.OnVServiceMessage(sSecond, sFirst);
@@ -425,12 +425,12 @@ namespace VelsaNix.Handlers
 
                 case 67: // SERVICE MESSAGES
                     {
-                        string sService = SerializerHelper.ReadString(a.Data);
+                        string sService = SerializerHelper.ReadString(msg.Data);
                         List<string> messages = new List<string>();
-                        int nCount = SerializerHelper.ReadInt(a.Data);
+                        int nCount = SerializerHelper.ReadInt(msg.Data);
                         for (int i = 0; i < nCount; i++)
                         {
-                            string sMsg = SerializerHelper.ReadString(a.Data);
+                            string sMsg = SerializerHelper.ReadString(msg.Data);
                             messages.Add(sMsg);
                         }
                         Listener.OnVServiceMessages(sService, messages);
@@ -439,24 +439,24 @@ namespace VelsaNix.Handlers
 
                 case 1093: // GAME CREATE SUCCESS
                     {
-                        string sGame = SerializerHelper.ReadString(a.Data);
+                        string sGame = SerializerHelper.ReadString(msg.Data);
                         Listener.OnGameCaroCreateSuccess(sGame);
                         break;
                     }
 
                 case 1091: // GAME INVITE
                     {
-                        string sFirst = SerializerHelper.ReadString(a.Data);
-                        string sSecond = SerializerHelper.ReadString(a.Data);
+                        string sFirst = SerializerHelper.ReadString(msg.Data);
+                        string sSecond = SerializerHelper.ReadString(msg.Data);
                         Listener.OnGameInviteMe(sFirst, sSecond);
                         break;
                     }
 
                 case 1094: // GAME JOIN ANSWER
                     {
-                        string sFirst = SerializerHelper.ReadString(a.Data);
-                        string sSecond = SerializerHelper.ReadString(a.Data);
-                        bool bAccepted = SerializerHelper.ReadBoolean(a.Data);
+                        string sFirst = SerializerHelper.ReadString(msg.Data);
+                        string sSecond = SerializerHelper.ReadString(msg.Data);
+                        bool bAccepted = SerializerHelper.ReadBoolean(msg.Data);
                         // The flag is read last but passed as the middle argument.
                         Listener.OnGameJoinAnswer(sFirst, bAccepted, sSecond);
                         break;
@@ -464,47 +464,47 @@ namespace VelsaNix.Handlers
 
                 case 1095: // GAME TURN
                     {
-                        string sFirst = SerializerHelper.ReadString(a.Data);
-                        string sSecond = SerializerHelper.ReadString(a.Data);
-                        int nValue = SerializerHelper.ReadInt(a.Data);
+                        string sFirst = SerializerHelper.ReadString(msg.Data);
+                        string sSecond = SerializerHelper.ReadString(msg.Data);
+                        int nValue = SerializerHelper.ReadInt(msg.Data);
                         Listener.OnGameCaroTurn(sFirst, sSecond, nValue);
                         break;
                     }
 
                 case 1096: // GAME PLAYERS
                     {
-                        string sGame = SerializerHelper.ReadString(a.Data);
-                        int nCount = SerializerHelper.ReadInt(a.Data);
+                        string sGame = SerializerHelper.ReadString(msg.Data);
+                        int nCount = SerializerHelper.ReadInt(msg.Data);
                         List<string> players = new List<string>();
                         for (int i = 0; i < nCount; i++)
-                            players.Add(SerializerHelper.ReadString(a.Data));
+                            players.Add(SerializerHelper.ReadString(msg.Data));
                         Listener.OnGameCaroPlayerInCurrentGame(sGame, players.ToArray());
                         break;
                     }
 
                 case 1097: // GAME MOVE
                     {
-                        string sFirst = SerializerHelper.ReadString(a.Data);
-                        string sSecond = SerializerHelper.ReadString(a.Data);
-                        int nFirst = SerializerHelper.ReadInt(a.Data);
-                        int nSecond = SerializerHelper.ReadInt(a.Data);
-                        int nThird = SerializerHelper.ReadInt(a.Data);
+                        string sFirst = SerializerHelper.ReadString(msg.Data);
+                        string sSecond = SerializerHelper.ReadString(msg.Data);
+                        int nFirst = SerializerHelper.ReadInt(msg.Data);
+                        int nSecond = SerializerHelper.ReadInt(msg.Data);
+                        int nThird = SerializerHelper.ReadInt(msg.Data);
                         Listener.OnGameCaroMove(sFirst, sSecond, nFirst, nSecond, nThird);
                         break;
                     }
 
                 case 1104: // GAME REQUEST DRAW
                     {
-                        string sFirst = SerializerHelper.ReadString(a.Data);
-                        string sSecond = SerializerHelper.ReadString(a.Data);
+                        string sFirst = SerializerHelper.ReadString(msg.Data);
+                        string sSecond = SerializerHelper.ReadString(msg.Data);
                         Listener.OnGameCaroRequestDraw(sFirst, sSecond);
                         break;
                     }
 
                 case 1100: // GAME FINISH
                     {
-                        string sFirst = SerializerHelper.ReadString(a.Data);
-                        string sSecond = SerializerHelper.ReadString(a.Data);
+                        string sFirst = SerializerHelper.ReadString(msg.Data);
+                        string sSecond = SerializerHelper.ReadString(msg.Data);
                         Listener.OnGameCaroFinish(sFirst, sSecond);
                         break;
                     }
@@ -515,26 +515,26 @@ namespace VelsaNix.Handlers
                         // = 2 the order is first1, first2, second1, second2, third1, third2,
                         // value1, value2. The four arrays are index-aligned and each has nCount
                         // entries.
-                        int nCount = SerializerHelper.ReadInt(a.Data);
+                        int nCount = SerializerHelper.ReadInt(msg.Data);
                         List<string> firstList = new List<string>();
                         List<string> secondList = new List<string>();
                         List<string> thirdList = new List<string>();
                         List<int> valueList = new List<int>();
                         for (int i = 0; i < nCount; i++)
-                            firstList.Add(SerializerHelper.ReadString(a.Data));
+                            firstList.Add(SerializerHelper.ReadString(msg.Data));
                         for (int i = 0; i < nCount; i++)
-                            secondList.Add(SerializerHelper.ReadString(a.Data));
+                            secondList.Add(SerializerHelper.ReadString(msg.Data));
                         for (int i = 0; i < nCount; i++)
-                            thirdList.Add(SerializerHelper.ReadString(a.Data));
+                            thirdList.Add(SerializerHelper.ReadString(msg.Data));
                         for (int i = 0; i < nCount; i++)
-                            valueList.Add(SerializerHelper.ReadInt(a.Data));
+                            valueList.Add(SerializerHelper.ReadInt(msg.Data));
                         Listener.OnGameCaroPlayingList(firstList.ToArray(), secondList.ToArray(), thirdList.ToArray(), valueList.ToArray());
                         break;
                     }
 
                 case 1109: // GAME JOIN VIEW SUCCESS
                     {
-                        string sGame = SerializerHelper.ReadString(a.Data);
+                        string sGame = SerializerHelper.ReadString(msg.Data);
                         Listener.OnGameCaroJoinViewSuccess(sGame);
                         break;
                     }
@@ -545,27 +545,27 @@ namespace VelsaNix.Handlers
 
                 case 1111: // GAME BOARD STATE
                     {
-                        string sGame = SerializerHelper.ReadString(a.Data);
-                        byte[] board = SerializerHelper.ReadBytes(a.Data);
+                        string sGame = SerializerHelper.ReadString(msg.Data);
+                        byte[] board = SerializerHelper.ReadBytes(msg.Data);
                         Listener.OnGameCaroBoardState(sGame, board);
                         break;
                     }
 
                 case 1112: // GAME CHAT
                     {
-                        string sFirst = SerializerHelper.ReadString(a.Data);
-                        string sSecond = SerializerHelper.ReadString(a.Data);
-                        string sThird = SerializerHelper.ReadString(a.Data);
+                        string sFirst = SerializerHelper.ReadString(msg.Data);
+                        string sSecond = SerializerHelper.ReadString(msg.Data);
+                        string sThird = SerializerHelper.ReadString(msg.Data);
                         Listener.OnGameCaroChat(sFirst, sSecond, sThird);
                         break;
                     }
 
                 case 113: // BAD WORDS
                     {
-                        int nCount = SerializerHelper.ReadInt(a.Data);
+                        int nCount = SerializerHelper.ReadInt(msg.Data);
                         List<string> badwords = new List<string>();
                         for (int i = 0; i < nCount; i++)
-                            badwords.Add(SerializerHelper.ReadString(a.Data));
+                            badwords.Add(SerializerHelper.ReadString(msg.Data));
                         // Replaces the whole shared list rather than adding to it. A count of zero
                         // leaves an empty list, and no listener is called.
                         StringValidation.strBadwords = badwords.ToArray();
@@ -575,17 +575,17 @@ namespace VelsaNix.Handlers
                 case 116:
                     // Types 116 and 121 pass the raw, unread message on, so the listener does its
                     // own parsing.
-                    Listener.OnCodeComming(a);
+                    Listener.OnCodeComming(msg);
                     break;
 
                 case 121:
-                    Listener.OnCodeComming(a);
+                    Listener.OnCodeComming(msg);
                     break;
 
                 case 120: // IMAGE RESOURCE
                     {
-                        int nImageID = SerializerHelper.ReadInt(a.Data);
-                        byte[] image = SerializerHelper.ReadBytes(a.Data);
+                        int nImageID = SerializerHelper.ReadInt(msg.Data);
+                        byte[] image = SerializerHelper.ReadBytes(msg.Data);
                         Listener.onImageResource(nImageID, image);
                         break;
                     }

@@ -143,13 +143,13 @@ namespace VelsaNix.Handlers
                 }
             case (int)ChatMsgTypes.FRIEND_LIST_RESULT:
                 {
-                    BuddyList cfb = new BuddyList();
+                    BuddyList buddyList = new BuddyList();
                     // Counts down from the group count, so a zero or negative count gives an empty
                     // BuddyList. The inner buddy loop works the same way.
                     for (int i = SerializerHelper.ReadInt(message.Data); i > 0; i--)
                     {
-                        string major = SerializerHelper.ReadString(message.Data);
-                        Group gr = new Group(major);
+                        string groupName = SerializerHelper.ReadString(message.Data);
+                        Group gr = new Group(groupName);
 
                         for (int j = SerializerHelper.ReadInt(message.Data); j > 0; j--)
                         {
@@ -165,9 +165,9 @@ namespace VelsaNix.Handlers
                                 gr.AddBuddy(new Buddy(master, fullname, slaver, email,
                                                         (BuddyStatus)status, serverID));
                         }
-                        cfb.AddGroup(gr);
+                        buddyList.AddGroup(gr);
                     }
-                   Listener.OnFullVelsanixListComing(cfb);
+                   Listener.OnFullVelsanixListComing(buddyList);
                    break;
                 }
             case (int)ChatMsgTypes.TESTSERVER_MODEL_OFFLINEMESSAGE_TESTSERVER:
@@ -177,9 +177,9 @@ namespace VelsaNix.Handlers
                     for (int i = 0; i < iNumMessages; i++)
                     {
                         string sPhoneNumber = SerializerHelper.ReadString(message.Data);
-                        string sNickname = SerializerHelper.ReadString(message.Data);
                         string sMessage = SerializerHelper.ReadString(message.Data);
-                        Listener.OnOfflineMessageComing(sPhoneNumber, sNickname, sMessage);
+                        string sTime = SerializerHelper.ReadString(message.Data);
+                        Listener.OnOfflineMessageComing(sPhoneNumber, sMessage, sTime);
                     }
                     break;
 
@@ -204,7 +204,7 @@ namespace VelsaNix.Handlers
             case (int)ChatMsgTypes.NTSERVEREXTEND_BEAN_SEARCH_SEARCHRESULTBEAN_NTSERVEREXTEND:
                 {
                     // so ket qua se tra ve client
-                    long lSeachCallingId = SerializerHelper.ReadLong(message.Data);
+                    long lPage = SerializerHelper.ReadLong(message.Data);
                     int iNumberResults = SerializerHelper.ReadInt(message.Data);
                     List<Buddy> lstResult = new List<Buddy>();
                     for (int i = 0; i < iNumberResults; i++)
@@ -220,7 +220,7 @@ namespace VelsaNix.Handlers
                         lstResult.Add(new Buddy(sPhoneNumber,sNickname, sServer, sEmail, (BuddyStatus)iStatus, sStatus));
                     }
                     Buddy[] result = lstResult.ToArray();
-                    Listener.OnGetSearchResult((int)lSeachCallingId, result);
+                    Listener.OnGetSearchResult((int)lPage, result);
 
                     break;
                 }
@@ -266,9 +266,9 @@ namespace VelsaNix.Handlers
                 }
             case 45:
                 {
-                    string sUrl = SerializerHelper.ReadString(message.Data);
-                    string sVersion = SerializerHelper.ReadString(message.Data);
-                    Listener.OnActiveInformation(sUrl, sVersion);
+                    string sPhoneNumber = SerializerHelper.ReadString(message.Data);
+                    string sSmsMessage = SerializerHelper.ReadString(message.Data);
+                    Listener.OnActiveInformation(sPhoneNumber, sSmsMessage);
                     break;
                 }
                 
