@@ -10,8 +10,7 @@ namespace VelsaNix.Handlers
 {
     /// <summary>
     /// Singleton that subscribes to the Velsanix network instance and turns each server message into
-    /// a call on Listener. Message type codes come from the enum below or appear as literals in the
-    /// switch.
+    /// a call on Listener. Message type codes come from the enum below or from ClientConstant.
     /// </summary>
     public class ChatHandler
     {
@@ -133,7 +132,7 @@ namespace VelsaNix.Handlers
             if (e.IsSolved)
                 return;
 
-            if (e.Message.CommandType != 1) // Command Type 1: Server
+            if (e.Message.CommandType != CommandConstant.SMSSMS_COMMAND)
                 return;
 
             // Claimed up front. The default case clears the flag so an unknown type stays open to
@@ -245,7 +244,7 @@ namespace VelsaNix.Handlers
                     }
                     break;
 
-                case 27: //Receive eager Message
+                case ClientConstant.YAHOO_BUZZ_BEAN: //Receive eager Message
                     {
                         string sSender, sRecipient;
 
@@ -256,7 +255,7 @@ namespace VelsaNix.Handlers
                         break;
                     }
 
-                case 37: //Receive pick Message
+                case ClientConstant.VERSION_VERSION_BEAN: //Receive pick Message
                     {
                         string sVersion, sUrl;
 
@@ -266,7 +265,7 @@ namespace VelsaNix.Handlers
                         Listener.OnUpdateClient(sVersion,sUrl);
                         break;
                     }
-                case 39: // SystemMsgParser.SELECTED
+                case ClientConstant.BROADCAST_BROADCAST_BEAN: // SystemMsgParser.SELECTED
                     {
                         string content;
                         int type;
@@ -287,7 +286,7 @@ namespace VelsaNix.Handlers
                         break;
                     }
 
-                case 44: // SELF SESSION
+                case ClientConstant.LOG_SESSION_ID_BEAN: // SELF SESSION
                     {
                         // Stored for the static SessionID property only; the listener is not
                         // notified.
@@ -296,7 +295,7 @@ namespace VelsaNix.Handlers
                         break;
                     }
 
-                case 45: //ACTIVE_INFORMATION
+                case ClientConstant.REGISTERSMS_REGISTER_BEAN: //ACTIVE_INFORMATION
                     {
                         string sPhoneNumber, sSmsMessage;
 
@@ -308,7 +307,7 @@ namespace VelsaNix.Handlers
                         break;
                     }
 
-                case 49: // INFO COMMING
+                case ClientConstant.CHAT_INFOR_BEAN: // INFO COMMING
                     {
                         string sNick;
                         int nInfo;
@@ -320,7 +319,7 @@ namespace VelsaNix.Handlers
                         break;
                     }
 
-                case 55: // ONLINE BUDDY LIST
+                case ClientConstant.CHAT_FRIEND_LIST_STATUS_BEAN: // ONLINE BUDDY LIST
                     {
                         int nCount = SerializerHelper.ReadInt(msg.Data);
                         List<OnlineBuddy> onlineBuddies = new List<OnlineBuddy>();
@@ -336,7 +335,7 @@ namespace VelsaNix.Handlers
                         break;
                     }
 
-                case 56: // BUDDY LIST CHECKSUM
+                case ClientConstant.CHAT_CHECK_SUM_BEAN: // BUDDY LIST CHECKSUM
                         {
                             int checksum = SerializerHelper.ReadInt(msg.Data);
 
@@ -344,7 +343,7 @@ namespace VelsaNix.Handlers
                             break;
                         }
 
-                case 1: // SERVER IP
+                case ClientConstant.CHAT_SERVER_IP:
                     {
                         // Get server IP & port
                         string sIP = SerializerHelper.ReadString(msg.Data);
@@ -357,7 +356,7 @@ namespace VelsaNix.Handlers
                     }
                     break;
 
-                case 117: // ADS
+                case ClientConstant.ADVERTISE_ADVERTISE_LIST_BEAN_V2: // ADS
                     {
                         int nCount = SerializerHelper.ReadInt(msg.Data);
                         for (int i = 0; i < nCount; i++)
@@ -377,7 +376,7 @@ namespace VelsaNix.Handlers
                         break;
                     }
 
-                case 63: // BLACKLIST
+                case ClientConstant.CHAT_RESPONSE_BLACK_LIST_BEAN:
                     {
                         int nCount = SerializerHelper.ReadInt(msg.Data);
                         List<string> blacklist = new List<string>();
@@ -390,14 +389,14 @@ namespace VelsaNix.Handlers
                         break;
                     }
 
-                case 64: // CHANGE INFO
+                case ClientConstant.CHAT_CHANGE_INFO_SUCCESS_BEAN:
                     {
                         bool bChanged = SerializerHelper.ReadBoolean(msg.Data);
                         Listener.OnChangeInfo(bChanged);
                         break;
                     }
 
-                case 68: // SERVICE LIST
+                case ClientConstant.BOT_RESPONSE_ALL_SERVICE_BEAN: // SERVICE LIST
                     {
                         int nCount = SerializerHelper.ReadInt(msg.Data);
                         Debug.WriteLine("Service Count: " + nCount);
@@ -413,7 +412,7 @@ namespace VelsaNix.Handlers
                         break;
                     }
 
-                case 69: // SERVICE MESSAGE
+                case ClientConstant.BOT_WELL_COME_BOT_BEAN: // SERVICE MESSAGE
                     {
                         string sFirst = SerializerHelper.ReadString(msg.Data);
                         string sSecond = SerializerHelper.ReadString(msg.Data);
@@ -423,7 +422,7 @@ namespace VelsaNix.Handlers
                         break;
                     }
 
-                case 67: // SERVICE MESSAGES
+                case ClientConstant.BOT_RESPONSE_INFOR_BEAN: // SERVICE MESSAGES
                     {
                         string sService = SerializerHelper.ReadString(msg.Data);
                         List<string> messages = new List<string>();
@@ -437,14 +436,14 @@ namespace VelsaNix.Handlers
                         break;
                     }
 
-                case 1093: // GAME CREATE SUCCESS
+                case ClientConstant.GAME_CREATE_SUCCESS:
                     {
                         string sGame = SerializerHelper.ReadString(msg.Data);
                         Listener.OnGameCaroCreateSuccess(sGame);
                         break;
                     }
 
-                case 1091: // GAME INVITE
+                case ClientConstant.GAME_INVITE_PLAY:
                     {
                         string sFirst = SerializerHelper.ReadString(msg.Data);
                         string sSecond = SerializerHelper.ReadString(msg.Data);
@@ -452,7 +451,7 @@ namespace VelsaNix.Handlers
                         break;
                     }
 
-                case 1094: // GAME JOIN ANSWER
+                case ClientConstant.GAME_JOIN_ANSWER:
                     {
                         string sFirst = SerializerHelper.ReadString(msg.Data);
                         string sSecond = SerializerHelper.ReadString(msg.Data);
@@ -462,7 +461,7 @@ namespace VelsaNix.Handlers
                         break;
                     }
 
-                case 1095: // GAME TURN
+                case ClientConstant.GAME_CARO_TURN:
                     {
                         string sFirst = SerializerHelper.ReadString(msg.Data);
                         string sSecond = SerializerHelper.ReadString(msg.Data);
@@ -471,7 +470,7 @@ namespace VelsaNix.Handlers
                         break;
                     }
 
-                case 1096: // GAME PLAYERS
+                case ClientConstant.GAME_CARO_PLAYERS_IN_CURRENT_GAME:
                     {
                         string sGame = SerializerHelper.ReadString(msg.Data);
                         int nCount = SerializerHelper.ReadInt(msg.Data);
@@ -482,7 +481,7 @@ namespace VelsaNix.Handlers
                         break;
                     }
 
-                case 1097: // GAME MOVE
+                case ClientConstant.GAME_CARO_SOMEONE_MOVE:
                     {
                         string sFirst = SerializerHelper.ReadString(msg.Data);
                         string sSecond = SerializerHelper.ReadString(msg.Data);
@@ -493,7 +492,7 @@ namespace VelsaNix.Handlers
                         break;
                     }
 
-                case 1104: // GAME REQUEST DRAW
+                case ClientConstant.GAME_CARO_SOMEONE_REQUEST_DRAW:
                     {
                         string sFirst = SerializerHelper.ReadString(msg.Data);
                         string sSecond = SerializerHelper.ReadString(msg.Data);
@@ -501,7 +500,7 @@ namespace VelsaNix.Handlers
                         break;
                     }
 
-                case 1100: // GAME FINISH
+                case ClientConstant.GAME_CARO_SOMEONE_WIN: // GAME FINISH
                     {
                         string sFirst = SerializerHelper.ReadString(msg.Data);
                         string sSecond = SerializerHelper.ReadString(msg.Data);
@@ -509,7 +508,7 @@ namespace VelsaNix.Handlers
                         break;
                     }
 
-                case 1107: // GAME PLAYING LIST
+                case ClientConstant.GAME_CARO_PLAYING_LIST:
                     {
                         // The data is laid out column by column, not record by record. With nCount
                         // = 2 the order is first1, first2, second1, second2, third1, third2,
@@ -532,18 +531,18 @@ namespace VelsaNix.Handlers
                         break;
                     }
 
-                case 1109: // GAME JOIN VIEW SUCCESS
+                case ClientConstant.GAME_CARO_JOINVIEW_SUCCESS:
                     {
                         string sGame = SerializerHelper.ReadString(msg.Data);
                         Listener.OnGameCaroJoinViewSuccess(sGame);
                         break;
                     }
 
-                case 1110: // GAME JOIN VIEW FAIL
+                case ClientConstant.GAME_CARO_JOINVIEW_FAIL:
                     Listener.OnGameCaroJoinViewFail();
                     break;
 
-                case 1111: // GAME BOARD STATE
+                case ClientConstant.GAME_CARO_BOARD_STATE:
                     {
                         string sGame = SerializerHelper.ReadString(msg.Data);
                         byte[] board = SerializerHelper.ReadBytes(msg.Data);
@@ -551,7 +550,7 @@ namespace VelsaNix.Handlers
                         break;
                     }
 
-                case 1112: // GAME CHAT
+                case ClientConstant.GAME_CARO_CHAT:
                     {
                         string sFirst = SerializerHelper.ReadString(msg.Data);
                         string sSecond = SerializerHelper.ReadString(msg.Data);
@@ -560,7 +559,7 @@ namespace VelsaNix.Handlers
                         break;
                     }
 
-                case 113: // BAD WORDS
+                case ClientConstant.BAD_WORD:
                     {
                         int nCount = SerializerHelper.ReadInt(msg.Data);
                         List<string> badwords = new List<string>();
@@ -572,17 +571,17 @@ namespace VelsaNix.Handlers
                         break;
                     }
 
-                case 116:
+                case ClientConstant.DOWNLOAD_CUSTOMPAGE:
                     // Types 116 and 121 pass the raw, unread message on, so the listener does its
                     // own parsing.
                     Listener.OnCodeComming(msg);
                     break;
 
-                case 121:
+                case ClientConstant.DOWNLOAD_CUSTOMPAGE1:
                     Listener.OnCodeComming(msg);
                     break;
 
-                case 120: // IMAGE RESOURCE
+                case ClientConstant.IMAGE_RESOURCE:
                     {
                         int nImageID = SerializerHelper.ReadInt(msg.Data);
                         byte[] image = SerializerHelper.ReadBytes(msg.Data);

@@ -131,14 +131,14 @@ namespace VelsaNix.Handlers
                 {
                     string sPhoneNumber = SerializerHelper.ReadString(message.Data);
                     int iStatus = SerializerHelper.ReadInt(message.Data);
-                    Listener.OnUpdateBuddyStatus(sPhoneNumber,iStatus, 1);
+                    Listener.OnUpdateBuddyStatus(sPhoneNumber,iStatus, (int)ConnectionType.CONNECTION_TYPE_VELSANIX);
                     break;
                 }
             case (int)ChatMsgTypes.BUDDY_STATUS_STRING:
                 {
                     string sPhoneNumber = SerializerHelper.ReadString(message.Data);
                     string sStatus = SerializerHelper.ReadString(message.Data);
-                    Listener.OnUpdateBuddyStatusString(sPhoneNumber, sStatus, 1);
+                    Listener.OnUpdateBuddyStatusString(sPhoneNumber, sStatus, (int)ConnectionType.CONNECTION_TYPE_VELSANIX);
                     break;
                 }
             case (int)ChatMsgTypes.FRIEND_LIST_RESULT:
@@ -224,9 +224,9 @@ namespace VelsaNix.Handlers
 
                     break;
                 }
-            // Literal type codes from here on have no ChatMsgTypes entry. The same numbers must
-            // match what the server sends.
-            case 27:
+            // Type codes from here on have no ChatMsgTypes entry; ClientConstant names them. The
+            // same numbers must match what the server sends.
+            case ClientConstant.YAHOO_BUZZ_BEAN:
                 {
                     string sSender = SerializerHelper.ReadString(message.Data);
                     string sRecipient = SerializerHelper.ReadString(message.Data);
@@ -234,14 +234,14 @@ namespace VelsaNix.Handlers
 
                     break;
                 }
-            case 37:
+            case ClientConstant.VERSION_VERSION_BEAN:
                 {
                     string sVersion = SerializerHelper.ReadString(message.Data);
                     string sUrl = SerializerHelper.ReadString(message.Data);
                     Listener.OnUpdateClient(sVersion, sUrl);
                     break;
                 }
-            case 39:
+            case ClientConstant.BROADCAST_BROADCAST_BEAN:
                 {
                     string content = SerializerHelper.ReadString(message.Data);
                     int type = SerializerHelper.ReadInt(message.Data);
@@ -258,13 +258,13 @@ namespace VelsaNix.Handlers
                     }
                     break;
                 }
-            case 44:
+            case ClientConstant.LOG_SESSION_ID_BEAN:
                 {
                     // Stored only; no Listener callback is made for this type.
                     m_sSessionID = SerializerHelper.ReadString(message.Data);
                     break;
                 }
-            case 45:
+            case ClientConstant.REGISTERSMS_REGISTER_BEAN:
                 {
                     string sPhoneNumber = SerializerHelper.ReadString(message.Data);
                     string sSmsMessage = SerializerHelper.ReadString(message.Data);
@@ -272,7 +272,7 @@ namespace VelsaNix.Handlers
                     break;
                 }
                 
-            case 49:
+            case ClientConstant.CHAT_INFOR_BEAN:
                 {
                     string sUsername = SerializerHelper.ReadString(message.Data);
                     int iType = SerializerHelper.ReadInt(message.Data);
@@ -285,7 +285,7 @@ namespace VelsaNix.Handlers
                     Listener.OnLoginSuccess();
                     break;
                 }
-            case 55:
+            case ClientConstant.CHAT_FRIEND_LIST_STATUS_BEAN:
                 {
                     int iNumOnlineBuddyGroup = SerializerHelper.ReadInt(message.Data);
                     List<OnlineBuddy> lstOnlineBuddy = new List<OnlineBuddy>();
@@ -301,20 +301,20 @@ namespace VelsaNix.Handlers
 
                     break;
                 }
-            case 56:
+            case ClientConstant.CHAT_CHECK_SUM_BEAN:
                 {
                     int iDanhBaChecksum = SerializerHelper.ReadInt(message.Data);
                     Listener.OnBuddyListChecksumComing(iDanhBaChecksum);
                     break;
                 }
-            case 1:
+            case ClientConstant.CHAT_SERVER_IP:
                 {
                     string sIP = SerializerHelper.ReadString(message.Data);
                     int iPort = SerializerHelper.ReadInt(message.Data);
                     Listener.OnServerIPComing(sIP, iPort);
                     break;
                 }
-            case 117:
+            case ClientConstant.ADVERTISE_ADVERTISE_LIST_BEAN_V2:
                 {
                     int iNumAds = SerializerHelper.ReadInt(message.Data);
                     for (int i = 0; i < iNumAds; i++)
@@ -334,7 +334,7 @@ namespace VelsaNix.Handlers
                     }
                     break;
                 }
-            case 63:
+            case ClientConstant.CHAT_RESPONSE_BLACK_LIST_BEAN:
                 {
                     int iNumItems = SerializerHelper.ReadInt(message.Data);
                     List<string> lstBlacklist = new List<string>();
@@ -346,13 +346,13 @@ namespace VelsaNix.Handlers
                     Listener.OnBlacklist(lstBlacklist);
                     break;
                 }
-            case 64:
+            case ClientConstant.CHAT_CHANGE_INFO_SUCCESS_BEAN:
                 {
                     bool bResult = SerializerHelper.ReadBoolean(message.Data);
                     Listener.OnChangeInfo(bResult);
                     break;
                 }
-            case 68:
+            case ClientConstant.BOT_RESPONSE_ALL_SERVICE_BEAN:
                 {
                     int iNumServices = SerializerHelper.ReadInt(message.Data);
                     List<VService> lstServices = new List<VService>();
@@ -366,7 +366,7 @@ namespace VelsaNix.Handlers
                     Listener.OnVServiceList(lstServices);
                     break;
                 }
-            case 69:
+            case ClientConstant.BOT_WELL_COME_BOT_BEAN:
                 {
                     string sFirst = SerializerHelper.ReadString(message.Data);
                     string sSecond = SerializerHelper.ReadString(message.Data);
@@ -374,7 +374,7 @@ namespace VelsaNix.Handlers
                     Listener.OnVServiceMessage(sSecond, sFirst);
                     break;
                 }
-            case 67:
+            case ClientConstant.BOT_RESPONSE_INFOR_BEAN:
                 {
                     string sService = SerializerHelper.ReadString(message.Data);
                     List<string> lstMessages = new List<string>();
@@ -387,20 +387,20 @@ namespace VelsaNix.Handlers
                     Listener.OnVServiceMessages(sService, lstMessages);
                     break;
                 }
-            case 1093:
+            case ClientConstant.GAME_CREATE_SUCCESS:
                 {
                     string sGame = SerializerHelper.ReadString(message.Data);
                     Listener.OnGameCaroCreateSuccess(sGame);
                     break;
                 }
-            case 1091:
+            case ClientConstant.GAME_INVITE_PLAY:
                 {
                     string sFirst = SerializerHelper.ReadString(message.Data);
                     string sSecond = SerializerHelper.ReadString(message.Data);
                     Listener.OnGameInviteMe(sFirst, sSecond);
                     break;
                 }
-            case 1094:
+            case ClientConstant.GAME_JOIN_ANSWER:
                 {
                     string sFirst = SerializerHelper.ReadString(message.Data);
                     string sSecond = SerializerHelper.ReadString(message.Data);
@@ -409,7 +409,7 @@ namespace VelsaNix.Handlers
                     Listener.OnGameJoinAnswer(sFirst, bAccepted, sSecond);
                     break;
                 }
-            case 1095:
+            case ClientConstant.GAME_CARO_TURN:
                 {
                     string sFirst = SerializerHelper.ReadString(message.Data);
                     string sSecond = SerializerHelper.ReadString(message.Data);
@@ -417,7 +417,7 @@ namespace VelsaNix.Handlers
                     Listener.OnGameCaroTurn(sFirst, sSecond, iValue);
                     break;
                 }
-            case 1096:
+            case ClientConstant.GAME_CARO_PLAYERS_IN_CURRENT_GAME:
                 {
                     string sGame = SerializerHelper.ReadString(message.Data);
                     int iNumPlayers = SerializerHelper.ReadInt(message.Data);
@@ -430,7 +430,7 @@ namespace VelsaNix.Handlers
                     Listener.OnGameCaroPlayerInCurrentGame(sGame, arrPlayers);
                     break;
                 }
-            case 1097:
+            case ClientConstant.GAME_CARO_SOMEONE_MOVE:
                 {
                     string sFirst = SerializerHelper.ReadString(message.Data);
                     string sSecond = SerializerHelper.ReadString(message.Data);
@@ -440,21 +440,21 @@ namespace VelsaNix.Handlers
                     Listener.OnGameCaroMove(sFirst, sSecond, iFirst, iSecond, iThird);
                     break;
                 }
-            case 1104:
+            case ClientConstant.GAME_CARO_SOMEONE_REQUEST_DRAW:
                 {
                     string sFirst = SerializerHelper.ReadString(message.Data);
                     string sSecond = SerializerHelper.ReadString(message.Data);
                     Listener.OnGameCaroRequestDraw(sFirst, sSecond);
                     break;
                 }
-            case 1100:
+            case ClientConstant.GAME_CARO_SOMEONE_WIN:
                 {
                     string sFirst = SerializerHelper.ReadString(message.Data);
                     string sSecond = SerializerHelper.ReadString(message.Data);
                     Listener.OnGameCaroFinish(sFirst, sSecond);
                     break;
                 }
-            case 1107:
+            case ClientConstant.GAME_CARO_PLAYING_LIST:
                 {
                     // Fields arrive by column: every first string, then every second, then every
                     // third, then every int. All four arrays have length iNumGames, and index i
@@ -487,18 +487,18 @@ namespace VelsaNix.Handlers
                     Listener.OnGameCaroPlayingList(arrValues1, arrValues2, arrValues3, arrNumbers);
                     break;
                 }
-            case 1109:
+            case ClientConstant.GAME_CARO_JOINVIEW_SUCCESS:
                 {
                     string sGame = SerializerHelper.ReadString(message.Data);
                     Listener.OnGameCaroJoinViewSuccess(sGame);
                     break;
                 }
-            case 1110:
+            case ClientConstant.GAME_CARO_JOINVIEW_FAIL:
                 {
                     Listener.OnGameCaroJoinViewFail();
                     break;
                 }
-            case 1111:
+            case ClientConstant.GAME_CARO_BOARD_STATE:
                 {
                     string sGame = SerializerHelper.ReadString(message.Data);
                     // The board arrives as one byte block and is passed through without being
@@ -507,7 +507,7 @@ namespace VelsaNix.Handlers
                     Listener.OnGameCaroBoardState(sGame, arrBoard);
                     break;
                 }
-            case 1112:
+            case ClientConstant.GAME_CARO_CHAT:
                 {
                     string sFirst = SerializerHelper.ReadString(message.Data);
                     string sSecond = SerializerHelper.ReadString(message.Data);
@@ -515,14 +515,14 @@ namespace VelsaNix.Handlers
                     Listener.OnGameCaroChat(sFirst, sSecond, sThird);
                     break;
                 }
-            case 116:
+            case ClientConstant.DOWNLOAD_CUSTOMPAGE:
                 {
                     // No fields are read here. The listener receives the Message as it is and
                     // decodes Data itself.
                     Listener.OnCodeComming(message);
                     break;
                 }
-            case 113: // BAD WORDS
+            case ClientConstant.BAD_WORD:
                 {
                     int nCount = SerializerHelper.ReadInt(message.Data);
                     List<string> badwords = new List<string>();
@@ -534,11 +534,11 @@ namespace VelsaNix.Handlers
                     break;
                 }
 
-            case 121:
+            case ClientConstant.DOWNLOAD_CUSTOMPAGE1:
                 Listener.OnCodeComming(message);
                 break;
 
-            case 120: // IMAGE RESOURCE
+            case ClientConstant.IMAGE_RESOURCE:
                 {
                     int nImageID = SerializerHelper.ReadInt(message.Data);
                     byte[] image = SerializerHelper.ReadBytes(message.Data);
