@@ -72,7 +72,7 @@ namespace VelsaNix.Handlers
             {
                 #region #define MSG_YAHOO_MESSAGE        3
 
-                case 3:
+                case Commands.YAHOO_MESSAGE_COMING:
                     string strSenderID = SerializerHelper.ReadString(msg.Data);
                     string strSenderStatus = SerializerHelper.ReadString(msg.Data);
                     string strMessage = SerializerHelper.ReadString(msg.Data);
@@ -85,7 +85,7 @@ namespace VelsaNix.Handlers
 
                 // Six fields are read; only sender, status code and status text reach the
                 // listener.
-                case 5:
+                case Commands.YAHOO_SINGLE_BUDDY_UPDATE_STATUS:
                     string strBuddySender = SerializerHelper.ReadString(msg.Data);
                     int iStatus = SerializerHelper.ReadInt(msg.Data);
                     string statString = SerializerHelper.ReadString(msg.Data);
@@ -104,7 +104,7 @@ namespace VelsaNix.Handlers
 
                 // Nested counts: groups, then buddies per group, each buddy carrying six fields; a
                 // zero count yields an empty list.
-                case 6:
+                case Commands.YAHOO_FULLBUDDYLIST_COMING:
                     BuddyList blist = new BuddyList();
 
                     int iGroupCount = SerializerHelper.ReadInt(msg.Data);
@@ -136,11 +136,11 @@ namespace VelsaNix.Handlers
 
                 #region #define MSG_YAHOO_BUZZ           27
 
-                case 27:
+                case Commands.YAHOO_BUZZ_COMING:
                     string strID = SerializerHelper.ReadString(msg.Data);
-                    string strMesge = SerializerHelper.ReadString(msg.Data);
+                    string recipient = SerializerHelper.ReadString(msg.Data);
 
-                    m_listener.OnYahooBuzz(strID, strMesge);
+                    m_listener.OnYahooBuzz(strID, recipient);
                     break;
 
                 #endregion //#define MSG_YAHOO_BUZZ           27
@@ -148,7 +148,7 @@ namespace VelsaNix.Handlers
                 #region #define MSG_YAHOO_LOGIN_SUCCESS -5
 
                 // Login success may arrive as its own message type, matching the LOGIN_OK value.
-                case -5:
+                case Commands.YAHOO_LOGIN_OK:
                     m_listener.OnYahooLoginSuccess();
                     break;
 
@@ -158,7 +158,7 @@ namespace VelsaNix.Handlers
 
                 // Only -1 and -2 are acted on; any other result, including LOGIN_OK, is read and
                 // ignored.
-                case 34:
+                case Commands.YAHOO_LOGIN_FAIL:
                     int iLoginResult = SerializerHelper.ReadInt(msg.Data);
                     if (iLoginResult == YahooHandler.LOGIN_FAIL) //login fail
                         m_listener.OnYahooLoginFail();
@@ -170,7 +170,7 @@ namespace VelsaNix.Handlers
 
                 #region #define MSG_YAHOO_OFFLINE_MESSAGE 32
 
-                case 32:
+                case Commands.YAHOO_OFFLINE_MESSAGE_RECEIVED:
                     string strSenderIDO = SerializerHelper.ReadString(msg.Data);
                     string strSenderStatusO = SerializerHelper.ReadString(msg.Data);
                     string strMessageO = SerializerHelper.ReadString(msg.Data);
@@ -182,7 +182,7 @@ namespace VelsaNix.Handlers
                 #region #define MSG_YAHOO_ONLINE_BUDDY_LIST 55
 
                 // Each entry is a type code then a sender ID; a count of zero sends an empty list.
-                case 55:
+                case Commands.YAHOO_NOTIFY_ONLINE_BUDDIES:
                     int iCount = SerializerHelper.ReadInt(msg.Data);
                     List<OnlineBuddy> buddyList = new List<OnlineBuddy>();
                     for (int i = 0; i < iCount; ++i)
@@ -198,7 +198,7 @@ namespace VelsaNix.Handlers
 
                 #region #define MSG_YAHOO_CHECKSUM      56
 
-                case 56:
+                case Commands.YAHOO_CHECKSUM:
                     // check sum back from server.
                     // can use this check sum to filter out buddy.
                     int iChecksum = SerializerHelper.ReadInt(msg.Data);
@@ -210,7 +210,7 @@ namespace VelsaNix.Handlers
 
                 // Group name and time are read only to consume them; just the sender ID is
                 // forwarded.
-                case 77: 
+                case Commands.YAHOO_SOMEONE_WANT_TO_ADD_ME: 
                     string strFrom = SerializerHelper.ReadString(msg.Data);
                     string strGroupName = SerializerHelper.ReadString(msg.Data);
                     string strTime = SerializerHelper.ReadString(msg.Data);

@@ -68,8 +68,8 @@ namespace VelsaNix.Handlers
             {
                 case Commands.YAHOO_BUZZ_COMING:
                     String buzzNick = SerializerHelper.ReadString(msg.Data);
-                    String mess = SerializerHelper.ReadString(msg.Data);
-                    m_listener.OnYahooBuzz(buzzNick, mess);
+                    String recipient = SerializerHelper.ReadString(msg.Data);
+                    m_listener.OnYahooBuzz(buzzNick, recipient);
                     break;                    
                 case Commands.YAHOO_NOTIFY_ONLINE_BUDDIES:                
                     int nBuddies = SerializerHelper.ReadInt(msg.Data);
@@ -100,12 +100,12 @@ namespace VelsaNix.Handlers
                     // Status code carried by the login-fail message: LOGIN_FAIL (-1) reports a
                     // failed login and DISCONNECT (-2) a dropped session. Any other value is read
                     // but ignored.
-                    int len = SerializerHelper.ReadInt(msg.Data);
-                    if (len == LOGIN_FAIL)
+                    int iLoginResult = SerializerHelper.ReadInt(msg.Data);
+                    if (iLoginResult == LOGIN_FAIL)
                     {
                         m_listener.OnYahooLoginFail();
                     }
-                    else if (len == DISCONNECT)
+                    else if (iLoginResult == DISCONNECT)
                     {
                         m_listener.OnYahooDisconnected();
                     }
@@ -126,9 +126,9 @@ namespace VelsaNix.Handlers
                     string sFrom = SerializerHelper.ReadString(msg.Data);
                     //sFromNick is skipped
                     SerializerHelper.ReadString(msg.Data);
-                    string sTime = SerializerHelper.ReadString(msg.Data);
                     string sContent = SerializerHelper.ReadString(msg.Data);
-                    m_listener.OnOfflineYahooMessageComing(sFrom, sTime, sContent);
+                    string sTime = SerializerHelper.ReadString(msg.Data);
+                    m_listener.OnOfflineYahooMessageComing(sFrom, sContent, sTime);
                     break;
                 #endregion
 
@@ -178,7 +178,7 @@ namespace VelsaNix.Handlers
                     // dropped to finish the message.
                     string bNick = SerializerHelper.ReadString(msg.Data);
                     int _staus = SerializerHelper.ReadInt(msg.Data);
-                    string receiptNext = SerializerHelper.ReadString(msg.Data);
+                    string statusString = SerializerHelper.ReadString(msg.Data);
                     //skip the remaining three fields
                     SerializerHelper.ReadString(msg.Data);
                     SerializerHelper.ReadString(msg.Data);
@@ -186,7 +186,7 @@ namespace VelsaNix.Handlers
                     // ID marks these updates as coming from this network, so the listener can tell
                     // them apart from other services.
                     m_listener.OnUpdateBuddyStatus(bNick, _staus, ID);
-                    m_listener.OnUpdateBuddyStatusString(bNick, receiptNext, ID);
+                    m_listener.OnUpdateBuddyStatusString(bNick, statusString, ID);
                     break;
 
 
