@@ -101,50 +101,50 @@ namespace VelsaNix.Handlers
 			// reads garbles every later field.
 			switch (msg.Type)
 			{
-				case 1001:
+				case ClientConstant.CREATE_CONF_SUCCESS_NEW:
 					{
-						string sSessionID, sCreator;
+						string sSessionID, sTitle;
 						sSessionID = SerializerHelper.ReadString(msg.Data);
-						sCreator = SerializerHelper.ReadString(msg.Data);
+						sTitle = SerializerHelper.ReadString(msg.Data);
 						// An empty session id is treated as a failed create.
 						if (!sSessionID.Equals(string.Empty))
 						{
-							m_Listener.OnCreateConfSuccess(sSessionID, sCreator);
+							m_Listener.OnCreateConfSuccess(sSessionID, sTitle);
 						}
 						else
 							m_Listener.OnCreateConfFail();
 					}
 					break;
-				case 1006:
+				case ClientConstant.CONF_INVITE_NEW:
 					{
-						string sSessionID, sCreator, sInvitedPeople;
+						string sSessionID, sTitle, sInviter;
 						sSessionID = SerializerHelper.ReadString(msg.Data);
-						sCreator = SerializerHelper.ReadString(msg.Data);
-						sInvitedPeople = SerializerHelper.ReadString(msg.Data);
-						m_Listener.OnInviteToConf(sInvitedPeople, sSessionID, sCreator);
+						sTitle = SerializerHelper.ReadString(msg.Data);
+						sInviter = SerializerHelper.ReadString(msg.Data);
+						m_Listener.OnInviteToConf(sInviter, sSessionID, sTitle);
 					}
 					break;
-				case 1004:
+				case ClientConstant.NOTIFY_CONF_STATUS_NEW:
 					{
-						string sSessionID, sInviter;
+						string sSessionID, sNick;
 						sSessionID = SerializerHelper.ReadString(msg.Data);
-						sInviter = SerializerHelper.ReadString(msg.Data);
+						sNick = SerializerHelper.ReadString(msg.Data);
 						int iCommand = SerializerHelper.ReadInt(msg.Data);
 						// 0 is deny, 1 is accept, 2 is left. Any other value is dropped silently.
 						if (iCommand == 0)
 						{
-							m_Listener.OnNotifyOneDenyConf(sInviter, sSessionID);
+							m_Listener.OnNotifyOneDenyConf(sNick, sSessionID);
 						}
 						else if (iCommand == 1)
 						{
-							m_Listener.OnNotifyOneAcceptConf(sInviter, sSessionID);
+							m_Listener.OnNotifyOneAcceptConf(sNick, sSessionID);
 						}
 						else if (iCommand == 2)
-							m_Listener.OnNotifyOneLeftConf(sInviter, sSessionID);
+							m_Listener.OnNotifyOneLeftConf(sNick, sSessionID);
 					}
 					break;
 				
-				case 1007:
+				case ClientConstant.USERLIST_IN_CONF_NEW:
 					{
 						string sSessionID;
 						sSessionID = SerializerHelper.ReadString(msg.Data);
@@ -160,7 +160,7 @@ namespace VelsaNix.Handlers
 						m_Listener.OnUserListInConf(sSessionID, sUserList);
 					}
 					break;
-				case 1005:
+				case ClientConstant.CONF_CHAT_NEW:
 					{
 						string sSessionID, sSender, sMessage;
 						sSessionID = SerializerHelper.ReadString(msg.Data);

@@ -93,7 +93,7 @@ namespace VelsaNix.Handlers
 		{
 			// Messages of other command types, and those already handled, are left for other
 			// subscribers.
-			if( e.IsSolved || e.Message.CommandType != 1000 )
+			if( e.IsSolved || e.Message.CommandType != CommandConstant.CHAT_CONFERENCE_COMMAND )
 			{
 				return;
 			}
@@ -106,45 +106,45 @@ namespace VelsaNix.Handlers
 			// which value goes to which variable.
 			switch(msg.Type)
 			{		
-				case 1001:
-					string succeed1001 = SerializerHelper.ReadString(msg.Data);
-					string sID1001 = SerializerHelper.ReadString(msg.Data);
-					if ( !succeed1001.Equals(string.Empty) )
+				case ClientConstant.CREATE_CONF_SUCCESS_NEW:
+					string sConfID1001 = SerializerHelper.ReadString(msg.Data);
+					string sTitle1001 = SerializerHelper.ReadString(msg.Data);
+					if ( !sConfID1001.Equals(string.Empty) )
 					{
-						Listener.OnCreateConfSuccess(succeed1001, sID1001);
+						Listener.OnCreateConfSuccess(sConfID1001, sTitle1001);
 					}
 					else
 					{
 						Listener.OnCreateConfFail();
 					}
 					break;
-				case 1006:
-					string sIDAndName1006 = SerializerHelper.ReadString(msg.Data);
-					string sSessionID1006 = SerializerHelper.ReadString(msg.Data);
+				case ClientConstant.CONF_INVITE_NEW:
+					string sConfID1006 = SerializerHelper.ReadString(msg.Data);
+					string sTitle1006 = SerializerHelper.ReadString(msg.Data);
 					string sFrom = SerializerHelper.ReadString(msg.Data);
 					// The sender is read last but passed first.
-					Listener.OnInviteToConf(sFrom, sIDAndName1006, sSessionID1006);
+					Listener.OnInviteToConf(sFrom, sConfID1006, sTitle1006);
 					break;			
-				case 1004:
-					string sNickOut1004 = SerializerHelper.ReadString(msg.Data);
+				case ClientConstant.NOTIFY_CONF_STATUS_NEW:
+					string sConfID1004 = SerializerHelper.ReadString(msg.Data);
 					string sNickin1004 = SerializerHelper.ReadString(msg.Data);
 					int nType1004 = SerializerHelper.ReadInt(msg.Data);
-					// Type 0 means deny, 1 accept and 2 left; any other value is dropped. The two
-					// nicks are passed in the reverse of the order they were read.
+					// Type 0 means deny, 1 accept and 2 left; any other value is dropped. The nick
+					// and conference ID are passed in the reverse of the order they were read.
 					if (nType1004 == 0)
 					{
-						Listener.OnNotifyOneDenyConf(sNickin1004, sNickOut1004);
+						Listener.OnNotifyOneDenyConf(sNickin1004, sConfID1004);
 					}
 					else if (nType1004 == 1)
 					{
-						Listener.OnNotifyOneAcceptConf(sNickin1004, sNickOut1004);
+						Listener.OnNotifyOneAcceptConf(sNickin1004, sConfID1004);
 					}
 					else if (nType1004 == 2)
 					{
-						Listener.OnNotifyOneLeftConf(sNickin1004, sNickOut1004);
+						Listener.OnNotifyOneLeftConf(sNickin1004, sConfID1004);
 					}
 					break;
-				case 1007:
+				case ClientConstant.USERLIST_IN_CONF_NEW:
 					string sSessiaonID = SerializerHelper.ReadString(msg.Data);
 					int nUser = SerializerHelper.ReadInt(msg.Data);
 					List<string> users = new List<string>();
@@ -155,14 +155,14 @@ namespace VelsaNix.Handlers
 					}
 					Listener.OnUserListInConf(sSessiaonID, users.ToArray());
 					break;
-				case 1005:
-					string message = SerializerHelper.ReadString(msg.Data);
+				case ClientConstant.CONF_CHAT_NEW:
+					string confID = SerializerHelper.ReadString(msg.Data);
 					
-					string sendTo = SerializerHelper.ReadString(msg.Data);
+					string text = SerializerHelper.ReadString(msg.Data);
 					string sendFrom = SerializerHelper.ReadString(msg.Data);
 
-					// Read order is message, to, from, but the call takes from, message, to.
-					Listener.OnConfMessageComing(sendFrom, message, sendTo);
+					// Read order is conference ID, text, from; the call takes from, conference ID, text.
+					Listener.OnConfMessageComing(sendFrom, confID, text);
 					break;
 			}
 		}
