@@ -112,10 +112,10 @@ namespace VelsaNix.Handlers
 					string buddy = SerializerHelper.ReadString(message.Data);
 					if(result)
 					{
-                        string pass = SerializerHelper.ReadString(message.Data);
-                        int vgate = SerializerHelper.ReadInt(message.Data);
-                        string uid = SerializerHelper.ReadString(message.Data);
-						m_Listener.OnAddFriendSuccess(buddy,  vgate, uid , pass);
+                        string fullName = SerializerHelper.ReadString(message.Data);
+                        int status = SerializerHelper.ReadInt(message.Data);
+                        string statusString = SerializerHelper.ReadString(message.Data);
+						m_Listener.OnAddFriendSuccess(buddy,  status, statusString , fullName);
 					}
 					else
 						m_Listener.OnAddFriendFail(buddy);
@@ -172,7 +172,7 @@ namespace VelsaNix.Handlers
 						}
 
 						//Create a new buddy
-						Buddy newBuddy = new Buddy(displayName, fullName, extendStatus, uid, avatarIDs, status, (int)i);
+						Buddy newBuddy = new Buddy(displayName, fullName, extendStatus, uid, avatarIDs, status, i);
 						
 						//Add to a group.
 						if (status == 8 || status == 4)
