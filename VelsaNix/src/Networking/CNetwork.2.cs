@@ -225,11 +225,11 @@ namespace VelsaNix.Networking
 				foreach(DestinationInfo destination in destinations)
 				{
 					bool isConnected = false;
-					int temp = 0;
-					while(connMgr.Status != ConnectionStatus.Connected && temp < 3)
+					int countConnection = 0;
+					while(connMgr.Status != ConnectionStatus.Connected && countConnection < 3)
 					{
 						connMgr.Connect(destination.guid, true, ConnectionMode.Foreground);
-						++temp;
+						++countConnection;
 						if (connMgr.Status == ConnectionStatus.Connected)
 						{
 							isConnected = true;
@@ -471,7 +471,7 @@ namespace VelsaNix.Networking
 		/// </summary>
 		private bool GetIcoming()
 		{
-			bool nextTime = false;
+			bool result = false;
 			try
 			{
 				// Waits a while only, so ReceivingMsg still sees the exit event of a graceful close.
@@ -483,7 +483,7 @@ namespace VelsaNix.Networking
 				// fields msg.type and msg.commandType
 				byte[] iTemp = new byte[4];
 
-				int iMsgLength = 4;
+				int iIntSize = 4;
 				
 				// nhận 4 byte đầu tiên, nếu không read được là bị exception
 				ReadSockData(m_clnSocket, 4, cLen);
@@ -493,12 +493,12 @@ namespace VelsaNix.Networking
 				Debug.WriteLine("MsgLen: " + iMsgLen);
 
 				// decode Type
-				ReadSockData(m_clnSocket, iMsgLength, iTemp);
+				ReadSockData(m_clnSocket, iIntSize, iTemp);
 
 				int iMsgType = Bytes2Int(iTemp);
 				
 				// decode CommandType
-				ReadSockData(m_clnSocket, iMsgLength, iTemp);
+				ReadSockData(m_clnSocket, iIntSize, iTemp);
 
 				int iCmdType = Bytes2Int(iTemp);
 
@@ -506,7 +506,7 @@ namespace VelsaNix.Networking
 				Debug.WriteLine("cmdType: " + iCmdType);
 
 				// Số byte còn lại phải đọc ở đây
-				int iDataLen = iMsgLen - 2 * iMsgLength;
+				int iDataLen = iMsgLen - 2 * iIntSize;
 				Debug.WriteLine("iDataLen: " + iDataLen);
 
 				// thực hiện nhận thân gói tin
@@ -521,7 +521,7 @@ namespace VelsaNix.Networking
 				if (iMsgLen < 500000)
 				{
 					m_iBytesRecv += iMsgLen;
-					nextTime = true;
+					result = true;
 				}
 			}
 			catch (OverflowException e)
@@ -540,7 +540,7 @@ namespace VelsaNix.Networking
 				if (m_ConnectionFailHandler != null)
 					m_ConnectionFailHandler(this, new NetworkConnectionArgs(e));
 			}
-			return nextTime;
+			return result;
 		}
 
 		#endregion RECEIVE
@@ -564,7 +564,7 @@ namespace VelsaNix.Networking
 					{
 
 						// đặc biệt xử lí các message về yahoo trước
-						if (msg.CommandType == 2)
+						if (msg.CommandType == (int)NetCommandType.YahooCommand)
 						{
 							YahooHandler.Instance.ProcessMessage(msg);
 						}

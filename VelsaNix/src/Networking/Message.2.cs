@@ -69,12 +69,12 @@ namespace VelsaNix.Networking
         {
             get
             {
-                int num = 8;
+                int length = 8;
                 if ((this.data != null) && ((this.data.Position <= this.data.Length) && (this.data.Position <= this.data.Capacity)))
                 {
-                    num += (int)this.data.Position;
+                    length += (int)this.data.Position;
                 }
-                return num;
+                return length;
             }
         }
     }

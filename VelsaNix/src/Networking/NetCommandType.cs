@@ -1,7 +1,7 @@
 namespace VelsaNix.Networking
 {
     /// <summary>
-    /// CommandType values CNetwork routes on; CNetwork.2 uses the literal 2 for Yahoo.
+    /// CommandType values CNetwork routes on.
     /// </summary>
     public enum NetCommandType
     {
