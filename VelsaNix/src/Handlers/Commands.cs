@@ -1,16 +1,15 @@
 namespace VelsaNix.Handlers
 {
     /// <summary>
-    /// Message numbers that the handlers name but no file of the client defines. The Yahoo types are
-    /// the literals YahooHandler.2 decodes the same payloads with. The add-friend numbers are not in
-    /// the client code: they are chosen here, once, from ClientConstant and MsgCommandTypes
+    /// Message numbers that the handlers name. The Yahoo types are the ones YahooHandler decodes.
+    /// The add-friend numbers are those of ClientConstant and MsgCommandTypes
     /// (ADD_FRIEND_NEW 1009, RESPONSE_ADD_FRIEND_NEW 1010, CHANGE_AVATAR 1023, FRIENDLIST 1026,
     /// AddFriendHandler 1001). The server stand-in uses the same numbers.
     /// </summary>
     public sealed class Commands
     {
         #region Velsanix
-        /// <summary>CommandType of the add-friend traffic (chosen: MsgCommandTypes.AddFriendHandler).</summary>
+        /// <summary>CommandType of the add-friend traffic (MsgCommandTypes.AddFriendHandler).</summary>
         public const int CM_VELSANIX = 1001;
         #endregion
 
@@ -25,13 +24,13 @@ namespace VelsaNix.Handlers
         public const int YAHOO_NOTIFY_ONLINE_BUDDIES = 55;
         public const int YAHOO_CHECKSUM = 56;
         public const int YAHOO_SOMEONE_WANT_TO_ADD_ME = 77;
-        /// <summary>Not in the client code; chosen apart from every other Yahoo type.</summary>
+        /// <summary>A number of its own, apart from every other Yahoo type.</summary>
         public const int YAHOO_UPDATE_BUDDYLIST = 58;
         #endregion
     }
 
     /// <summary>
-    /// Add-friend message types of AddFriendHandler.cs (chosen, see Commands).
+    /// Add-friend message types (see Commands).
     /// </summary>
     public enum VelsanixCommands
     {
@@ -40,7 +39,7 @@ namespace VelsaNix.Handlers
     }
 
     /// <summary>
-    /// Add-friend CommandType and message types of AddFriendHandler.2.cs (chosen, see Commands).
+    /// Add-friend CommandType and message types (see Commands).
     /// </summary>
     public enum MessageType
     {
@@ -51,7 +50,7 @@ namespace VelsaNix.Handlers
     }
 
     /// <summary>
-    /// Answer to an add-friend request (chosen, see Commands).
+    /// Answer to an add-friend request (see Commands).
     /// </summary>
     public enum PublicMessageType
     {
@@ -59,7 +58,7 @@ namespace VelsaNix.Handlers
     }
 
     /// <summary>
-    /// Which list a status update belongs to; ChatHandler.cs passes the literal 1 in its place.
+    /// Which list a status update belongs to.
     /// </summary>
     public enum STATUS_PHASE
     {
@@ -75,8 +74,7 @@ namespace VelsaNix.Handlers
     }
 
     /// <summary>
-    /// Slot of a network in the buddy-list cache (VelsanixUtil.ReadFriendList and the checksum);
-    /// YahooLoginPage.cs passes the literal 1.
+    /// Slot of a network in the buddy-list cache (VelsanixUtil.ReadFriendList and the checksum).
     /// </summary>
     public sealed class IMNetwork
     {

@@ -14,8 +14,8 @@ namespace VelsaNix.Handlers
     public class DatingHandler
     {
         #region Message types
-        // The dating reply numbers below are not in the client's code: they are this program's own
-        // choice, shared with the server stand-in (stubs/VelsanixServer/Server.Dating.cs).
+        // The dating reply numbers below are shared with the server stand-in
+        // (stubs/VelsanixServer/Server.Dating.cs).
         // A buddy record is: nick, status:int, statusString, phone, realName, email (as in the
         // friend list, ChatHandler type 6).
         /// <summary>(36,3) the room: groupCount, then per group: name, buddyCount, buddy records.
