@@ -77,8 +77,7 @@ namespace VelsaNix.Networking
 
         public static void WriteChar(char c, Stream stream)
 		{
-			short n = (short)c;
-			WriteShort(n, stream);
+			WriteShort((short)c, stream);
         }
 
 		public static void WriteString(string s, Stream stream)
@@ -91,8 +90,7 @@ namespace VelsaNix.Networking
 			WriteInt(iStrLen, stream);
 			for (int i = 0; i < iStrLen; ++i)
 			{
-				char c = s[i];
-				WriteChar(c, stream);
+				WriteChar(s[i], stream);
 			}
 		}
 
@@ -191,8 +189,7 @@ namespace VelsaNix.Networking
 
         public static char ReadChar(Stream stream)
 		{
-			short s = ReadShort(stream);
-            return (char)s;
+            return (char)ReadShort(stream);
         }
 
 		public static DateTime ReadDateTime(Stream stream)

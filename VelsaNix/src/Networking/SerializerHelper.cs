@@ -65,8 +65,7 @@ namespace VelsaNix.Networking
 		
 		public static void WriteChar(char c, Stream stream)
 		{
-			short s = (short)c;
-			WriteShort(s, stream);
+			WriteShort((short)c, stream);
 		}
 		
 		/// <summary>
@@ -81,8 +80,7 @@ namespace VelsaNix.Networking
 				WriteInt(len, stream);
 				for (int i = 0; i < len; i++)
 				{
-					char c = s[i];
-					WriteChar(c, stream);
+					WriteChar(s[i], stream);
 				}
 			}
 			else
@@ -187,8 +185,7 @@ namespace VelsaNix.Networking
 
 		public static char ReadChar(Stream stream)
 		{     
-			short s = ReadShort(stream);
-			return (char)s;
+			return (char)ReadShort(stream);
 		}
 
 		public static DateTime ReadDateTime(Stream stream)
