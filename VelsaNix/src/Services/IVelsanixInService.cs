@@ -43,10 +43,10 @@ namespace VelsaNix.Services
         void OnAddFriendFail(String sUserName);
         void OnCreateConfSuccess(String conf_ID, String title);
         void OnCreateConfFail();
-        void OnInviteToConf(string fromWho, string conf_ID1, string title);
+        void OnInviteToConf(string fromWho, string confID, string title);
         void OnUserListInConf(String sConfID, String[] sUsers);
-        void OnNotifyOneAcceptConf(string who, string conf_ID2);
-        void OnNotifyOneDenyConf(string who, string conf_ID2);
+        void OnNotifyOneAcceptConf(string who, string confID);
+        void OnNotifyOneDenyConf(string who, string confID);
         void OnNotifyOneLeftConf(string who, string conf_ID);
 
         /// <summary>
@@ -54,7 +54,7 @@ namespace VelsaNix.Services
         /// single call.
         /// </summary>
         void OnNotifyBuddyInfo(string conf_ID, string title, Data.Buddy[] buddies);
-        void OnConfMessageComing(string fromNick, string conf_ID3, string message);
+        void OnConfMessageComing(string fromNick, string confID, string message);
 
         /*Event for searching*/
         void OnGetSearchResultCount(int resultCount);
@@ -71,7 +71,7 @@ namespace VelsaNix.Services
         void OnFenrozoBuzz(string fromUser, String toUser);
         void OnUpdateClient(string version, string url);
         void OnActiveInformation(string phoneNumber, string smsMessage);
-        void OnInfoComing(String fullname2, int smsCount);
+        void OnInfoComing(String fullname, int smsCount);
         void OnLoginSuccess();
         /// <summary>
         /// A checksum of the buddy list, so the client can tell whether a stored list still matches
@@ -99,30 +99,30 @@ namespace VelsaNix.Services
 
         void OnGameCaroCreateSuccess(string gameID);
         void OnGameInviteMe(string gameID, string inviter);
-        void OnGameJoinAnswer(string gameID2, bool result, string who);
+        void OnGameJoinAnswer(string gameID, bool result, string who);
         /// <summary>
         /// The timer is the time allowed for this player's move in the five-in-a-row game.
         /// </summary>
-        void OnGameCaroTurn(string gameID5, string username2, int timer);
-        void OnGameCaroPlayerInCurrentGame(string gameID6, string[] Players);
+        void OnGameCaroTurn(string gameID, string username, int timer);
+        void OnGameCaroPlayerInCurrentGame(string gameID, string[] Players);
         /// <summary>
-        /// x and y give the board cell of the move, and typez gives the mark that was placed.
+        /// x and y give the board cell of the move, and moveType gives the mark that was placed.
         /// </summary>
-        void OnGameCaroMove(string gameID4, string whoMove, int x, int y, int typez);
-        void OnGameCaroRequestDraw(string gameID8, string WhoWant);
-        void OnGameCaroFinish(string gameID7, string whoWin);
+        void OnGameCaroMove(string gameID, string whoMove, int x, int y, int moveType);
+        void OnGameCaroRequestDraw(string gameID, string WhoWant);
+        void OnGameCaroFinish(string gameID, string whoWin);
         /// <summary>
         /// Parallel arrays, where index i of each array describes one game that is being played.
         /// They should have equal lengths.
         /// </summary>
         void OnGameCaroPlayingList(string[] gameID, string[] player1, string[] player2, int[] view);
-        void OnGameCaroJoinViewSuccess(string gameID9);
+        void OnGameCaroJoinViewSuccess(string gameID);
         void OnGameCaroJoinViewFail();
         /// <summary>
         /// Raw board bytes. The layout is set by the server message that carries them.
         /// </summary>
         void OnGameCaroBoardState(string GameID, Byte[] board);
-        void OnGameCaroChat(string usernamez, string gameID11, string contentz);
+        void OnGameCaroChat(string username, string gameID, string content);
 
 
         /// <summary>
@@ -137,6 +137,6 @@ namespace VelsaNix.Services
         /// <summary>
         /// The avatar arrives as an int array, and its meaning is set by the sender.
         /// </summary>
-        void onChangeAvatarOf(string usernamek, int[] avatar);
+        void onChangeAvatarOf(string username, int[] avatar);
     }
 }
