@@ -3,7 +3,7 @@
 // queued offline messages and add requests in yahoo.txt beside the exe (saved on change) and lets
 // the Yahoo users signed in through this server see and reach each other.
 // Numbers: the client sends on CommandType 20 (login 61, chat 3, buzz 27, status text 8, add 77,
-// logout 28) and 12 (invite 66); the server answers on CommandType 2 with the types YahooHandler.2
+// logout 28) and 12 (invite 66); the server answers on CommandType 2 with the types YahooHandler
 // reads: -5 login ok, 34 [-1] login failed / [-2] Yahoo side dropped, 6 contact list, 56 checksum,
 // 55 online contacts (flat index, status text), 5 status of one contact, 3 message, 32 offline
 // message, 27 buzz, 77 someone added me.
