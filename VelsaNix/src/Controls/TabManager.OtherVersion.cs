@@ -648,10 +648,10 @@ namespace VelsaNix.Controls
 			confChatPage.OnUserListComming(sUsers);
 		}
 
-		public void OnGetSearchResultCount(int resultCount)
+		public void OnGetSearchResultCount(int pageCount)
 		{
 			VelsanixSearchPage srPage = VelsanixSearchPage.Instance;
-			srPage.Invoke(new EventHandler(srPage.OnSearchResultCount), new object[] { resultCount, null });
+			srPage.Invoke(new EventHandler(srPage.OnSearchResultCount), new object[] { pageCount, null });
 		}
 		public void OnGetSearchResult(int Page, Buddy[] buddies)
 		{

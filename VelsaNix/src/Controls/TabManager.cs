@@ -827,10 +827,10 @@ namespace VelsaNix.Controls
 
         // Search Result
 
-        public void OnGetSearchResultCount(int resultCount)
+        public void OnGetSearchResultCount(int pageCount)
         {
             var sp = VelsanixSearchPage.Instance;
-            sp.Invoke(new EventHandler(sp.OnSearchResultCount), resultCount, null);
+            sp.Invoke(new EventHandler(sp.OnSearchResultCount), pageCount, null);
         }
 
         public class ConferenceInfo

@@ -57,7 +57,7 @@ namespace VelsaNix.Services
         void OnConfMessageComing(string fromNick, string confID, string message);
 
         /*Event for searching*/
-        void OnGetSearchResultCount(int resultCount);
+        void OnGetSearchResultCount(int pageCount);
         /// <summary>
         /// Delivers one page of search results. The total count comes separately through
         /// OnGetSearchResultCount.
