@@ -117,9 +117,9 @@ namespace VelsaNix
 			m_bmpLogo = Resources.logo;
 			
 			//Copyright
-			SizeF copyRightSz;
+			SizeF size;
             using (Graphics g = Graphics.FromImage(m_bmpDraw)) {
-    			copyRightSz = g.MeasureString(version, Font);
+    			size = g.MeasureString(version, Font);
 
     			//Fill background
     			g.Clear(Color.White);
@@ -136,16 +136,16 @@ namespace VelsaNix
 
     			//Draw copyright
     			g.DrawString("Copyright (c) Fenrozo, 2008.", new Font(Font.Name, 7.5f, FontStyle.Regular),
-    				m_brText, 8, Height - (int)copyRightSz.Height - 5);
+    				m_brText, 8, Height - (int)size.Height - 5);
     				
     			// Draw version
     			g.DrawString(version, Font, m_brText,
-    				Width / 2 - copyRightSz.Width / 2,
-    				m_rProgress.Y - copyRightSz.Height - 8);
+    				Width / 2 - size.Width / 2,
+    				m_rProgress.Y - size.Height - 8);
     				
     			//Draw logo
     			m_rLogo = new Rectangle(Width / 2 - m_bmpLogo.Width / 2,
-    									Height / 2 - (int)copyRightSz.Height - m_bmpLogo.Height - VelsanixUtil.GetScaledDistance(10, true),
+    									Height / 2 - (int)size.Height - m_bmpLogo.Height - VelsanixUtil.GetScaledDistance(10, true),
     									m_bmpLogo.Width, m_bmpLogo.Height);
     			g.DrawImage(m_bmpLogo, m_rLogo, new Rectangle(0, 0, m_rLogo.Width, m_rLogo.Height), GraphicsUnit.Pixel);
     			
