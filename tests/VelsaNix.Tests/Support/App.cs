@@ -24,6 +24,8 @@ namespace VelsaNix.Tests.Support
         private static System.Windows.Forms.Timer m_ModalTimer;
         private static bool m_InModal;
         private static Thread m_UiThread;
+        /// <summary>The done event of the body running on the UI thread, and of the last body that timed out.</summary>
+        private static ManualResetEvent m_Running, m_Abandoned;
         private static readonly Queue<Action> m_Work = new Queue<Action>();
         private static readonly AutoResetEvent m_WorkReady = new AutoResetEvent(false);
 
@@ -87,14 +89,21 @@ namespace VelsaNix.Tests.Support
             lock (m_Work)
                 m_Work.Enqueue(delegate
                 {
+                    m_Running = done;
                     try { body(); }
                     catch (Exception e) { error = e; }
-                    finally { done.Set(); }
+                    finally { m_Running = null; done.Set(); }
                 });
             m_WorkReady.Set();
             // A body stuck in a modal loop fails its test instead of hanging the run.
             if (!done.WaitOne(TimeSpan.FromSeconds(120)))
-                throw new TimeoutException("the test body did not end within 120 s (an unanswered dialog?)");
+            {
+                // The stuck body must not hold the UI thread from the tests after it: from now on the
+                // modal timer closes every form it opens.
+                string open = string.Join(", ", OpenForms().Where(f => f.Modal).Select(f => f.GetType().Name + " \"" + f.Text + "\""));
+                m_Abandoned = done;
+                throw new TimeoutException("the test body did not end within 120 s; modal forms open: " + open);
+            }
             if (error != null)
                 System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
         }
@@ -308,7 +317,7 @@ namespace VelsaNix.Tests.Support
         #region Modal boxes
         /// <summary>
         /// A UI timer keeps ticking inside modal loops: it records and answers every open
-        /// MessageBox, and hands any other modal form to OnDialog once.
+        /// MessageBox, and hands any other modal form to OnDialog once (closes it, once its body timed out).
         /// </summary>
         private static void AnswerModal(object sender, EventArgs e)
         {
@@ -329,6 +338,11 @@ namespace VelsaNix.Tests.Support
                         DialogResult answer = Answers.Count > 0 ? Answers.Dequeue()
                             : (buttons == MessageBoxButtons.YesNo || buttons == MessageBoxButtons.YesNoCancel) ? DialogResult.Yes : DialogResult.OK;
                         f.DialogResult = answer;
+                        f.Close();
+                    }
+                    else if (m_Abandoned != null && m_Abandoned == m_Running)
+                    {
+                        f.DialogResult = DialogResult.Cancel;
                         f.Close();
                     }
                     else if (OnDialog != null && pending == null)
